@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using BRADAVEL.Core.Model;
+
+namespace BRADAVEL.App.Model
+{
+    /// <summary>
+    /// Plain model, not a RealmObject, so none of it is persisted or change-tracked by Realm.
+    /// </summary>
+    public class OrphanQuestionnaire
+    {
+        public string AuthorName { get; set; }
+        public string CountryName { get; set; }
+        public string LocationName { get; set; }
+        public DateTimeOffset CreationDate { get; set; }
+        public string SupplyChainGroup { get; set; }
+        public string Description { get; set; }
+        public IList<V3PVaccine> Vaccines { get; }
+        public IList<ColdChainEquipmentE003> ColdChainEquipmentE003List { get; }
+        public IList<ColdChainEquipmentE004> ColdChainEquipmentE004List { get; }
+        public IList<ColdChainEquipmentE005> ColdChainEquipmentE005List { get; }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace BRADAVEL.App.Services
+{
+    public interface IAuthentication
+    {
+        Task<bool> Login();
+        Task<AuthenticationRequest> GetValidAuthenticationAsync(bool authenticate);
+        void Logout();
+    }
+}

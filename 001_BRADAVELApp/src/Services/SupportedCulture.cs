@@ -1,0 +1,17 @@
+using Realms;
+
+using BRADAVEL.App.BusinessLogic.Models;
+
+namespace BRADAVEL.App.Services
+{
+    /// <summary>
+    /// Realm stores each public read-write property below as a persisted field.
+    /// </summary>
+    public class SupportedCulture :  RealmObject
+    {
+        public string LocaleId { get; set; }
+        public string Culture { get; set; }
+        public string Name { get; set; }
+
+    }
+}
