@@ -13,8 +13,12 @@ using Xamarin.Essentials;
 using BRADAVEL.App.Views;
 using Device = Xamarin.Forms.Device;
 using Prism;
+using Prism.Ioc;
 using Prism.Unity;
 using Unity;
+using BRADAVEL.App.Services;
+using BRADAVEL.App.Infrastructure.Services.Resources;
+using BRADAVEL.ScoreFormula;
 using Application = Xamarin.Forms.Application;
 
 namespace BRADAVEL.App
@@ -63,7 +67,7 @@ namespace BRADAVEL.App
 
             SettingsHelper.Set("IsCheckedForUpdates", false);
 
-            var currentTheme = AppInfo.RequestedTheme;
+            var currentTheme = Xamarin.Essentials.AppInfo.RequestedTheme;
 
             // The update and crash-consent dialogs are shown on this page, so it must be set
             // before those callbacks fire.
@@ -243,6 +247,82 @@ namespace BRADAVEL.App
             }
 
             UserViewModel.Current.SetModel(SettingsHelper.Get("CultureName")?.ToString());
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            RealmModuleInitializer.Initialize();
+            RealmConfiguration = new RealmConfiguration(System.IO.Path.Combine(FileSystem.AppDataDirectory, "evm.realm"))
+            {
+                // Version 2 is the highest the migration knows, so older realms are migrated.
+                SchemaVersion = 2,
+                MigrationCallback = RealmMigrations.CallMigration
+            };
+
+            // Each repository gets its own unit of work, opened by the factory.
+            var container = containerRegistry.GetContainer();
+            container.RegisterFactory<IUnitOfWorkFactory>(Container_resolveUserViewModel);
+            container.RegisterFactory<IUnitOfWork>(c => c.Resolve<IUnitOfWorkFactory>().BeginUnitOfWork());
+
+            containerRegistry.Register<IAppInfoRepository, AppInfoRepository>();
+            containerRegistry.Register<ICategoriesGeneralRepository, CategoriesGeneralRepository>();
+            containerRegistry.Register<IColdChainEquipmentE003Repository, ColdChainEquipmentE003Repository>();
+            containerRegistry.Register<IColdChainEquipmentE004Repository, ColdChainEquipmentE004Repository>();
+            containerRegistry.Register<IColdChainEquipmentE005Repository, ColdChainEquipmentE005Repository>();
+            containerRegistry.Register<IConflictedQuestionnaireRepository, ConflictedQuestionnaireRepository>();
+            containerRegistry.Register<ICountriesRepository, CountriesRepository>();
+            containerRegistry.Register<ICriteriaGeneralRepository, CriteriaGeneralRepository>();
+            containerRegistry.Register<ILocationsRepository, LocationsRepository>();
+            containerRegistry.Register<IOrphanQuestionnaireStructureRepository, OrphanQuestionnaireStructureRepository>();
+            containerRegistry.Register<IQuestionnaireRepository, QuestionnaireRepository>();
+            containerRegistry.Register<IRequirementScoresRepository, RequirementScoresRepository>();
+            containerRegistry.Register<IResourceCategoriesRepository, ResourceCategoriesRepository>();
+            containerRegistry.Register<IResourcesRepository, ResourcesRepository>();
+            containerRegistry.Register<ISupplyChainGroupsRepository, SupplyChainGroupsRepository>();
+            containerRegistry.Register<ISupplyChainLevelRepository, SupplyChainLevelRepository>();
+            containerRegistry.Register<ISupportedCulturesRepository, SupportedCulturesRepository>();
+            containerRegistry.Register<ITranslationsRepository, TranslationsRepository>();
+            containerRegistry.Register<IVaccineTracerRepository, VaccineTracerRepository>();
+            containerRegistry.Register<IVaccinesRepository, VaccinesRepository>();
+            containerRegistry.Register<IVersionsRepository, VersionsRepository>();
+
+            containerRegistry.Register<IQuestionnairesService, QuestionnairesService>();
+            containerRegistry.Register<ISynchronizationService, SynchronizationService>();
+            containerRegistry.Register<ITranslateExtensionService, TranslateExtension>();
+            containerRegistry.Register<IExpressionEvaluator, ExpressionEvaluator>();
+            containerRegistry.Register<IDialogService, DialogService>();
+            containerRegistry.Register<IResourcesService, ResourcesService>();
+
+            containerRegistry.RegisterForNavigation<NavigationPage, ViewModels.NavigationPageViewModel>(nameof(NavigationPage));
+            containerRegistry.RegisterForNavigation<MainPage>(nameof(MainPage));
+            containerRegistry.RegisterForNavigation<QuestionnairesCardListing>(nameof(QuestionnairesCardListing));
+            containerRegistry.RegisterForNavigation<QuestionnairesDownloadPage>(nameof(QuestionnairesDownloadPage));
+            containerRegistry.RegisterForNavigation<OrphanQuestionnairePage>(nameof(OrphanQuestionnairePage));
+            containerRegistry.RegisterForNavigation<EditOrphanQuestionnairePage>(nameof(EditOrphanQuestionnairePage));
+            containerRegistry.RegisterForNavigation<MergeQuestionnairePage>(nameof(MergeQuestionnairePage));
+            containerRegistry.RegisterForNavigation<UserSettingsPage>(nameof(UserSettingsPage));
+            containerRegistry.RegisterForNavigation<ResourcesPage>(nameof(ResourcesPage));
+            containerRegistry.RegisterForNavigation<CapacityCalculator>(nameof(CapacityCalculator));
+            containerRegistry.RegisterForNavigation<PqsFinderPage>(nameof(PqsFinderPage));
+            containerRegistry.RegisterForNavigation<PQSDetailPage>(nameof(PQSDetailPage));
+            containerRegistry.RegisterForNavigation<AboutPage>(nameof(AboutPage));
+            containerRegistry.RegisterForNavigation<QuestionnaireMainPage>(nameof(QuestionnaireMainPage));
+            containerRegistry.RegisterForNavigation<QuestionnaireCoverPage>(nameof(QuestionnaireCoverPage));
+            containerRegistry.RegisterForNavigation<QuestionnaireSectionListPage>(nameof(QuestionnaireSectionListPage));
+            containerRegistry.RegisterForNavigation<SectionCoverPage>(nameof(SectionCoverPage));
+            containerRegistry.RegisterForNavigation<QuestionnairePage>(nameof(QuestionnairePage));
+            containerRegistry.RegisterForNavigation<QuestionCommentsPage>(nameof(QuestionCommentsPage));
+            containerRegistry.RegisterForNavigation<QuestionResourcesPage>(nameof(QuestionResourcesPage));
+            containerRegistry.RegisterForNavigation<QuestionRequirementResourcesPage>(nameof(QuestionRequirementResourcesPage));
+            containerRegistry.RegisterForNavigation<QuestionRequirementPage>(nameof(QuestionRequirementPage));
+            containerRegistry.RegisterForNavigation<DashboardMainPage>(nameof(DashboardMainPage));
+            containerRegistry.RegisterForNavigation<DetailChartPage>(nameof(DetailChartPage));
+            containerRegistry.RegisterForNavigation<CriteriaPage>(nameof(CriteriaPage));
+            containerRegistry.RegisterForNavigation<CategoryPage>(nameof(CategoryPage));
+            containerRegistry.RegisterForNavigation<RequirementsPage>(nameof(RequirementsPage));
+            containerRegistry.RegisterForNavigation<QuestionnaireAttachmentsPage>(nameof(QuestionnaireAttachmentsPage));
+            containerRegistry.RegisterForNavigation<QuestionnaireCommentsPage>(nameof(QuestionnaireCommentsPage));
+            containerRegistry.RegisterForNavigation<QuestionnaireFlagsPage>(nameof(QuestionnaireFlagsPage));
         }
 
         object Container_resolveUserViewModel(IUnityContainer m)

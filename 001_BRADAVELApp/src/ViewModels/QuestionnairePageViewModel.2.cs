@@ -22,21 +22,8 @@ namespace BRADAVEL.App.ViewModels
     /// Prepares one questionnaire section for display. It numbers questions, attaches requirements,
     /// loads and converts table answers, fills in placeholder variables and locks some questions.
     /// </summary>
-    public class QuestionnairePageViewModel : BaseQuestionnaireComponentViewModel
+    public partial class QuestionnairePageViewModel : BaseQuestionnaireComponentViewModel
     {
-        public ObservableCollection<QuestionViewModel> Questions { get; set; }
-
-        /// <summary>
-        /// These three maps share keys. Each vaccination schedule row gets one Guid, which also
-        /// keys its supply-chain and stock entries so the three can be removed together.
-        /// </summary>
-        private Dictionary<Guid, List<string>> VaccinationScheduleRows { get; set; }
-        private Dictionary<Guid, List<string>> SupplyChainRows { get; set; }
-        private Dictionary<Guid, List<string>> StockStatusRows { get; set; }
-
-        private Questionnaire Questionnaire { get; set; }
-        private List<FormulaEntity> AllQuestionValues { get; set; }
-
         public void PrepareQuestions()
         {
             var questionnaireRepository = GetNewInstanceOf<IQuestionnaireRepository>();

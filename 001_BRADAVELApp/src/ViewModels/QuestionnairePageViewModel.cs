@@ -77,6 +77,10 @@ namespace BRADAVEL.App.ViewModels
 
         public DataTemplateSelector QuestionTemplateSelector { get; set; }
 
+        /// <summary>
+        /// These three maps share keys. Each vaccination schedule row gets one Guid, which also
+        /// keys its supply-chain and stock entries so the three can be removed together.
+        /// </summary>
         private Dictionary<Guid, List<string>> VaccinationScheduleRows { get; set; }
         private Dictionary<Guid, List<string>> SupplyChainRows { get; set; }
         private Dictionary<Guid, List<string>> StockStatusRows { get; set; }
