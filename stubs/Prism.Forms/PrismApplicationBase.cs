@@ -29,19 +29,27 @@ namespace Prism
             ViewModelLocator.Clear();
             PageNavigationService.ClearRegistrations();
 
-            // Every NavigationPage that joins the tree reports its pops (system back included) to its view models.
+            // Every NavigationPage that joins the tree reports its pops (system back included) to its view models:
+            // those in a new MainPage, and those added under it later.
+            PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(MainPage) && MainPage != null)
+                {
+                    PageNavigationService.TrackAll(MainPage);
+                }
+            };
             DescendantAdded += (sender, e) =>
             {
-                if (e.Element is NavigationPage navigationPage)
+                if (e.Element is Page page)
                 {
-                    PageNavigationService.Track(navigationPage);
+                    PageNavigationService.TrackAll(page);
                 }
             };
 
             _containerExtension.RegisterInstance(typeof(IContainerProvider), _containerExtension);
             _containerExtension.RegisterInstance(typeof(IContainerRegistry), _containerExtension);
             _containerExtension.RegisterSingleton(typeof(IEventAggregator), typeof(EventAggregator));
-            // Unbound services (resolved outside a view model) work on the page on screen.
+            // Unbound ones (resolved outside a view model) navigate from the page on screen and show dialogs on MainPage.
             _containerExtension.Register(typeof(INavigationService), typeof(PageNavigationService));
             _containerExtension.Register(typeof(IPageDialogService), typeof(PageDialogService));
 

@@ -66,6 +66,8 @@ namespace Realms
             InWrite(() => Store.RemoveAll(typeof(T)));
         }
 
+        public bool IsInTransaction => Store.InWriteOnCurrentThread;
+
         /// <summary>Starts a write transaction; waits while another thread holds one on the same store.</summary>
         public Transaction BeginWrite()
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BRADAVEL.App.ViewModels;
-using BRADAVEL.Extensions.Components;
 using Xamarin.Forms;
 
 namespace BRADAVEL.App.Controls

@@ -1,8 +1,6 @@
 using System;
 using Realms;
 using Realms.Weaving;
-using BRADAVEL.App.Classes;
-using BRADAVEL.Core.Enums;
 
 
 namespace BRADAVEL.App.Model

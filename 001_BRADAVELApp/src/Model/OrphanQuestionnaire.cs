@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BRADAVEL.Core.Model;
 
 namespace BRADAVEL.App.Model
 {

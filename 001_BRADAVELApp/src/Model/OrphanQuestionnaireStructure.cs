@@ -1,7 +1,6 @@
 using Realms;
 using Realms.Weaving;
 using System.Collections.Generic;
-using BRADAVEL.Core.Model;
 
 namespace BRADAVEL.App.Model
 {

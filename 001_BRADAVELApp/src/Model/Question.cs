@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Realms;
-using BRADAVEL.App.Autofill;
 
 namespace BRADAVEL.App.Model
 {

@@ -1,7 +1,5 @@
 using Realms;
 using Realms.Weaving;
-using BRADAVEL.App.Classes;
-using BRADAVEL.App.Constants;
 
 namespace BRADAVEL.App.Model
 {

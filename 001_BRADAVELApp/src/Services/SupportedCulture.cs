@@ -1,6 +1,5 @@
 using Realms;
 
-using BRADAVEL.App.BusinessLogic.Models;
 
 namespace BRADAVEL.App.Services
 {

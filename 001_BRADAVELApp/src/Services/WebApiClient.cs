@@ -77,7 +77,7 @@ namespace BRADAVEL.App.Services
             Dispose(disposing: true);
         }
 
-        public Task<T> GetAsync<T>(string cmd, IDictionary<string, object> parameters, CancellationToken cancellationToken)
+        public Task<T> GetAsync<T>(string cmd, IDictionary<string, object> parameters = null, CancellationToken token = default)
         {
             if (_authentication != null)
             {
@@ -95,7 +95,7 @@ namespace BRADAVEL.App.Services
 
             // No status check is made here, so any response body is deserialized as T.
             // ResponseHeadersRead lets the body be read later in DeserializeAsync.
-            return _client.GetAsync(CreateRequestUri(cmd, parameters), HttpCompletionOption.ResponseHeadersRead, cancellationToken)
+            return _client.GetAsync(CreateRequestUri(cmd, parameters), HttpCompletionOption.ResponseHeadersRead, token)
                 .ContinueWith(t => DeserializeAsync<T>(t.Result))
                 .Unwrap();
         }
@@ -105,7 +105,7 @@ namespace BRADAVEL.App.Services
         /// than 302 become exceptions.
         /// </summary>
         public Task<HttpResponseMessage> SendAsync<T>(string cmd, object content, HttpMethod method,
-            CancellationToken cancellationToken) 
+            CancellationToken cancellationToken = default) 
         {
             if (_authentication != null)
             {

@@ -5,6 +5,7 @@ using Prism.Services;
 using System;
 using System.Windows.Input;
 using BRADAVEL.App.Constants;
+using Keys = BRADAVEL.App.TranslationKeys;
 using BRADAVEL.App.Data;
 using BRADAVEL.App.Model;
 using Xamarin.Forms;

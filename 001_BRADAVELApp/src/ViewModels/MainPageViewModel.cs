@@ -10,6 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using BRADAVEL.App.Services;
 using BRADAVEL.App.Constants;
+using Keys = BRADAVEL.App.TranslationKeys;
 using System.Linq;
 using BRADAVEL.App.Data;
 using BRADAVEL.App.Model;

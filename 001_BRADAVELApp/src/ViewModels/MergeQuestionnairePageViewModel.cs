@@ -112,21 +112,23 @@ namespace BRADAVEL.App.ViewModels
 				var myQuestionVm = new QuestionViewModel(
                     oldQstn,
                     MyQuestionnaire.Id, MyQuestionnaire.VersionId,
-                    parent.Id, parent.VersionId,
+                    parent.Id, parent.VersionId, parent.RepeatableSectionChildId, oldQstn.ApplicabilityFormula,
                     value: oldQstn.Value,
                     navigationService: _navigationService,
-                    isTeamAssessment: true,
-                    isConflictFormat: true);
+                    calculatedValue: oldQstn.CalculatedValue,
+                    calculatorParams: oldQstn.CalculatorParameters,
+                    isNotMerge: false);
 
                 myQuestionVm.Label = Helpers.Utils.ReplaceGlobalVariableNames(myQuestionVm.Label, myQtnVars);
 
 				var newQuestionVm = new QuestionViewModel(newQstn,
                     MyQuestionnaire.Id, MyQuestionnaire.VersionId,
-                    parent.Id, parent.VersionId,
+                    parent.Id, parent.VersionId, parent.RepeatableSectionChildId, newQstn.ApplicabilityFormula,
                     value: newQstn.Value,
                     navigationService: _navigationService,
-                    isTeamAssessment: true,
-                    isConflictFormat: true);
+                    calculatedValue: newQstn.CalculatedValue,
+                    calculatorParams: newQstn.CalculatorParameters,
+                    isNotMerge: false);
 
                 newQuestionVm.Label = Helpers.Utils.ReplaceGlobalVariableNames(newQuestionVm.Label, theirQtnVars);
 
@@ -290,7 +292,7 @@ namespace BRADAVEL.App.ViewModels
                         .Where(sq => sq.ParentId == question.Id)
                         .OrderBy(sq => sq.Order).ToList();
 
-                    if (cols.Any(sq => sq.AnswerType == ((int)QuestionAnswerType.Multiple).ToString() || sq.AnswerType == ((int)QuestionAnswerType.Dropdown).ToString()) && currentMatrixValue.Any() && currentMatrixValue[0].Any())
+                    if (cols.Any(sq => sq.AnswerType == ((int)QuestionAnswerType.Multiselect).ToString() || sq.AnswerType == ((int)QuestionAnswerType.Select).ToString()) && currentMatrixValue.Any() && currentMatrixValue[0].Any())
                     {
                         foreach (var row in currentMatrixValue)
                         {
@@ -298,7 +300,7 @@ namespace BRADAVEL.App.ViewModels
                             // or indexing throws.
                             for (int col = 0; col < cols.Count; col++)
                             {
-                                if (!string.IsNullOrWhiteSpace(row[col]) && ((int)QuestionAnswerType.Multiple).ToString() == cols[col].AnswerType)
+                                if (!string.IsNullOrWhiteSpace(row[col]) && ((int)QuestionAnswerType.Multiselect).ToString() == cols[col].AnswerType)
                                 {
                                     var colOpts = cols[col];
                                     // Cell values are compared as written, and keys come out in
@@ -309,7 +311,7 @@ namespace BRADAVEL.App.ViewModels
                                     continue;
                                 }
 
-                                if (!string.IsNullOrWhiteSpace(row[col]) && ((int)QuestionAnswerType.Dropdown).ToString() == cols[col].AnswerType)
+                                if (!string.IsNullOrWhiteSpace(row[col]) && ((int)QuestionAnswerType.Select).ToString() == cols[col].AnswerType)
                                 {
                                     var opts = cols[col].Options;
                                     // A value matching no option becomes null.

@@ -10,7 +10,7 @@ using BRADAVEL.App.Model;
 using BRADAVEL.App.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using Constants = BRADAVEL.App.Helpers.Constants;
+using Constants = BRADAVEL.App.Constants.Constants;
 using Prism.Navigation;
 using Prism.Services;
 using System.Threading.Tasks;

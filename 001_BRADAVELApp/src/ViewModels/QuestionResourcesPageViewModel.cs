@@ -10,6 +10,7 @@ using BRADAVEL.App.Model;
 using Plugin.Media;
 using Prism.Navigation;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Prism.Services;
 using Xamarin.Essentials;
 using System.Collections.ObjectModel;

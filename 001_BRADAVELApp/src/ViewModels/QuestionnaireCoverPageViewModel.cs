@@ -122,16 +122,13 @@ namespace BRADAVEL.App.ViewModels
         /// </summary>
         private void UpdateQuestionnaireStatus(object o)
         {
-            int status;
-            using (var repo = BasePageViewModel.GetNewInstanceOf<IQuestionnaireRepository>())
-            {
-                status = repo.Get(this.QuestionnaireId, this.QuestionnaireVersionId).StatusCode;
-            }
-            using(var translate = BasePageViewModel.GetNewInstanceOf<TranslateExtension>())
-            {
-                StatusCode = status;
-                StatusName = translate.GetTranslation(QuestionnaireStatus.GetStatus(StatusCode).Name, QuestionnaireStatus.GetStatus(StatusCode).Name);
-            }
+            var repo = BasePageViewModel.GetNewInstanceOf<IQuestionnaireRepository>();
+            var status = repo.Get(this.QuestionnaireId, this.QuestionnaireVersionId).StatusCode;
+            repo.Dispose();
+            var translate = BasePageViewModel.GetNewInstanceOf<TranslateExtension>();
+            StatusCode = status;
+            StatusName = translate.GetTranslation(QuestionnaireStatus.GetStatus(StatusCode).Name, QuestionnaireStatus.GetStatus(StatusCode).Name);
+            translate.Dispose();
         }
 
        

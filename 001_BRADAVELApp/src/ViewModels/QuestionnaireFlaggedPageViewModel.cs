@@ -4,7 +4,6 @@ using System.Windows.Input;
 using BRADAVEL.App.Data;
 using BRADAVEL.App.Model;
 using BRADAVEL.App.Services;
-using BRADAVEL.App.Views.Template;
 using Xamarin.Forms;
 
 namespace BRADAVEL.App.ViewModels

@@ -14,7 +14,7 @@ namespace BRADAVEL.App.ViewModels
     {
         /// <summary>
         /// Copies each on-screen answer into the stored section's question, then, only when saving
-        /// or when the questionnaire is still a draft, marks it in progress and starts the
+        /// or when the questionnaire is still new, marks it in progress and starts the
         /// recalculations. Always returns true.
         /// </summary>
         public bool Update(bool saveQuestionnaire)
@@ -43,7 +43,7 @@ namespace BRADAVEL.App.ViewModels
                     switch (q.CellType)
                     {
                         case QuestionAnswerType.Multiselect:
-                            if ((q.Options?.Any()).ValueOrDefault())
+                            if ((q.Options?.Any()).GetValueOrDefault())
                             {
                                 // Stored as the checked options' Values joined by '|', e.g.
                                 // checked "A" and "C" give "A|C".
@@ -59,7 +59,7 @@ namespace BRADAVEL.App.ViewModels
                             }
                             break;
                         case QuestionAnswerType.Select:
-                            if ((q.Options?.Any()).ValueOrDefault())
+                            if ((q.Options?.Any()).GetValueOrDefault())
                             {
                                 // q.Value holds the option Key, but the option's Value is stored.
                                 // A key with no matching option stores null.
@@ -150,14 +150,15 @@ namespace BRADAVEL.App.ViewModels
                 }
             }
 
-            // A draft is promoted to in progress on any update, even without saveQuestionnaire.
-            if (saveQuestionnaire || Questionnaire.StatusCode == QuestionnaireStatus.Draft.Code)
+            // A new questionnaire is promoted to in progress on any update, even without
+            // saveQuestionnaire.
+            if (saveQuestionnaire || Questionnaire.StatusCode == QuestionnaireStatus.New.Code)
             {
                 Questionnaire.StatusCode = QuestionnaireStatus.InProgress.Code;
                 Questionnaire.LastModified = DateTimeOffset.Now;
                 // These flags check whether any section of the questionnaire holds such a
                 // question, not whether this page changed one.
-                var recalculateSupplyChainParameters = Questionnaire.QuestionnaireSections.Any(s => s.Questions.Any(q => q.GlobalVariable == QuestionGlobalVariable.RefrigeratedStorageCapacity
+                var recalculateSupplyChainParameters = Questionnaire.Sections.Any(s => s.Questions.Any(q => q.GlobalVariable == QuestionGlobalVariable.RefrigeratedStorageCapacity
                         || q.GlobalVariable == QuestionGlobalVariable.AmbientStorageCapacity
                         || q.GlobalVariable == QuestionGlobalVariable.UsesVaccineCarriers
                         || q.GlobalVariable == QuestionGlobalVariable.VaccineCarrierCapacity
@@ -165,12 +166,12 @@ namespace BRADAVEL.App.ViewModels
                         || q.GlobalVariable == QuestionGlobalVariable.ColdChainEquipmentCapacity
                         || q.GlobalVariable == QuestionGlobalVariable.VaccinesDosesPerYear
                 ));
-                var recalculateStockStatus = Questionnaire.QuestionnaireSections.Any(s => s.Questions.Any(q =>
+                var recalculateStockStatus = Questionnaire.Sections.Any(s => s.Questions.Any(q =>
                     q.GlobalVariable == QuestionGlobalVariable.StockStatusE
                     || q.GlobalVariable == QuestionGlobalVariable.StockStatusF
                     || q.GlobalVariable == QuestionGlobalVariable.StockStatusJ
                 ));
-                var resetTracers = Questionnaire.QuestionnaireSections.Any(s => s.Questions.Any(q => IsTracer(q.GlobalVariable)));
+                var resetTracers = Questionnaire.Sections.Any(s => s.Questions.Any(q => IsTracer(q.GlobalVariable)));
 
                 // These updates run on the calling thread before the background task is started.
                 if (recalculateSupplyChainParameters)
@@ -249,5 +250,17 @@ namespace BRADAVEL.App.ViewModels
 
             return true;
         }
+
+        /// <summary>
+        /// The sections the recalculations in Update revisit, read from the loaded questionnaire:
+        /// each is the first section holding the question the module is built around, found as
+        /// HandleSaveQuestions finds it. Null when the questionnaire has no such section.
+        /// </summary>
+        string QUIT_MODULE_SUPPLY_CHAIN_PARAMETERS_SECTION_ID => Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => q.IsSupplyChainParameters))?.Id;
+        string QUIT_MODULE_SUPPLY_CHAIN_PARAMETERS_SECTION_VERSION_ID => Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => q.IsSupplyChainParameters))?.VersionId;
+        string QUIT_MODULE_TRACERS_SECTION_ID => Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => IsTracer(q.GlobalVariable)))?.Id;
+        string QUIT_MODULE_TRACERS_SECTION_VERSION_ID => Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => IsTracer(q.GlobalVariable)))?.VersionId;
+        string QUIT_MODULE_FORECASTING_SECTION_ID => Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => q.IsStockStatus))?.Id;
+        string QUIT_MODULE_FORECASTING_SECTION_VERSION_ID => Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => q.IsStockStatus))?.VersionId;
     }
 }

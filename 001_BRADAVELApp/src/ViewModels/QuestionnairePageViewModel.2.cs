@@ -9,12 +9,13 @@ using BRADAVEL.App.Domain.Entities;
 using BRADAVEL.App.Helpers;
 using BRADAVEL.App.Views;
 using BRADAVEL.ScoreFormula;
-using BRADAVEL.ScoreFormula.Functions;
 using Xamarin.Forms;
 using Question = BRADAVEL.App.Model.Question;
+using QuestionAnswerType = BRADAVEL.App.Model.QuestionAnswerType;
+using QuestionSecondaryType = BRADAVEL.App.Model.QuestionSecondaryType;
 using Questionnaire = BRADAVEL.App.Model.Questionnaire;
 using QuestionnaireSection = BRADAVEL.App.Model.QuestionnaireSection;
-using Uri = Xamarin.Essentials.Uri;
+using QuestionnaireGlobalVariable = BRADAVEL.App.Model.QuestionnaireGlobalVariable;
 
 namespace BRADAVEL.App.ViewModels
 {
@@ -35,10 +36,10 @@ namespace BRADAVEL.App.ViewModels
             var section = questionnaire.Sections.SingleOrDefault(x => x.Id == SectionId);
 
             AllQuestionValues = new List<FormulaEntity>();
-            // Values are gathered from every non-hidden section, not only this one, so formulas
-            // can refer to questions elsewhere in the questionnaire.
+            // Values are gathered from every section, not only this one, so formulas can refer to
+            // questions elsewhere in the questionnaire.
             AllQuestionValues.AddRange(
-                questionnaire.Sections.Where(x => !x.IsHidden)
+                questionnaire.Sections
                     .SelectMany(x => x.Questions)
                     .OrderBy(x => x.Order)
                     .ToList()
@@ -50,7 +51,7 @@ namespace BRADAVEL.App.ViewModels
             var questions = section.Questions
                 .Where(q => q.IsVisible)
                 .OrderBy(q => q.Order)
-                .Select(q => new QuestionViewModel(q)).ToList();
+                .Select(q => GetQuestionViewModel(q)).ToList();
 
             // Reset on each call, so row keys from an earlier load are dropped.
             VaccinationScheduleRows = new Dictionary<Guid, List<string>>();
@@ -103,10 +104,10 @@ namespace BRADAVEL.App.ViewModels
                     if (requirements.Any())
                     {
                         // This and all later steps run for every question, visible or not. A
-                        // requirement matches only through a link to this question that has a
-                        // non-null Option.
-                        var requirementsFromQuestion = requirements.Where(r =>
-                            r.QuestionRequirements.Any(qr => qr.QuestionId == q.Id && qr.Option != null));
+                        // requirement matches when its QuestionsEvolved list names this question's
+                        // code, compared as in NavigateToEditRowPage.
+                        var requirementsFromQuestion = requirements.Where(r => !string.IsNullOrEmpty(r.QuestionsEvolved) &&
+                            (r.QuestionsEvolved.ToUpper() + ",").Contains(q.Code.ToUpper() + ","));
 
                         var requirementsFromQuestionParsed =
                             requirementsFromQuestion.Select(r => new RequirementViewModel(r)).ToList();
@@ -115,21 +116,21 @@ namespace BRADAVEL.App.ViewModels
                         {
                             var newParents = new List<RequirementViewModel>();
 
-                            // For each top-level list code among the matches, the list's head
+                            // For each top-level code among the matches, the list's head
                             // requirement is added. The head is the one whose Name equals its
-                            // ListCode, compared case-insensitively in the current culture. It is
-                            // skipped if an entry with that list code is already present.
+                            // Code, compared case-insensitively in the current culture. It is
+                            // skipped if an entry with that code is already present.
                             foreach (var parentListCode in requirementsFromQuestionParsed.Where(x =>
-                                x.RequirementParent == null).Select(x => x.ListCode).Distinct())
+                                x.ParentId == null).Select(x => x.Code).Distinct())
                             {
-                                if (!newParents.Any(x => x.ListCode == parentListCode))
+                                if (!newParents.Any(x => x.Code == parentListCode))
                                 {
                                     var parent = requirements.FirstOrDefault(x =>
-                                        x.ListCode == parentListCode && string.Equals(x.Name, x.ListCode,
+                                        x.Code == parentListCode && string.Equals(x.Name, x.Code,
                                             StringComparison.CurrentCultureIgnoreCase));
 
                                     if (parent != null &&
-                                        !requirementsFromQuestionParsed.Any(x => x.ListCode == parent.ListCode))
+                                        !requirementsFromQuestionParsed.Any(x => x.Code == parent.Code))
                                     {
                                         newParents.Add(new RequirementViewModel(parent));
                                     }
@@ -138,7 +139,7 @@ namespace BRADAVEL.App.ViewModels
 
                             requirementsFromQuestionParsed.AddRange(newParents);
                             requirementsFromQuestionParsed = requirementsFromQuestionParsed.Distinct()
-                                .OrderBy(r => r, new SortComparer()).ToList();
+                                .OrderBy(r => r.Code, new SortComparer()).ToList();
 
                             q.Requirements = new ObservableCollection<RequirementViewModel>(
                                 requirementsFromQuestionParsed);
@@ -147,7 +148,7 @@ namespace BRADAVEL.App.ViewModels
                             // requirements exists in the resources repository. Added list heads
                             // are not checked.
                             q.HasRequirementResources = resources.Join(
-                                    requirementsFromQuestion.SelectMany(y => y.ResourceIds),
+                                    requirementsFromQuestion.SelectMany(y => y.Resources.Select(r => r.ResourceId)),
                                     x => x.Id,
                                     x => x, (x, y) => x)
                                 .Any();
@@ -173,9 +174,9 @@ namespace BRADAVEL.App.ViewModels
                             // Duplicate labels collapse into one header, so the header count can
                             // be lower than the number of child columns.
                             var columnHeaders = section.Questions
-                                .Where(x => x.ParentQuestionId == q.Id)
+                                .Where(x => x.ParentId == q.Id)
                                 .OrderBy(x => x.Order)
-                                .Select(x => x.Label)
+                                .Select(x => x.Title)
                                 .Distinct()
                                 .ToList();
                             q.ColumnHeaders = columnHeaders;
@@ -183,13 +184,13 @@ namespace BRADAVEL.App.ViewModels
                             var index = 0;
                             var invisibleColumnsIndex = new List<int>();
                             // Each index is a position among this question's children in Order.
-                            // Hidden children and Options-type children are hidden columns.
+                            // Hidden children and Multiselect children are hidden columns.
                             foreach (var tabularQuestion in section.Questions
-                                .Where(x => x.ParentQuestionId == q.Id)
+                                .Where(x => x.ParentId == q.Id)
                                 .OrderBy(x => x.Order))
                             {
                                 if (!tabularQuestion.IsVisible ||
-                                    tabularQuestion.AnswerType == ((int) QuestionAnswerType.Options).ToString())
+                                    tabularQuestion.AnswerType == ((int) QuestionAnswerType.Multiselect).ToString())
                                 {
                                     invisibleColumnsIndex.Add(index);
                                 }
@@ -288,11 +289,11 @@ namespace BRADAVEL.App.ViewModels
                                 if (valueRows.SelectMany(x => x).Any(x => !string.IsNullOrWhiteSpace(x)))
                                 {
                                     var valueQuestions = section.Questions
-                                        .Where(x => x.ParentQuestionId == q.Id)
+                                        .Where(x => x.ParentId == q.Id)
                                         .OrderBy(x => x.Order)
                                         .ToList();
 
-                                    if (valueQuestions.Any(x => x.CellValueType == QuestionCellValueType.Value) &&
+                                    if (valueQuestions.Any(x => x.AnswerType == ((int) QuestionAnswerType.Multiselect).ToString() || x.AnswerType == ((int) QuestionAnswerType.Select).ToString()) &&
                                         valueRows.Any() && valueRows[0].Any())
                                     {
                                         foreach (var row in valueRows)
@@ -302,20 +303,21 @@ namespace BRADAVEL.App.ViewModels
                                             for (var col = 0; col < valueQuestions.Count; col++)
                                             {
                                                 if (!string.IsNullOrWhiteSpace(row[col]) &&
-                                                    ((int) QuestionAnswerType.Options).ToString() ==
+                                                    ((int) QuestionAnswerType.Multiselect).ToString() ==
                                                     valueQuestions[col].AnswerType)
                                                 {
                                                     var tabularQuestion = valueQuestions[col];
 
-                                                    // Options cells hold semicolon-separated keys and
-                                                    // become semicolon-joined labels in the Options
-                                                    // order. For example, "k2;k1" gives k1's label then
-                                                    // k2's. Keys with no matching option are dropped.
+                                                    // Multiselect cells hold semicolon-separated keys
+                                                    // and become semicolon-joined option values in the
+                                                    // Options order. For example, "k2;k1" gives k1's
+                                                    // value then k2's. Keys with no matching option are
+                                                    // dropped.
                                                     var mergedLabel = string.Join(";",
                                                         tabularQuestion.Options
                                                             .Where(x => row[col].Split(new string[] {";"},
                                                                 StringSplitOptions.None).Contains(x.Key))
-                                                            .Select(x => x.Label));
+                                                            .Select(x => x.Value));
 
                                                     row[col] = mergedLabel;
 
@@ -323,10 +325,10 @@ namespace BRADAVEL.App.ViewModels
                                                 }
 
                                                 if (!string.IsNullOrWhiteSpace(row[col]) &&
-                                                    ((int) QuestionAnswerType.Dropdown).ToString() ==
+                                                    ((int) QuestionAnswerType.Select).ToString() ==
                                                     valueQuestions[col].AnswerType)
                                                 {
-                                                    // A Dropdown cell keeps its key only if an option
+                                                    // A Select cell keeps its key only if an option
                                                     // has exactly that key. Otherwise it becomes null.
                                                     var opt = valueQuestions[col].Options
                                                         .FirstOrDefault(x => x.Key == row[col])?.Key;
@@ -339,9 +341,9 @@ namespace BRADAVEL.App.ViewModels
                             }
 
                             q.Rows = valueRows;
-                            // Rows were changed in place, so the stored Value now holds labels for
-                            // Options columns. A blank or unreadable answer is stored as an empty
-                            // JSON list.
+                            // Rows were changed in place, so the stored Value now holds option
+                            // values for Multiselect columns. A blank or unreadable answer is
+                            // stored as an empty JSON list.
                             q.Value = JsonConvert.SerializeObject(valueRows);
 
                             q.CalculatorParameterRows = calculatorParametersRows;
@@ -357,7 +359,7 @@ namespace BRADAVEL.App.ViewModels
                                 // The first supply-chain question across all sections is used,
                                 // hidden sections included.
                                 var supplyChainQuestion = questionnaire.Sections.SelectMany(x => x.Questions)
-                                    .FirstOrDefault(x => x.IsSupplyChain);
+                                    .FirstOrDefault(x => x.IsSupplyChainParameters);
 
                                 // A parse failure here is not caught, unlike the answer parsing
                                 // above.
@@ -401,44 +403,14 @@ namespace BRADAVEL.App.ViewModels
                                     }
                                 }
 
-                                // Sizes the blank cell lists for a new row. The supply-chain cell
-                                // list is fixed at four entries.
-                                var headersCount = columnHeaders.Count;
-
                                 q.AddRow += (o, e) =>
                                 {
-                                    // This view model is passed along so the edit page can write
-                                    // the new row back. Edit mode false marks the row as new.
-                                    NavigationParameters parameters = new NavigationParameters
-                                    {
-                                        {Constants.NavigationConstants.QuestionnaireSectionViewModel, this},
-                                        {Constants.NavigationConstants.QuestionnaireHeaders, FlexibleHeaders},
-                                        {Constants.NavigationConstants.Question, ((QuestionViewModel) o)},
-                                        {Constants.NavigationConstants.RowCells, new List<string>()},
-                                        {
-                                            Constants.NavigationConstants.SupplyChainRowCells,
-                                            new List<string>() {null, null, null, null}
-                                        },
-                                        {
-                                            Constants.NavigationConstants.TabularRowCells,
-                                            new List<string>(new string[headersCount])
-                                        },
-                                        {
-                                            Constants.NavigationConstants.StockStatusRowCells,
-                                            new List<string>(new string[headersCount])
-                                        },
-                                        {
-                                            Constants.NavigationConstants.RowCellsCalculatorParameters,
-                                            new List<string>(new string[headersCount])
-                                        },
-                                        {
-                                            Constants.NavigationConstants.RowCellsCalculatedValue,
-                                            new List<string>(new string[headersCount])
-                                        },
-                                        {Constants.NavigationConstants.TabularFieldEditMode.Item1, false}
-                                    };
-
-                                    NavigationService.NavigateAsync(nameof(TabularQuestionEditRowPage), parameters);
+                                    // OnAddRow has appended a blank row. It gets a key of its own
+                                    // and is opened in this page's row editor like an edited row.
+                                    var question = (QuestionViewModel) o;
+                                    question.SelectedRow = question.Rows.Count - 1;
+                                    VaccinationScheduleRows[Guid.NewGuid()] = question.Rows[question.SelectedRow];
+                                    NavigateToEditRowPage(o, e);
                                 };
 
                                 q.DeleteRow += (o, e) =>

@@ -12,7 +12,6 @@ using Microsoft.AppCenter.Crashes;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BRADAVEL.App.Formula;
 using Xamarin.Forms;
 
 namespace BRADAVEL.App.ViewModels
@@ -23,13 +22,13 @@ namespace BRADAVEL.App.ViewModels
         {
             // Each of these three flags needs an orphan questionnaire, a vaccination schedule
             // question on this page, and a matching question somewhere in the questionnaire. The
-            // tracer check matches on Type, not SecondaryType.
+            // tracer check matches on the global variable, not SecondaryType.
             var recalculateSupplyChainParameters = Questionnaire.IsOrphan && Questions.Any(q => q.SecondaryType == QuestionSecondaryType.VaccinationSchedule)
                 && Questionnaire.Sections.Any(s => s.Questions.Any(q => q.SecondaryType == QuestionSecondaryType.SupplyChainParameters.ToString()));
             var recalculateStockStatus = Questionnaire.IsOrphan && Questions.Any(q => q.SecondaryType == QuestionSecondaryType.VaccinationSchedule)
                 && Questionnaire.Sections.Any(s => s.Questions.Any(q => q.SecondaryType == QuestionSecondaryType.StockStatus.ToString()));
             var resetTracers = Questionnaire.IsOrphan && Questions.Any(q => q.SecondaryType == QuestionSecondaryType.VaccinationSchedule)
-                && Questionnaire.Sections.Any(s => s.Questions.Any(q => q.Type == QuestionSecondaryType.Tracer.ToString()));
+                && Questionnaire.Sections.Any(s => s.Questions.Any(q => IsTracer(q.GlobalVariable)));
             try
             {
                 // Validation gates the write, so an invalid answer anywhere on the page means
@@ -57,18 +56,10 @@ namespace BRADAVEL.App.ViewModels
                             var question = questionnaireEntity.Sections.SelectMany(s => s.Questions)
                                 .First(q => q.Id == questionViewModel.Id);
                             question.Value = questionViewModel.Value?.ToString();
-                            question.Comment = questionViewModel.Comment;
                             question.CalculatedValue = questionViewModel.CalculatedValue;
                             question.CalculatorParameters = questionViewModel.CalculatorParameters;
-                            // A null Skipped leaves the stored flag as it was instead of clearing
-                            // it.
-                            if (questionViewModel.Skipped.HasValue)
-                            {
-                                question.Skipped = questionViewModel.Skipped.Value;
-                            }
-                            question.ModifiedBy = CurrentUser;
-                            question.ModifiedDate = DateTimeOffset.Now;
-                            question.IsValid = questionViewModel.IsValid;
+                            question.Author = CurrentUser;
+                            question.Date = DateTimeOffset.Now;
                         }
                     });
                     questionnaireRepository.Dispose();
@@ -86,8 +77,8 @@ namespace BRADAVEL.App.ViewModels
                 var supplyChainParameterSectionVersionId = recalculateSupplyChainParameters ? Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => q.SecondaryType == QuestionSecondaryType.SupplyChainParameters.ToString()))?.VersionId : null;
                 var stockStatusSectionId = recalculateStockStatus ? Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => q.SecondaryType == QuestionSecondaryType.StockStatus.ToString()))?.Id : null;
                 var stockStatusSectionVersionId = recalculateStockStatus ? Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => q.SecondaryType == QuestionSecondaryType.StockStatus.ToString()))?.VersionId : null;
-                var tracersSectionId = resetTracers ? Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => q.Type == QuestionSecondaryType.Tracer.ToString()))?.Id : null;
-                var tracersSectionVersionId = resetTracers ? Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => q.Type == QuestionSecondaryType.Tracer.ToString()))?.VersionId : null;
+                var tracersSectionId = resetTracers ? Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => IsTracer(q.GlobalVariable)))?.Id : null;
+                var tracersSectionVersionId = resetTracers ? Questionnaire.Sections.FirstOrDefault(s => s.Questions.Any(q => IsTracer(q.GlobalVariable)))?.VersionId : null;
                 // The saved state becomes the new baseline for change tracking. Later edits are
                 // compared against what was just written.
                 _initialHash = GetQuestionsHash();
@@ -97,15 +88,15 @@ namespace BRADAVEL.App.ViewModels
                 // it, but the method still returns true and IsBusy is cleared below.
                 await Task.Run(() =>
                 {
-                    if (supplyChainParameterSectionId.HasValue && supplyChainParameterSectionVersionId.HasValue && !QuestionnaireManager.Instance.CalculateSupplyChainAnswers(LanguageManager.Instance.GetCurrentLanguage(), supplyChainParameterSectionId.Value, supplyChainParameterSectionVersionId.Value))
+                    if (supplyChainParameterSectionId != null && supplyChainParameterSectionVersionId != null && !QuestionnaireManager.Instance.CalculateSupplyChainAnswers(LanguageManager.Instance.GetCurrentLanguage(), supplyChainParameterSectionId, supplyChainParameterSectionVersionId))
                     {
                         return;
                     }
-                    if (stockStatusSectionId.HasValue && stockStatusSectionVersionId.HasValue && !QuestionnaireManager.Instance.CalculateStockStatusForAnswers(LanguageManager.Instance.GetCurrentLanguage(), stockStatusSectionId.Value, stockStatusSectionVersionId.Value))
+                    if (stockStatusSectionId != null && stockStatusSectionVersionId != null && !QuestionnaireManager.Instance.CalculateStockStatusForAnswers(LanguageManager.Instance.GetCurrentLanguage(), stockStatusSectionId, stockStatusSectionVersionId))
                     {
                         return;
                     }
-                    if (tracersSectionId.HasValue && tracersSectionVersionId.HasValue && !QuestionnaireManager.Instance.ResetQuestionnaireTracers(LanguageManager.Instance.GetCurrentLanguage(), tracersSectionId.Value, tracersSectionVersionId.Value))
+                    if (tracersSectionId != null && tracersSectionVersionId != null && !QuestionnaireManager.Instance.ResetQuestionnaireTracers(LanguageManager.Instance.GetCurrentLanguage(), tracersSectionId, tracersSectionVersionId))
                     {
                         return;
                     }
@@ -134,6 +125,11 @@ namespace BRADAVEL.App.ViewModels
                 return false;
             }
         }
+
+        /// <summary>
+        /// Name of the signed-in user, stored as the author of each answer saved.
+        /// </summary>
+        string CurrentUser => GetNewInstanceOf<Services.IAuthentication>().GetValidAuthenticationAsync(false).Result?.Username;
 
         private void UpdateStockStatus()
         {

@@ -4,11 +4,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Prism.Mvvm;
 using Prism.Navigation;
-using BRADAVEL.App.Common;
 using BRADAVEL.App.Data;
 using BRADAVEL.App.Model;
 
-using BRADAVEL.App.Services.Events;
 using Xamarin.Forms.Internals;
 
 namespace BRADAVEL.App.ViewModels

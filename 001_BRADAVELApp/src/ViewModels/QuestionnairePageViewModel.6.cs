@@ -34,19 +34,19 @@ namespace BRADAVEL.App.ViewModels {
                     // ignoring case. For example, "Refrigerator/Freezer" is combined, while
                     // "Refrigerator" is a fridge only.
                     manufacturers = _e003Repository.Get()
-                            .Where(eq => eq.Type.Contains("refrigerator", StringComparison.OrdinalIgnoreCase) && eq.Type.Contains("freezer", StringComparison.OrdinalIgnoreCase))
+                            .Where(eq => eq.Type.IndexOf("refrigerator", StringComparison.OrdinalIgnoreCase) >= 0 && eq.Type.IndexOf("freezer", StringComparison.OrdinalIgnoreCase) >= 0)
                             .Select(eq => eq.Manufacturer)
                             .ToList();
                 } else if (typeOption == _translate.GetTranslation("Refrigerator", "Refrigerator", false))
                 {
                     manufacturers = _e003Repository.Get()
-                            .Where(eq => eq.Type.Contains("refrigerator", StringComparison.OrdinalIgnoreCase) && !eq.Type.Contains("freezer", StringComparison.OrdinalIgnoreCase))
+                            .Where(eq => eq.Type.IndexOf("refrigerator", StringComparison.OrdinalIgnoreCase) >= 0 && eq.Type.IndexOf("freezer", StringComparison.OrdinalIgnoreCase) < 0)
                             .Select(eq => eq.Manufacturer)
                             .ToList();
                 } else if (typeOption == _translate.GetTranslation("Freezer", "Freezer", false))
                 {
                     manufacturers = _e003Repository.Get()
-                            .Where(eq => !eq.Type.Contains("refrigerator", StringComparison.OrdinalIgnoreCase) && eq.Type.Contains("freezer", StringComparison.OrdinalIgnoreCase))
+                            .Where(eq => eq.Type.IndexOf("refrigerator", StringComparison.OrdinalIgnoreCase) < 0 && eq.Type.IndexOf("freezer", StringComparison.OrdinalIgnoreCase) >= 0)
                             .Select(eq => eq.Manufacturer)
                             .ToList();
                 } else
@@ -92,21 +92,21 @@ namespace BRADAVEL.App.ViewModels {
                 {
                     models = _e003Repository.Get()
                             .Where(eq => (isManNotPicked || eq.Manufacturer == manufacturer) && 
-                                (eq.Type.Contains("refrigerator", StringComparison.OrdinalIgnoreCase) && eq.Type.Contains("freezer", StringComparison.OrdinalIgnoreCase)))
+                                (eq.Type.IndexOf("refrigerator", StringComparison.OrdinalIgnoreCase) >= 0 && eq.Type.IndexOf("freezer", StringComparison.OrdinalIgnoreCase) >= 0))
                             .Select(eq => eq.Model)
                             .ToList();
                 } else if (type == _translate.GetTranslation("Refrigerator", "Refrigerator", false))
                 {
                     models = _e003Repository.Get()
                             .Where(eq => (isManNotPicked || eq.Manufacturer == manufacturer) &&
-                                (eq.Type.Contains("refrigerator", StringComparison.OrdinalIgnoreCase) && !eq.Type.Contains("freezer", StringComparison.OrdinalIgnoreCase)))
+                                (eq.Type.IndexOf("refrigerator", StringComparison.OrdinalIgnoreCase) >= 0 && eq.Type.IndexOf("freezer", StringComparison.OrdinalIgnoreCase) < 0))
                             .Select(eq => eq.Model)
                             .ToList();
                 } else if (type == _translate.GetTranslation("Freezer", "Freezer", false))
                 {
                     models = _e003Repository.Get()
                             .Where(eq => (isManNotPicked || eq.Manufacturer == manufacturer) &&
-                                (!eq.Type.Contains("refrigerator", StringComparison.OrdinalIgnoreCase) && eq.Type.Contains("freezer", StringComparison.OrdinalIgnoreCase)))
+                                (eq.Type.IndexOf("refrigerator", StringComparison.OrdinalIgnoreCase) < 0 && eq.Type.IndexOf("freezer", StringComparison.OrdinalIgnoreCase) >= 0))
                             .Select(eq => eq.Model)
                             .ToList();
                 } else
@@ -255,7 +255,7 @@ namespace BRADAVEL.App.ViewModels {
 				{ "qvid", this.QuestionnaireVersionId },
 				{ "sid", s.Id },
 				{ "svid", s.VersionId },
-				{ "psid", s.IsSectionRepeatable || s.ParentId == null ? s.Id : s.ParentId.Value},
+				{ "psid", s.IsSectionRepeatable || s.ParentId == null ? s.Id : s.ParentId},
 				{ "psvid", s.IsSectionRepeatable || s.ParentId == null ? s.VersionId : s.ParentVersionId },
 				{ "rscId", s.RepeatableSectionChildId }
 			};

@@ -132,7 +132,7 @@ namespace BRADAVEL.App.ViewModels
                 }
             }
 
-            var translator = new Helpers.TranslateExtension();
+            var translator = new TranslateExtension();
 
             // A button is shown and labelled only when a target was found. The format text is used
             // as the fallback, so code "B2" gives "Back: B2".

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using BRADAVEL.App.Data;
 using BRADAVEL.App.Model;
 using BRADAVEL.ScoreFormula;
-using BRADAVEL.App.l10n;
 using Xamarin.Forms.Internals;
 
 namespace BRADAVEL.App.ViewModels

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BRADAVEL.App.Checklist.Core.Database;
 using BRADAVEL.App.Data;
 using BRADAVEL.App.Helpers;
 using BRADAVEL.App.Model;

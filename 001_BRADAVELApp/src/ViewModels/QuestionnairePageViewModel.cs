@@ -20,6 +20,7 @@ namespace BRADAVEL.App.ViewModels
     using BRADAVEL.ScoreFormula;
     using Xamarin.Essentials;
     using Xamarin.Forms;
+    using NavigationMode = Prism.Navigation.NavigationMode;
 
     #endregion Using Directives
 

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Prism.Navigation;
 using BRADAVEL.App.Data;
-using BRADAVEL.App.Factories;
 using BRADAVEL.App.Helpers;
 using BRADAVEL.App.Model;
 using Xamarin.Forms;

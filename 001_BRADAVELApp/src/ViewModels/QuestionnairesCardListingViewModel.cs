@@ -21,6 +21,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using static BRADAVEL.App.Helpers.Utils;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
 
 namespace BRADAVEL.App.ViewModels
 {

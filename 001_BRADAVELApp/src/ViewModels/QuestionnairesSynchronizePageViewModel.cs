@@ -4,7 +4,6 @@ using System.Linq;
 using Prism.Navigation;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using BRADAVEL.App.Factories;
 using Prism.Services;
 using System.Windows.Input;
 using BRADAVEL.App.Model;

@@ -15,7 +15,6 @@ using BRADAVEL.App.Domain.Entities;
 using Prism.Navigation;
 using Prism.Services;
 using Prism.AppModel;
-using BRADAVEL.App.Domain.Dtos;
 
 namespace BRADAVEL.App.ViewModels
 {
@@ -262,7 +261,8 @@ namespace BRADAVEL.App.ViewModels
 					_downloadedLabel,
 					_notDownloadedLabel,
 					_notDownloadableLabel,
-					r.IsDownloadable
+					r.IsDownloadable,
+					0
 				)).ToList();
 			this.Resources = new ObservableCollection<RequirementResourceViewModel>(this.AllResources.OrderBy(r =>
 				r.Title

@@ -14,6 +14,8 @@ using BRADAVEL.App.Data;
 using BRADAVEL.App.Model;
 using BRADAVEL.App.Services;
 using BRADAVEL.App.Helpers;
+using DeviceInfo = Xamarin.Essentials.DeviceInfo;
+using AppInfo = BRADAVEL.App.Model.AppInfo;
 
 namespace BRADAVEL.App.ViewModels {
 	/// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using BRADAVEL.App.Composition;
 using Xamarin.Forms.Xaml;
 
 namespace BRADAVEL.App.Views

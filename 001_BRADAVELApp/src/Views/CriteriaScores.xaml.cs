@@ -51,7 +51,7 @@ namespace BRADAVEL.App.Views
 
         private void GetMasterGraphicData()
         {
-            var barGraph = new BarGraph("%", 100, splitLength: 2, isInterpretation: false, showLegend: true)
+            var barGraph = new BarGraph("%", 100, scoreDecimalPlaces: 2, showMaxScoreBox: false, showFilter: true)
             {
                 // Removed sysreq items from criterion domain graph
                 Data = model.GetCriterionData().Where(c => !c.Code.StartsWith("SY")).ToList()
@@ -71,7 +71,7 @@ namespace BRADAVEL.App.Views
 
         private void GetDetailedGraphic()
         {
-            var barGraph = new BarGraph(string.Empty, 5, splitLength: 2, isInterpretation: true, showLegend: true);
+            var barGraph = new BarGraph(string.Empty, 5, scoreDecimalPlaces: 2, showMaxScoreBox: true, showFilter: true);
 
             DetailGraphic.Content = barGraph;
             barGraph.BarTapped += OnMainRequirementRowTapped;
@@ -177,7 +177,7 @@ namespace BRADAVEL.App.Views
             if (DetailGraphic.Content is BarGraph graph)
                 return graph;
 
-            graph = new BarGraph(string.Empty, 5, splitLength: 2, isInterpretation: true, showLegend: false);
+            graph = new BarGraph(string.Empty, 5, scoreDecimalPlaces: 2, showMaxScoreBox: true, showFilter: false);
             graph.BarTapped += OnRequirementRowTapped;
             return graph;
         }

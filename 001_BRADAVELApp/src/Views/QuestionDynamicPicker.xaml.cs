@@ -1,5 +1,4 @@
 using BRADAVEL.App.Helpers;
-using BRADAVEL.App.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BRADAVEL.App.ViewModels;
-using BRADAVEL.App.Models;
 
 namespace BRADAVEL.App.Views
 {

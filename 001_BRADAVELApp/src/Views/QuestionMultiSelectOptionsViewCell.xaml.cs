@@ -1,6 +1,5 @@
 using Prism.Mvvm;
 using BRADAVEL.App.Controls;
-using BRADAVEL.App.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

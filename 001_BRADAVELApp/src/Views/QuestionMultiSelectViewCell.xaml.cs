@@ -1,4 +1,3 @@
-using BRADAVEL.App.Data.Models;
 using BRADAVEL.App.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

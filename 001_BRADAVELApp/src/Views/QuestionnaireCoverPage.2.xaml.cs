@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BRADAVEL.App.Views {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class QuestionnaireCoverPage : Xamarin.Forms.ContentPage {
         /// <summary>
         /// Must cover the highest row index used below (22); rows past this count are laid out
@@ -14,7 +13,7 @@ namespace BRADAVEL.App.Views {
 
         private void InitializeComponent() {
             SetValue(ViewModelLocator.AutowireViewModelProperty, true);
-            SetBinding(TitleProperty, "PageTitle");
+            this.SetBinding(TitleProperty, "PageTitle");
             BackgroundColor = FromResources<Color>("backgroundColor");
             NavigationPage.SetHasBackButton(this, false);
 

@@ -1,5 +1,4 @@
 using System;
-using BRADAVEL.App.Validation;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

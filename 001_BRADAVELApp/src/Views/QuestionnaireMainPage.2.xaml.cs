@@ -19,7 +19,7 @@ namespace BRADAVEL.App.Views
             ThePage = this;
             SetValue(ViewModelLocator.AutowireViewModelProperty, true);
             BackgroundColor = Color.WhiteSmoke;
-            SetBinding(Page.TitleProperty, "PageTitle");
+            this.SetBinding(Page.TitleProperty, "PageTitle");
 
             var selectedConverter = new SelectedSectionConverter();
 
@@ -94,7 +94,7 @@ namespace BRADAVEL.App.Views
 
             btnGroup = new RepeaterView();
             btnGroup.SetBinding(RepeaterView.ItemsSourceProperty, "SectionList");
-            btnGroup.SetValue(RepeaterView.ItemTemplateProperty, new DataTemplate(CreateSectionItem));
+            btnGroup.SetValue(RepeaterView.ItemTemplateProperty, new DataTemplate(CreateSectionItemView));
 
             var dashboardRow = CreateMenuRow("GoToDashBoardCommand", null);
             dashboardRow.Margin = new Thickness(0, 10, 0, 0);

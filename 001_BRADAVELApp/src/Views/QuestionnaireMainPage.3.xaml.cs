@@ -25,10 +25,9 @@ namespace BRADAVEL.App.Views
 
             var tapGesture = new TapGestureRecognizer();
             // The command lives on the page's view model, not on the section item, so the binding
-            // source is the element named "ThePage". If that name is not found, the source is null
-            // and tapping does nothing.
+            // source is the page (ThePage).
             tapGesture.SetBinding(TapGestureRecognizer.CommandProperty,
-                new Binding("BindingContext.NavigateSectionCommand", source: this.FindByName<object>("ThePage")));
+                new Binding("BindingContext.NavigateSectionCommand", source: ThePage));
             // Passes the tapped section item itself as the parameter to NavigateSectionCommand.
             tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
             frame.GestureRecognizers.Add(tapGesture);

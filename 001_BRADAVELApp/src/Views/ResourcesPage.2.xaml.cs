@@ -1,27 +1,12 @@
-using BRADAVEL.App.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace BRADAVEL.App.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResourcesPage : TabbedPage
     {
-        public ResourcesPage()
-        {
-            // InitializeComponent must run first: it assigns FavoritesTab, which the lines below
-            // dereference.
-            InitializeComponent();
-            Title = AppResources.Resources;
-            // These keys must exist in the application resources and hold Color values, or the
-            // lookup or cast throws.
-            BackgroundColor = (Color)Application.Current.Resources["backgroundColor"];
-            BarBackgroundColor = (Color)Application.Current.Resources["darkBackgroundColor"];
-            BarTextColor = (Color)Application.Current.Resources["whiteBackgroundColor"];
-
-            FavoritesTab.Title = AppResources.MyFavourites;
-            FavoritesTab.BackgroundColor = (Color)Application.Current.Resources["backgroundColor"];
-        }
+        private ResourcesPage mainPage;
+        private ContentPage FavoritesTab;
 
         private void InitializeComponent()
         {
@@ -42,7 +27,7 @@ namespace BRADAVEL.App.Views
                     Children =
                     {
                         CreateFilterGrid(),
-                        CreateListView("Resources", new DataTemplate(() => new ResourceItemTemplate { root = this }.LoadDataTemplate()))
+                        CreateListView("Resources", new DataTemplate(LoadResourceItemTemplate))
                     }
                 }
             };
@@ -58,7 +43,7 @@ namespace BRADAVEL.App.Views
                     Children =
                     {
                         CreateFilterGrid(),
-                        CreateListView("Favorites", new DataTemplate(() => new FavoriteItemTemplate { root = this }.LoadDataTemplate()))
+                        CreateListView("Favorites", new DataTemplate(LoadResourceItemTemplate))
                     }
                 }
             };
@@ -140,15 +125,6 @@ namespace BRADAVEL.App.Views
             // The service provider is null, so this relies on the extension's ProvideValue not
             // using it.
             return (string)((IMarkupExtension)extension).ProvideValue(null);
-        }
-
-        /// <summary>
-        /// Clearing the selection removes the highlight and lets the same item be tapped again. It
-        /// also raises ItemSelected with a null item.
-        /// </summary>
-        private void ListView_ItemTapped(object sender, ItemTappedEventArgs e)
-        {
-            ((ListView)sender).SelectedItem = null;
         }
     }
 }

@@ -4,15 +4,9 @@ using Xamarin.Forms.Xaml;
 
 namespace BRADAVEL.App.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views/ResourcesPage.xaml")]
     public partial class ResourcesPage : TabbedPage
     {
-        public ResourcesPage()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one list cell in code: a side colour bar, the title, six captioned details and a
         /// favourite star.

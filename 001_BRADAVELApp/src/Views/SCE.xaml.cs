@@ -40,7 +40,7 @@ namespace BRADAVEL.App.Views
         private void GetMasterGraphicData(object o)
         {
             var g =
-                new BarGraph("%", 100, fontSize: 2)
+                new BarGraph("%", 100, scoreDecimalPlaces: 2)
                 {
                     Data = model.GetSCEData()
                 };
@@ -58,7 +58,7 @@ namespace BRADAVEL.App.Views
         private void GetDetailedGraphic(string criterionCode)
         {
             var g =
-                new BarGraph(string.Empty, 5, isDetailDisplay: true, fontSize: 2)
+                new BarGraph(string.Empty, 5, showMaxScoreBox: true, scoreDecimalPlaces: 2)
                 {
                     Data = model.GetSCERequirementData(criterionCode)
                 };

@@ -40,7 +40,7 @@ namespace BRADAVEL.App.Views
 
         protected override bool OnBackButtonPressed()
         {
-            ViewModel.ReturnToListing.Execute();
+            ViewModel.ReturnToListing.Execute(null);
             // Returning true suppresses the default back navigation.
             return true;
         }
@@ -49,7 +49,7 @@ namespace BRADAVEL.App.Views
         {
             if (ViewModel != null)
             {
-                ViewModel.LanguageSelected.Execute();
+                ViewModel.LanguageSelected.Execute(null);
             }
         }
     }

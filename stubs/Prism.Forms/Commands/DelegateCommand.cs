@@ -18,10 +18,8 @@ namespace Prism.Commands
 
         public void Execute(T parameter) => _executeMethod(parameter);
 
-        public bool CanExecute(T parameter) => true;
-
         void ICommand.Execute(object parameter) => Execute((T)parameter);
 
-        bool ICommand.CanExecute(object parameter) => CanExecute((T)parameter);
+        bool ICommand.CanExecute(object parameter) => true;
     }
 }

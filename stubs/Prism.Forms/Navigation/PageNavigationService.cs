@@ -60,6 +60,33 @@ namespace Prism.Navigation
             navigationPage.Popped += OnPopped;
         }
 
+        /// <summary>Tracks every NavigationPage in the page tree under page.</summary>
+        internal static void TrackAll(Page page)
+        {
+            switch (page)
+            {
+                case NavigationPage navigationPage:
+                    Track(navigationPage);
+                    foreach (var child in navigationPage.Navigation.NavigationStack)
+                    {
+                        TrackAll(child);
+                    }
+
+                    break;
+                case MasterDetailPage masterDetail:
+                    TrackAll(masterDetail.Master);
+                    TrackAll(masterDetail.Detail);
+                    break;
+                case TabbedPage tabbed:
+                    foreach (var child in tabbed.Children)
+                    {
+                        TrackAll(child);
+                    }
+
+                    break;
+            }
+        }
+
         public Task NavigateAsync(string name) => NavigateAsync(name, null);
 
         public Task NavigateAsync(string name, INavigationParameters parameters)
