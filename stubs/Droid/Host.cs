@@ -98,7 +98,7 @@ namespace BRADAVEL.Droid
                 {
                     Write(dialog.Text);
                     var answer = ReadLine();
-                    if (answer == null)
+                    if (answer == null || answer.Trim() == "quit")
                     {
                         return 0;
                     }

@@ -285,7 +285,13 @@ namespace BRADAVEL.Droid
                 if (page.Content != null) Walk(page.Content, inArea);
                 return;
             }
-            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            var children = ((IElementController)element).LogicalChildren.ToList();
+            if (element is Grid)
+            {
+                // Read a grid as a person does: row by row, left to right.
+                children = children.OrderBy(Grid.GetRow).ThenBy(Grid.GetColumn).ToList();
+            }
+            foreach (var child in children)
             {
                 Walk(child, inArea);
             }
@@ -452,7 +458,12 @@ namespace BRADAVEL.Droid
                 case ListView _:
                     return;
             }
-            foreach (var child in ((IElementController)element).LogicalChildren)
+            var children = ((IElementController)element).LogicalChildren.ToList();
+            if (element is Grid)
+            {
+                children = children.OrderBy(Grid.GetRow).ThenBy(Grid.GetColumn).ToList();
+            }
+            foreach (var child in children)
             {
                 Collect(child, parts);
             }

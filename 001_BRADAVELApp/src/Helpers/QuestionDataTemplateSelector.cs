@@ -8,7 +8,9 @@ namespace BRADAVEL.App.Helpers
 {
     /// <summary>
     /// Picks the question cell for a QuestionViewModel by its answer type (CellType). Boolean
-    /// questions use the yes/no/N/A cell, and phone and e-mail answers the text cell.
+    /// questions use the yes/no/N/A cell, phone and e-mail answers the text cell, and single
+    /// select questions the picker cell (the view model fills PickerItems with the option keys
+    /// for them and keeps the picked key in Value).
     /// </summary>
     public class QuestionDataTemplateSelector : DataTemplateSelector
     {
@@ -22,7 +24,7 @@ namespace BRADAVEL.App.Helpers
             { QuestionAnswerType.Trinean, new DataTemplate(typeof(QuestionTrineanViewCell)) },
             { QuestionAnswerType.WholeNumber, new DataTemplate(typeof(QuestionWholeNumberViewCell)) },
             { QuestionAnswerType.RealNumber, new DataTemplate(typeof(QuestionRealNumberViewCell)) },
-            { QuestionAnswerType.Select, new DataTemplate(typeof(QuestionSingleSelectViewCell)) },
+            { QuestionAnswerType.Select, new DataTemplate(typeof(QuestionDynamicPicker)) },
             { QuestionAnswerType.Multiselect, new DataTemplate(typeof(QuestionMultiSelectViewCell)) },
             { QuestionAnswerType.Tabular, new DataTemplate(typeof(QuestionTabularViewCell)) },
             { QuestionAnswerType.Label, new DataTemplate(typeof(QuestionLabelViewCell)) },

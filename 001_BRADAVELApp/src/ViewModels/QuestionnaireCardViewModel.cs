@@ -22,6 +22,7 @@ namespace BRADAVEL.App.ViewModels
         public string AssessmentName { get; set; }
 
         public DateTimeOffset QuestionnaireDate { get; set; }
+        public DateTimeOffset? DownloadDate { get; set; }
         public string LocationName { get; set; }
         public string SupplyChainLevelCode { get; set; }
         public string SupplyChainLevelName { get; set; }

@@ -977,6 +977,7 @@ namespace BRADAVEL.App.ViewModels
                                            SupplyChainLevelCode = "(" + GetTranslatedSupplyChainGroupCode(_translate, q.SupplyChainLevel) + ")",
                                            SupplyChainLevelName = GetTranslatedSupplyChainGroupName(_translate, q.SupplyChainLevel),
                                            QuestionnaireDate = q.LastModified ?? q.CreationDate,
+                                           DownloadDate = q.DownloadDate,
                                            HasUnsolvedConflicts = q.HasUnsolvedConflicts,
                                            MustBeMergedManually = q.MustBeMergedManually,
                                            IsOrphan = q.IsOrphan,
