@@ -62,6 +62,8 @@ namespace BRADAVEL.Droid
             PlatformServices.Install(_main, Report, Close);
             SubscribeDialogs();
             Xamarin.Essentials.Host.HostPrompt = AskAsync;
+            var log = new LogOutput(Write);
+            Log.Listeners.Add(log);
             try
             {
                 _main.Run(() =>
@@ -79,6 +81,7 @@ namespace BRADAVEL.Droid
             finally
             {
                 UnsubscribeDialogs();
+                Log.Listeners.Remove(log);
                 Xamarin.Essentials.Host.HostPrompt = null;
                 SynchronizationContext.SetSynchronizationContext(previousContext);
                 Current = null;
@@ -232,7 +235,10 @@ namespace BRADAVEL.Droid
                 case "pick":
                     if (target.Element is Picker picker && int.TryParse(argument, out var index) && index >= -1 && index < picker.Items.Count)
                     {
+                        // The picker's dialog focuses it, an item is chosen, then focus leaves it.
+                        ((IElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
                         picker.SelectedIndex = index;
+                        ((IElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
                     }
                     else
                     {
@@ -393,6 +399,7 @@ namespace BRADAVEL.Droid
             var lines = new List<string> { "--- " + (string.IsNullOrEmpty(picker.Title) ? "Pick one" : picker.Title) + " ---" };
             lines.AddRange(picker.Items.Select((item, i) => i + ". " + item));
             lines.Add("(answer with a number or the text; empty to cancel)");
+            ((IElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             Show(string.Join(Environment.NewLine, lines), answer =>
             {
                 var index = int.TryParse(answer, out var i) ? i : picker.Items.IndexOf(answer);
@@ -400,6 +407,8 @@ namespace BRADAVEL.Droid
                 {
                     picker.SelectedIndex = index;
                 }
+                // The dialog closes: focus leaves the picker.
+                ((IElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
             });
         }
 

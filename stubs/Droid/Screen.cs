@@ -224,7 +224,7 @@ namespace BRADAVEL.Droid
                     Add(new Target { Kind = TargetKind.Label, Element = label }, labelText);
                     return;
                 case Button button:
-                    Add(new Target { Kind = TargetKind.Button, Element = button }, "[" + Glyphs(button.Text ?? "") + "]" + Disabled(button.IsEnabled));
+                    Add(new Target { Kind = TargetKind.Button, Element = button }, "[" + Glyphs(button.Text ?? "") + "]" + IconColor(button) + Disabled(button.IsEnabled));
                     return;
                 case ImageButton imageButton:
                     Add(new Target { Kind = TargetKind.Button, Element = imageButton }, "[image button]" + Disabled(imageButton.IsEnabled));
@@ -550,6 +550,14 @@ namespace BRADAVEL.Droid
         static string Quoted(string placeholder) => string.IsNullOrEmpty(placeholder) ? "" : " '" + placeholder + "'";
 
         static string Disabled(bool enabled) => enabled ? "" : " (disabled)";
+
+        /// <summary>
+        /// The colour of an icon-only button, as apps mark a state by it (a note written, a favourite).
+        /// </summary>
+        static string IconColor(Button button) =>
+            !string.IsNullOrEmpty(button.Text) && button.Text.All(c => c >= '\uE000' && c <= '\uF8FF') && button.TextColor != Color.Default
+                ? " (" + button.TextColor.ToHex() + ")"
+                : "";
 
         static string ReadOnly(InputView input) => input.IsReadOnly ? " (read-only)" : "";
 

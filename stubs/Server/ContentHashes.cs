@@ -1,16 +1,15 @@
 // Stand-in for the Web API's update check: the hash of each content set as the server serves it,
 // made the way the app hashes its local copy (SynchronizationService.GetContentHash: the same
 // ordering and projections, Newtonsoft JSON with MyContractResolver, HMAC-MD5 with key "key", Base64).
-using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-#if APP_MODELS
+using BRADAVEL.App.Domain.Entities;
 using BRADAVEL.App.Helpers;
 using BRADAVEL.App.Model;
 using BRADAVEL.App.Services;
 using BRADAVEL.App.Translation;
+using SupplyChainLevel = BRADAVEL.App.Model.SupplyChainLevel;
 using Version = BRADAVEL.App.Model.Version;
-#endif
 
 namespace BRADAVEL.Server
 {
@@ -36,10 +35,10 @@ namespace BRADAVEL.Server
                 ["countries"] = Hash(Models<Country>(catalog.Countries(culture))),
                 ["vaccines"] = Hash(Models<V3PVaccine>(catalog.Vaccines())),
                 ["scgroup"] = Hash(Models<SupplyChainGroup>(catalog.SupplyChainGroups(culture))),
-                ["sclevel"] = Hash(catalog.SupplyChainLevels(culture).OrderBy(l => (string)l["Code"])
-                    .Select(l => new { Id = (string)l["Id"], Code = (string)l["Code"], GroupId = (string)l["GroupId"], Members = (string)l["Members"] })),
+                ["sclevel"] = Hash(Models<SupplyChainLevel>(catalog.SupplyChainLevels(culture)).OrderBy(l => l.Code)
+                    .Select(l => new { l.Id, l.Code, l.GroupId, l.Members })),
                 ["versions"] = Hash(Models<Version>(catalog.Versions())),
-                ["res"] = Hash(catalog.Resources(culture, "").Select(r => new { Code = (string)r["Code"], Title = (string)r["Title"], LastUpdate = (string)r["LastUpdate"] })
+                ["res"] = Hash(Models<Resource>(catalog.Resources(culture, "")).Select(r => new { r.Code, r.Title, r.LastUpdate })
                     .OrderBy(r => r.Code ?? r.Title)),
                 ["orphan"] = Hash((string)catalog.Structures(culture).OrderByDescending(o => (int)o["Major"]).ThenByDescending(o => (int)o["Minor"])
                     .FirstOrDefault()?["VersionId"]),
@@ -48,10 +47,10 @@ namespace BRADAVEL.Server
                     .OrderBy(c => (string)c["Code"]).ThenBy(c => (string)c["VersionId"]).ThenBy(c => (string)c["Id"]))),
                 ["categories"] = Hash(Models<CategoryGeneral>(catalog.Categories(culture)
                     .OrderBy(c => (string)c["Code"]).ThenBy(c => (string)c["VersionId"]).ThenBy(c => (string)c["Id"]))),
-                ["tracers"] = Hash(catalog.VaccineTracers().OrderBy(c => (string)c["Code"])
-                    .Select(c => new { Code = (string)c["Code"], Options = c["Options"].Select(o => (string)o).OrderBy(o => o).ToList() })),
-                ["reqscores"] = Hash(catalog.RequirementScores()
-                    .Select(s => new { RequirementId = (string)s["RequirementId"], VersionId = (string)s["VersionId"], SupplyChainCode = (string)s["SupplyChainCode"], Score = (int?)s["Score"] })
+                ["tracers"] = Hash(Models<VaccineTracer>(catalog.VaccineTracers()).OrderBy(c => c.Code)
+                    .Select(c => new { c.Code, Options = c.Options.OrderBy(o => o).ToList() })),
+                ["reqscores"] = Hash(Models<RequirementMaxScore>(catalog.RequirementScores())
+                    .Select(s => new { s.RequirementId, s.VersionId, s.SupplyChainCode, s.Score })
                     .OrderBy(c => c.RequirementId).ThenBy(c => c.VersionId).ThenBy(c => c.SupplyChainCode))
             };
         }
@@ -65,8 +64,7 @@ namespace BRADAVEL.Server
             return Keys.ToDictionary(k => k, k => client == null || !client.TryGetValue(k, out var hash) || hash != server[k]);
         }
 
-#if APP_MODELS
-        private static object Models<T>(IEnumerable<JToken> items)
+        private static List<T> Models<T>(IEnumerable<JToken> items)
         {
             return items.Select(i => i.ToObject<T>()).ToList();
         }
@@ -76,38 +74,5 @@ namespace BRADAVEL.Server
             var json = JsonConvert.SerializeObject(content, Formatting.None, new JsonSerializerSettings { ContractResolver = MyContractResolver.Instance });
             return new welsaFen.Security.Cryptography.HMACMD5("key").ComputeHashToBase64String(json);
         }
-#else
-        // Until the server references the app, each set is hashed as the seed JSON, whose objects
-        // list every property of the app's model in the model's order; the type names below only
-        // stand for those models.
-        private sealed class TranslationResource { }
-        private sealed class ColdChainEquipmentE003 { }
-        private sealed class ColdChainEquipmentE004 { }
-        private sealed class ColdChainEquipmentE005 { }
-        private sealed class Country { }
-        private sealed class V3PVaccine { }
-        private sealed class SupplyChainGroup { }
-        private sealed class Version { }
-        private sealed class SupportedCulture { }
-        private sealed class CriterionGeneral { }
-        private sealed class CategoryGeneral { }
-
-        private static object Models<T>(IEnumerable<JToken> items)
-        {
-            var array = new JArray();
-            foreach (var item in items)
-            {
-                array.Add(item);
-            }
-            return array;
-        }
-
-        private static string Hash(object content)
-        {
-            var json = JsonConvert.SerializeObject(content, Formatting.None);
-            using var hmac = new System.Security.Cryptography.HMACMD5(Encoding.UTF8.GetBytes("key"));
-            return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(json)));
-        }
-#endif
     }
 }

@@ -34,19 +34,31 @@ namespace BRADAVEL.App.Tests
 
     /// <summary>
     /// The Web API stand-in (stubs/Server) started in this process on a free loopback port, with the
-    /// app pointed at it; or, with running false, a loopback address where nothing listens.
+    /// app pointed at it; or, with running false, an address that refuses every connection.
+    /// WebApiClient reads its address once per process, so the app always talks to one relay port,
+    /// which passes each connection on to the server of the test running now (or drops it).
     /// </summary>
     public sealed class Server
     {
+        static int _target;
+        static readonly string RelayUrl = StartRelay();
+
         public string Url { get; }
+
+        /// <summary>
+        /// Points the app at the relay as the test assembly loads, before any WebApiClient reads it.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void PointTheAppAtTheRelay() => Environment.SetEnvironmentVariable("BRADAVEL_WEBAPI_URL", RelayUrl);
 
         public Server(bool running = true)
         {
+            Volatile.Write(ref _target, 0);
+            Environment.SetEnvironmentVariable("BRADAVEL_WEBAPI_URL", RelayUrl);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
             listener.Stop();
-            Environment.SetEnvironmentVariable("BRADAVEL_WEBAPI_URL", Url);
             if (!running)
             {
                 return;
@@ -62,6 +74,7 @@ namespace BRADAVEL.App.Tests
                     try
                     {
                         http.GetStringAsync(Url + "api/languages").Wait();
+                        Volatile.Write(ref _target, new Uri(Url).Port);
                         return;
                     }
                     catch (AggregateException)
@@ -71,6 +84,53 @@ namespace BRADAVEL.App.Tests
                 }
             }
             throw new InvalidOperationException("The Web API stand-in did not start at " + Url);
+        }
+
+        static string StartRelay()
+        {
+            var relay = new TcpListener(IPAddress.Loopback, 0);
+            relay.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var client = relay.AcceptTcpClient();
+                    var port = Volatile.Read(ref _target);
+                    var server = new TcpClient();
+                    try
+                    {
+                        if (port == 0)
+                        {
+                            throw new SocketException();
+                        }
+                        server.Connect(IPAddress.Loopback, port);
+                    }
+                    catch (SocketException)
+                    {
+                        // No server: reset the connection, as a closed port does.
+                        client.Client.LingerState = new LingerOption(true, 0);
+                        client.Close();
+                        server.Close();
+                        continue;
+                    }
+                    Pass(client, server);
+                    Pass(server, client);
+                }
+            }) { IsBackground = true }.Start();
+            return $"http://127.0.0.1:{((IPEndPoint)relay.LocalEndpoint).Port}/";
+        }
+
+        static async void Pass(TcpClient from, TcpClient to)
+        {
+            try
+            {
+                await from.GetStream().CopyToAsync(to.GetStream());
+            }
+            catch (Exception)
+            {
+            }
+            from.Close();
+            to.Close();
         }
     }
 }

@@ -616,14 +616,14 @@ namespace BRADAVEL.App.Services
         /// <summary>
         /// Numbers toIncrement after the highest existing child number of the same section. The
         /// title and code follow from that. Children 1 and 2 under a parent titled "Site" with code
-        /// "4" give number 3, title "Site 3" and code "4.3". The repeatable parent must be among
-        /// sections.
+        /// "4" give number 3, title "Site 3" and code "4.3"; with no child the number is 1. The
+        /// repeatable parent must be among sections.
         /// </summary>
         public void RenameChildSection(IEnumerable<QuestionnaireSection> sections, QuestionnaireSection toIncrement)
         {
             var parent = sections.FirstOrDefault(s => (s.Id == toIncrement.Id) && s.VersionId == toIncrement.VersionId && s.IsRepeatable);
 
-            toIncrement.RepeatableSectionChildNumber = ((sections.Where(ts => (ts.Id == toIncrement.Id) && (ts.VersionId == toIncrement.VersionId) && (ts.RepeatableSectionChildId != null)).Max(x => x.RepeatableSectionChildNumber)) + 1);
+            toIncrement.RepeatableSectionChildNumber = ((sections.Where(ts => (ts.Id == toIncrement.Id) && (ts.VersionId == toIncrement.VersionId) && (ts.RepeatableSectionChildId != null)).Max(x => x.RepeatableSectionChildNumber) ?? 0) + 1);
             toIncrement.Title = string.Format("{0} {1}", parent.Title, toIncrement.RepeatableSectionChildNumber);
             toIncrement.Code = string.Format("{0}.{1}", parent.Code, toIncrement.RepeatableSectionChildNumber);
         }

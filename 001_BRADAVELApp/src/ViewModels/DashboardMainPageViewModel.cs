@@ -72,7 +72,7 @@ namespace BRADAVEL.App.ViewModels
                     IsBusy = false;
                     await _dialogService.DisplayAlertAsync(
                         "",
-                        _translate.GetTranslation("NoApplicableRequirements", "No applicaple requirements"),
+                        _translate.GetTranslation("NoApplicableRequirements", "No applicable requirements"),
                         "Ok"
                     );
                     return;
@@ -128,7 +128,7 @@ namespace BRADAVEL.App.ViewModels
                     var criterionInRequirementsCriteria =
                         questionnaireCriteria.Any(rc => rc.Id == crit.Id);
                     var criterionIsParentOfCriterionInRequirement =
-                        questionnaireCriteria.Any(rc => rc.ParentId == crit.CriterionParentId);
+                        questionnaireCriteria.Any(rc => rc.ParentId == crit.Id);
                     if( criterionInRequirementsCriteria || criterionIsParentOfCriterionInRequirement)
                         criteria.Add(new DashboardDataCriterion(crit));
                 }

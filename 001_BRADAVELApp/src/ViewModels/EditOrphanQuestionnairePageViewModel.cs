@@ -55,6 +55,8 @@ namespace BRADAVEL.App.ViewModels
             set { SetProperty(ref _description, value); }
         }
 
+        public string WaitText { get; set; }
+
         public ICommand Save { get; private set; }
 
         public ICommand Cancel { get; private set; }

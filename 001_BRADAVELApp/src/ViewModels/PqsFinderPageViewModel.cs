@@ -529,7 +529,7 @@ namespace BRADAVEL.App.ViewModels
         }
 
         /// <summary>
-        /// Applies each non-empty vaccine filter as an equality match, and all applied filters must
+        /// Applies each non-blank vaccine filter as an equality match, and all applied filters must
         /// hold together. isPicked reports whether at least one filter was applied. With none, the
         /// caller shows no rows rather than the whole catalogue.
         /// </summary>
@@ -538,37 +538,37 @@ namespace BRADAVEL.App.ViewModels
             var query = _vaccinesRepo.Get();
             isPicked = false;
 
-            if (!string.IsNullOrEmpty(VaccineType))
+            if (!string.IsNullOrWhiteSpace(VaccineType))
             {
                 isPicked = true;
                 query = query.Where(v => v.VaccineTypeName == VaccineType);
             }
 
-            if (!string.IsNullOrEmpty(VaccineManufacturer))
+            if (!string.IsNullOrWhiteSpace(VaccineManufacturer))
             {
                 isPicked = true;
                 query = query.Where(v => v.Manufacturer == VaccineManufacturer);
             }
 
-            if (!string.IsNullOrEmpty(VaccineCommercialName))
+            if (!string.IsNullOrWhiteSpace(VaccineCommercialName))
             {
                 isPicked = true;
                 query = query.Where(v => v.CommercialName == VaccineCommercialName);
             }
 
-            if (!string.IsNullOrEmpty(VaccineFormulation))
+            if (!string.IsNullOrWhiteSpace(VaccineFormulation))
             {
                 isPicked = true;
                 query = query.Where(v => v.PharmaceuticalForm == VaccineFormulation);
             }
 
-            if (!string.IsNullOrEmpty(VaccinePresentation))
+            if (!string.IsNullOrWhiteSpace(VaccinePresentation))
             {
                 isPicked = true;
                 query = query.Where(v => v.Presentation == VaccinePresentation);
             }
 
-            if (!string.IsNullOrEmpty(VaccineDose))
+            if (!string.IsNullOrWhiteSpace(VaccineDose))
             {
                 isPicked = true;
                 query = query.Where(v => v.DosesCount == VaccineDose);
@@ -631,7 +631,7 @@ namespace BRADAVEL.App.ViewModels
         {
             if(changedProperty == nameof(VaccineType))
             {
-                var uniqueManufacturers = _vaccinesRepo.Get().Where(v => string.IsNullOrEmpty(VaccineType) || v.VaccineTypeName == VaccineType)
+                var uniqueManufacturers = _vaccinesRepo.Get().Where(v => string.IsNullOrWhiteSpace(VaccineType) || v.VaccineTypeName == VaccineType)
                                                   .Select(v => v.Manufacturer).Distinct().OrderBy(m => m, new SortComparer());
 
                 var cols = new List<string>() { " " };
@@ -644,8 +644,8 @@ namespace BRADAVEL.App.ViewModels
             }
             else if (changedProperty == nameof(VaccineManufacturer))
             {
-                var uniqueCommercials = _vaccinesRepo.Get().Where(v => (string.IsNullOrEmpty(VaccineType) || v.VaccineTypeName == VaccineType) &&
-                (string.IsNullOrEmpty(VaccineManufacturer) || v.Manufacturer == VaccineManufacturer))
+                var uniqueCommercials = _vaccinesRepo.Get().Where(v => (string.IsNullOrWhiteSpace(VaccineType) || v.VaccineTypeName == VaccineType) &&
+                (string.IsNullOrWhiteSpace(VaccineManufacturer) || v.Manufacturer == VaccineManufacturer))
                                                   .Select(v => v.CommercialName).Distinct().OrderBy(m => m, new SortComparer());
 
                 var cols = new List<string>() { " " };
@@ -655,9 +655,9 @@ namespace BRADAVEL.App.ViewModels
             }
             else if (changedProperty == nameof(VaccineCommercialName))
             {
-                var uniqueFormulations = _vaccinesRepo.Get().Where(v => (string.IsNullOrEmpty(VaccineType) || v.VaccineTypeName == VaccineType) &&
-                (string.IsNullOrEmpty(VaccineManufacturer) || v.Manufacturer == VaccineManufacturer) &&
-                (string.IsNullOrEmpty(VaccineCommercialName) || v.CommercialName == VaccineCommercialName))
+                var uniqueFormulations = _vaccinesRepo.Get().Where(v => (string.IsNullOrWhiteSpace(VaccineType) || v.VaccineTypeName == VaccineType) &&
+                (string.IsNullOrWhiteSpace(VaccineManufacturer) || v.Manufacturer == VaccineManufacturer) &&
+                (string.IsNullOrWhiteSpace(VaccineCommercialName) || v.CommercialName == VaccineCommercialName))
                                                   .Select(v => v.PharmaceuticalForm).Distinct().OrderBy(m => m, new SortComparer());
 
                 var cols = new List<string>() { " " };
@@ -667,10 +667,10 @@ namespace BRADAVEL.App.ViewModels
             }
             else if (changedProperty == nameof(VaccineFormulation))
             {
-                var uniquePresentations = _vaccinesRepo.Get().Where(v => (string.IsNullOrEmpty(VaccineType) || v.VaccineTypeName == VaccineType) &&
-                (string.IsNullOrEmpty(VaccineManufacturer) || v.Manufacturer == VaccineManufacturer) &&
-                (string.IsNullOrEmpty(VaccineCommercialName) || v.CommercialName == VaccineCommercialName) &&
-                (string.IsNullOrEmpty(VaccineFormulation) || v.PharmaceuticalForm == VaccineFormulation))
+                var uniquePresentations = _vaccinesRepo.Get().Where(v => (string.IsNullOrWhiteSpace(VaccineType) || v.VaccineTypeName == VaccineType) &&
+                (string.IsNullOrWhiteSpace(VaccineManufacturer) || v.Manufacturer == VaccineManufacturer) &&
+                (string.IsNullOrWhiteSpace(VaccineCommercialName) || v.CommercialName == VaccineCommercialName) &&
+                (string.IsNullOrWhiteSpace(VaccineFormulation) || v.PharmaceuticalForm == VaccineFormulation))
                                                   .Select(v => v.Presentation).Distinct().OrderBy(m => m, new SortComparer());
 
                 var cols = new List<string>() { " " };
@@ -680,11 +680,11 @@ namespace BRADAVEL.App.ViewModels
             }
             else if (changedProperty == nameof(VaccinePresentation))
             {
-                var uniqueDoses = _vaccinesRepo.Get().Where(v => (string.IsNullOrEmpty(VaccineType) || v.VaccineTypeName == VaccineType) &&
-                (string.IsNullOrEmpty(VaccineManufacturer) || v.Manufacturer == VaccineManufacturer) &&
-                (string.IsNullOrEmpty(VaccineCommercialName) || v.CommercialName == VaccineCommercialName) &&
-                (string.IsNullOrEmpty(VaccineFormulation) || v.PharmaceuticalForm == VaccineFormulation) &&
-                (string.IsNullOrEmpty(VaccinePresentation) || v.Presentation == VaccinePresentation))
+                var uniqueDoses = _vaccinesRepo.Get().Where(v => (string.IsNullOrWhiteSpace(VaccineType) || v.VaccineTypeName == VaccineType) &&
+                (string.IsNullOrWhiteSpace(VaccineManufacturer) || v.Manufacturer == VaccineManufacturer) &&
+                (string.IsNullOrWhiteSpace(VaccineCommercialName) || v.CommercialName == VaccineCommercialName) &&
+                (string.IsNullOrWhiteSpace(VaccineFormulation) || v.PharmaceuticalForm == VaccineFormulation) &&
+                (string.IsNullOrWhiteSpace(VaccinePresentation) || v.Presentation == VaccinePresentation))
                                                   .Select(v => v.DosesCount).Distinct().OrderBy(m => m, new SortComparer());
 
                 var cols = new List<string>() { " " };
@@ -870,7 +870,7 @@ namespace BRADAVEL.App.ViewModels
             {
                 // Narrowed on the manufacturer alone; the model, code and type selections are not
                 // taken into account.
-                var results = _cce3Repo.Get().Where(e => string.IsNullOrEmpty(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer);
+                var results = _cce3Repo.Get().Where(e => string.IsNullOrWhiteSpace(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer);
                 
 
                 // When nothing matches, the previous lists are kept rather than replaced with only
@@ -898,7 +898,7 @@ namespace BRADAVEL.App.ViewModels
             }
             else if(PqsType == _cce4)
             {
-                var results = _cce4Repo.Get().Where(e => string.IsNullOrEmpty(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer);
+                var results = _cce4Repo.Get().Where(e => string.IsNullOrWhiteSpace(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer);
 
                 if (results.Any())
                 {
@@ -916,7 +916,7 @@ namespace BRADAVEL.App.ViewModels
             }
             else if (PqsType == _cce5)
             {
-                var results = _cce5Repo.Get().Where(e => string.IsNullOrEmpty(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer);
+                var results = _cce5Repo.Get().Where(e => string.IsNullOrWhiteSpace(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer);
 
 
                 if (results.Any())
@@ -940,8 +940,8 @@ namespace BRADAVEL.App.ViewModels
             // Model changed -> Filter Codes, Types
             if (PqsType == _cce3)
             {
-                var results = _cce3Repo.Get().Where(e => (string.IsNullOrEmpty(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer) &&
-                                                        (string.IsNullOrEmpty(EquipmentModel) || e.Model == EquipmentModel));
+                var results = _cce3Repo.Get().Where(e => (string.IsNullOrWhiteSpace(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer) &&
+                                                        (string.IsNullOrWhiteSpace(EquipmentModel) || e.Model == EquipmentModel));
 
 
                 if (results.Any())
@@ -964,8 +964,8 @@ namespace BRADAVEL.App.ViewModels
             }
             else if (PqsType == _cce4)
             {
-                var results = _cce4Repo.Get().Where(e => (string.IsNullOrEmpty(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer) &&
-                                                        (string.IsNullOrEmpty(EquipmentModel) || e.Model == EquipmentModel));
+                var results = _cce4Repo.Get().Where(e => (string.IsNullOrWhiteSpace(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer) &&
+                                                        (string.IsNullOrWhiteSpace(EquipmentModel) || e.Model == EquipmentModel));
 
 
                 if (results.Any())
@@ -979,8 +979,8 @@ namespace BRADAVEL.App.ViewModels
             }
             else if (PqsType == _cce5)
             {
-                var results = _cce5Repo.Get().Where(e => (string.IsNullOrEmpty(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer) &&
-                                                        (string.IsNullOrEmpty(EquipmentModel) || e.Model == EquipmentModel));
+                var results = _cce5Repo.Get().Where(e => (string.IsNullOrWhiteSpace(EquipmentManufacturer) || e.Manufacturer == EquipmentManufacturer) &&
+                                                        (string.IsNullOrWhiteSpace(EquipmentModel) || e.Model == EquipmentModel));
 
 
                 if (results.Any())

@@ -156,7 +156,7 @@ namespace BRADAVEL.App.ViewModels {
                 foreach (var question in sectionQuestionsList) {
                     // A question counts as used by a formula when its code appears anywhere in the
                     // formula text, ignoring case; these flags become the [a] and [s] markers.
-                    var isFromApplicability = _requirement.ApplicabilityFormula.ToUpper().Contains(question.Code.ToUpper());
+                    var isFromApplicability = _requirement.ApplicabilityFormula?.ToUpper().Contains(question.Code.ToUpper()) ?? false;
                     var isFromScore = _requirement.ScoreFormula.ToUpper().Contains(question.Code.ToUpper());
                     var questionVM = new RequirementQuestionViewModel(question, section, isFromApplicability, isFromScore);
                     Questions.Add(questionVM);

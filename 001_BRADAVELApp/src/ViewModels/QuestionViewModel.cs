@@ -1231,9 +1231,10 @@ namespace BRADAVEL.App.ViewModels
             // on the same thread. Realm objects cannot cross threads.
             await Task.Run(() =>
             {
-                // Finds the question by both Id and VersionId.
+                // Finds the question by both Id and VersionId in this question's section (copies
+                // of a repeatable section share question ids).
                 var section = GetNewInstanceOf<IQuestionnaireRepository>().Get(QuestionnaireId, QuestionnaireVersionId).Sections
-                    .FirstOrDefault(e => e.Questions.Any(q => q.Id == Id && q.VersionId == VersionId));
+                    .FirstOrDefault(e => e.Id == SectionId && e.VersionId == SectionVersionId && e.RepeatableSectionChildId == RepeatableSectionChildId);
                 var question = section.Questions.FirstOrDefault(e => e.Id == Id && e.VersionId == VersionId);
                 question.Realm.Write(() =>
                 {

@@ -64,6 +64,7 @@ namespace BRADAVEL.App.ViewModels
         public string TotalLabel { get => _totalLabel; set => SetProperty(ref _totalLabel, value); }
         public double? TotalSize { get => _totalSize; set => SetProperty(ref _totalSize, value); }
         private int TotalAttachments => Attachments.Count();
+        public bool IsNotEmpty => TotalAttachments > 0;
         
         
 
@@ -104,6 +105,7 @@ namespace BRADAVEL.App.ViewModels
             var totalAttachmentsLabel = _translate.GetTranslation("QuestionnaireAttachmentsCountLabel",
                 "There are {0} attachments in this questionnaire ( {1} Mb )");
             TotalLabel = string.Format(totalAttachmentsLabel, TotalAttachments, TotalSize);
+            RaisePropertyChanged(nameof(IsNotEmpty));
         }
 
         private void PopulateList()

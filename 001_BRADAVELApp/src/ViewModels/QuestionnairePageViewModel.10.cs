@@ -245,6 +245,9 @@ namespace BRADAVEL.App.ViewModels
                     {
                         Utils.UpdateCompletionPercentagesForSection(this.QuestionnaireId, this.QuestionnaireVersionId, QUIT_MODULE_FORECASTING_SECTION_ID, QUIT_MODULE_FORECASTING_SECTION_VERSION_ID, null);
                     }
+
+                    // The menu shows the new percentages once they are stored.
+                    Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(new object(), "UpdatePercentages"));
                 });
             }
 

@@ -31,9 +31,9 @@ namespace BRADAVEL.App.ViewModels
             var questionnaire = questionnaireRepository.Get(QuestionnaireId);
             var resources = GetNewInstanceOf<IResourcesRepository>().Get();
 
-            // If two sections share this id, SingleOrDefault throws. If no section has it, section
-            // is null and the question query below fails.
-            var section = questionnaire.Sections.SingleOrDefault(x => x.Id == SectionId);
+            // The section is matched on id, version and copy id, so each copy of a repeatable
+            // section opens its own questions. If none matches, the question query below fails.
+            var section = questionnaire.Sections.SingleOrDefault(InQuestionnaireSection);
 
             AllQuestionValues = new List<FormulaEntity>();
             // Values are gathered from every section, not only this one, so formulas can refer to
@@ -48,8 +48,9 @@ namespace BRADAVEL.App.ViewModels
             var requirements = questionnaire.Requirements;
 
 
+            // Table columns are answered in the row editor, not as questions of their own.
             var questions = section.Questions
-                .Where(q => q.IsVisible)
+                .Where(q => q.IsVisible && !q.IsFromTabular)
                 .OrderBy(q => q.Order)
                 .Select(q => GetQuestionViewModel(q)).ToList();
 
@@ -328,10 +329,11 @@ namespace BRADAVEL.App.ViewModels
                                                     ((int) QuestionAnswerType.Select).ToString() ==
                                                     valueQuestions[col].AnswerType)
                                                 {
-                                                    // A Select cell keeps its key only if an option
-                                                    // has exactly that key. Otherwise it becomes null.
+                                                    // A Select cell is stored as the option value
+                                                    // (Update) and edited as its key. A value with no
+                                                    // matching option becomes null.
                                                     var opt = valueQuestions[col].Options
-                                                        .FirstOrDefault(x => x.Key == row[col])?.Key;
+                                                        .FirstOrDefault(x => x.Value == row[col])?.Key;
                                                     row[col] = opt;
                                                 }
                                             }
@@ -415,12 +417,10 @@ namespace BRADAVEL.App.ViewModels
 
                                 q.DeleteRow += (o, e) =>
                                 {
-                                    // The sender is a tuple. The row taken is the Item1 element at
-                                    // the last index of Item2.
-                                    List<string> rowCells = (List<string>) ((Tuple<ObservableCollection<object>, List<string>>) o)
-                                        .Item1[((Tuple<ObservableCollection<object>, List<string>>) o).Item2.Count - 1];
-                                    // The row's Guid key is expected in its last cell.
-                                    Guid key = Guid.Parse(rowCells[rowCells.Count - 1]);
+                                    // The sender is the question (OnRemoveRow). Its SelectedRow is
+                                    // the removed row's position in the key sequence, as in
+                                    // VaccinationScheduleRow_OnRowDeleted.
+                                    Guid key = VaccinationScheduleRows.Keys.ElementAt(((QuestionViewModel) o).SelectedRow);
 
                                     VaccinationScheduleRows.Remove(key);
                                     SupplyChainRows.Remove(key);
@@ -450,6 +450,15 @@ namespace BRADAVEL.App.ViewModels
                     if ((!questionnaire.IsOrphan && q.IsTracerQuestion) ||
                         q.SecondaryType == QuestionSecondaryType.PQSCode)
                         q.IsEnabled = false;
+
+                    // An answer re-runs the formulas and marks the page changed, as the row
+                    // editor's cells do: typing cells when typing ends, the others on each change.
+                    if (q.IsVaccineIdentifyingField)
+                        q.ValueChanged += OnVaccineIdentifyingFieldChanged;
+                    else if (q.IsTypingCell)
+                        q.FinishedTyping += OnValueChanged;
+                    else
+                        q.ValueChanged += OnValueChanged;
 
                     // Questions is bound to the UI, so additions run on the main thread. They are
                     // queued and may finish after this method returns.

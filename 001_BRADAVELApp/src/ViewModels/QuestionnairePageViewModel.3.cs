@@ -51,9 +51,11 @@ namespace BRADAVEL.App.ViewModels
                     {
                         foreach (var questionViewModel in Questions)
                         {
-                            // First throws if a view model has no matching stored question. The
-                            // inner catch reports that as a failed save.
-                            var question = questionnaireEntity.Sections.SelectMany(s => s.Questions)
+                            // Looked up in this page's section, since copies of a repeatable
+                            // section share question ids. First throws if a view model has no
+                            // matching stored question. The inner catch reports that as a failed
+                            // save.
+                            var question = questionnaireEntity.Sections.First(InQuestionnaireSection).Questions
                                 .First(q => q.Id == questionViewModel.Id);
                             question.Value = questionViewModel.Value?.ToString();
                             question.CalculatedValue = questionViewModel.CalculatedValue;
@@ -61,6 +63,10 @@ namespace BRADAVEL.App.ViewModels
                             question.Author = CurrentUser;
                             question.Date = DateTimeOffset.Now;
                         }
+                        // Update stores each answer in its stored form (option value, UTC date
+                        // text), marks the questionnaire in progress and starts the applicability,
+                        // score and completion recalculations.
+                        Update(true);
                     });
                     questionnaireRepository.Dispose();
                 }

@@ -27,14 +27,18 @@ namespace BRADAVEL.App.ViewModels
 
                 // Goes to child n+1 only when a higher-numbered child exists. Otherwise it goes to
                 // the first later section that is not a repeatable child, without the question
-                // filter.
+                // filter. The last copy of the last section has no next section.
                 if (Questionnaire.Sections.Any(s => s.Id == Section.Id && s.RepeatableSectionChildNumber > Section.RepeatableSectionChildNumber))
                 {
                     _nextSection = new SectionViewModel(Questionnaire.Sections.FirstOrDefault(s => s.Id == Section.Id && s.RepeatableSectionChildNumber == Section.RepeatableSectionChildNumber + 1));
                 }
                 else
                 {
-                    _nextSection = new SectionViewModel(Questionnaire.Sections.Where(s => s.DisplayOrder > Section.DisplayOrder && s.RepeatableSectionChildId == null).OrderBy(s => s.DisplayOrder).FirstOrDefault());
+                    var nextSection = Questionnaire.Sections.Where(s => s.DisplayOrder > Section.DisplayOrder && s.RepeatableSectionChildId == null).OrderBy(s => s.DisplayOrder).FirstOrDefault();
+                    if (nextSection != null)
+                    {
+                        _nextSection = new SectionViewModel(nextSection);
+                    }
                 }
             }
             else if (ParentSectionId == null)

@@ -410,8 +410,6 @@ namespace BRADAVEL.App.ViewModels
 
                 // The prior status is kept so it can be written back if the upload itself faults.
                 var status = questionnaire.StatusCode;
-                
-                questionnaire.Realm.Write(() => { questionnaire.StatusCode = QuestionnaireStatus.Uploaded.Code; });
 
                 var error = false;
                 var ex = new Exception() as Exception;
@@ -440,6 +438,8 @@ namespace BRADAVEL.App.ViewModels
                 
                 if (upload)
                 {
+                    // Set only now, so a refused or declined upload keeps the questionnaire's status.
+                    questionnaire.Realm.Write(() => { questionnaire.StatusCode = QuestionnaireStatus.Uploaded.Code; });
                     // The fault is captured through ContinueWith, so awaiting the continuation
                     // does not throw. This lets the status be restored before rethrowing.
                     // t.Exception is an AggregateException, so the catch below shows that
