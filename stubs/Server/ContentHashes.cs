@@ -1,6 +1,7 @@
 // Stand-in for the Web API's update check: the hash of each content set as the server serves it,
 // made the way the app hashes its local copy (SynchronizationService.GetContentHash: the same
-// ordering and projections, Newtonsoft JSON with MyContractResolver, HMAC-MD5 with key "key", Base64).
+// ordering and projections, Newtonsoft JSON with MyContractResolver, HMAC-MD5 with key "key", Base64),
+// through the app's own models, contract resolver and welsaFen HMACMD5.
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using BRADAVEL.App.Domain.Entities;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -41,6 +42,7 @@ namespace BRADAVEL.App.Tests
     public sealed class Server
     {
         static int _target;
+        static readonly List<TcpClient> Relayed = new List<TcpClient>();
         static readonly string RelayUrl = StartRelay();
 
         public string Url { get; }
@@ -54,6 +56,12 @@ namespace BRADAVEL.App.Tests
         public Server(bool running = true)
         {
             Volatile.Write(ref _target, 0);
+            // Connections the app keeps open would stay with the previous server: close them.
+            lock (Relayed)
+            {
+                Relayed.ForEach(c => c.Close());
+                Relayed.Clear();
+            }
             Environment.SetEnvironmentVariable("BRADAVEL_WEBAPI_URL", RelayUrl);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -112,6 +120,11 @@ namespace BRADAVEL.App.Tests
                         client.Close();
                         server.Close();
                         continue;
+                    }
+                    lock (Relayed)
+                    {
+                        Relayed.Add(client);
+                        Relayed.Add(server);
                     }
                     Pass(client, server);
                     Pass(server, client);

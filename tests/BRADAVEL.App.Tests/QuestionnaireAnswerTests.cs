@@ -51,6 +51,7 @@ namespace BRADAVEL.App.Tests
                 var parts = name.Split(new[] { "=>" }, StringSplitOptions.None);
                 var start = parts.Length > 1 ? items.FindIndex(m => m.Groups[2].Value.Contains(parts[0])) + 1 : 0;
                 var item = start < 1 && parts.Length > 1 ? null : items.Skip(start).FirstOrDefault(m => m.Groups[2].Value.Contains(parts.Last()));
+                if (item == null) File.WriteAllText("/tmp/j7-fail-" + Guid.NewGuid() + ".txt", text);
                 return item?.Groups[1].Value ?? throw new InvalidOperationException("No item \"" + name + "\" in:\n" + text.Substring(text.LastIndexOf("=== ", StringComparison.Ordinal)));
             }
         }
@@ -167,7 +168,7 @@ namespace BRADAVEL.App.Tests
             {
                 "tap {Does the store have cold storage?=>[Yes]}", "type {How many refrigerators=>Entry} 3",
                 "type {How many refrigerators=>Entry} abc", "tap {[Save]}", "y",
-                "type {How many refrigerators=>Entry} 2", "tap {[Save]}", "quit"
+                "type {How many refrigerators=>Entry} 2", "pick {Main energy source=>Picker} 2", "tap {[Save]}", "quit"
             }));
             // The answer makes the next questions applicable and fills the autofill one (3 x 55.5).
             Assert.Contains("Entry: 166.5", screen);
@@ -176,12 +177,17 @@ namespace BRADAVEL.App.Tests
             var saved = Last(screen);
             Assert.Contains("Entry: 111", saved);
             Assert.DoesNotContain("Invalid answer", saved);
-            // 3 of the 8 applicable questions: the section and its parent.
-            Assert.Contains("2 Storage 38 %", saved);
+            // 4 of the 8 applicable questions: the section and its parent.
+            Assert.Contains("2 Storage 50 %", saved);
 
-            screen = Last(Play(phone, Lines(OpenColdStorage, new[] { "quit" })));
-            Assert.Contains("Entry: 2", screen);
+            // The answers come back as given; Next saves the change before it moves on.
+            screen = Play(phone, Lines(OpenColdStorage, new[] { "type {How many refrigerators=>Entry} 5", "tap {[Next: 3]}", "quit" }));
             Assert.Contains("Entry: 111", screen);
+            Assert.Contains("Picker: Gas", screen);
+            Assert.Contains("## 3 Vehicles", Last(screen));
+            screen = Last(Play(phone, Lines(OpenColdStorage, new[] { "quit" })));
+            Assert.Contains("Entry: 5", screen);
+            Assert.Contains("Entry: 277.5", screen);
         }
 
         [Fact]
@@ -257,7 +263,7 @@ namespace BRADAVEL.App.Tests
         }
 
         [Fact]
-        public void ValidationRejectsMalformedPhoneAndEmailAndStoresNothing()
+        public void ValidationRejectsMalformedAnswersAndStoresNothing()
         {
             new Server();
             var phone = new Phone();
@@ -276,12 +282,14 @@ namespace BRADAVEL.App.Tests
 
             screen = Play(phone, Lines(open, new[]
             {
-                "type {Telephone number=>Entry} 020 555 1234", "type {E-mail address=>Entry} ann@example.org", "tap {[Save]}", "quit"
+                "type {Telephone number=>Entry} 020 555 1234", "type {E-mail address=>Entry} ann@example.org",
+                "type {Date of the last supervisory visit=>Date} 2026-03-04", "tap {[Save]}", "quit"
             }));
             Assert.DoesNotContain("Entry: Central", screen);
             Assert.DoesNotContain("invalid answers", screen);
             // The two dates are answered from the start: 4 of 7.
             Assert.Contains("1 General information 57 %", Last(screen));
+            Assert.Contains("Date: 03/04/2026", Last(Play(phone, Lines(open, new[] { "quit" }))));
         }
 
         [Fact]
@@ -330,11 +338,14 @@ namespace BRADAVEL.App.Tests
 
             // Removing the first copy renumbers the second, which keeps its answer.
             screen = Play(phone, "tap {Nairobi Level}", "1", "tap {3 Vehicles}", "tap {3.2 Vehicles 2=>FAChevronRight}",
-                "type {Type of vehicle=>Entry} Van", "tap {[Save]}", "tap {3 Vehicles}", "tap {3.1 Vehicles 1=>FATrashO}", "y",
-                "tap {3.1 Vehicles 1=>FAChevronRight}", "quit");
+                "type {Type of vehicle=>Entry} Van", "tap {Type of vehicle=>FAFlagO}", "tap {[Save]}", "tap {3 Vehicles}",
+                "tap {3.1 Vehicles 1=>FATrashO}", "y", "tap {3.1 Vehicles 1=>FAChevronRight}", "quit");
             Assert.Contains("## 3.1 Vehicles 1", Last(screen));
             Assert.Contains("Entry: Van", Last(screen));
             Assert.Contains("3 Vehicles 50 %", Last(screen));
+            // Its flag too: the first question's flag differs from the second's.
+            var flags = Regex.Matches(Last(screen), @"\[\{FAFlagO\}\] \((#\w+)\)");
+            Assert.NotEqual(flags[0].Groups[1].Value, flags[1].Groups[1].Value);
         }
     }
 }
