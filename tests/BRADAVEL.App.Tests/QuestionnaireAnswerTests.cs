@@ -51,7 +51,6 @@ namespace BRADAVEL.App.Tests
                 var parts = name.Split(new[] { "=>" }, StringSplitOptions.None);
                 var start = parts.Length > 1 ? items.FindIndex(m => m.Groups[2].Value.Contains(parts[0])) + 1 : 0;
                 var item = start < 1 && parts.Length > 1 ? null : items.Skip(start).FirstOrDefault(m => m.Groups[2].Value.Contains(parts.Last()));
-                if (item == null) File.WriteAllText("/tmp/j7-fail-" + Guid.NewGuid() + ".txt", text);
                 return item?.Groups[1].Value ?? throw new InvalidOperationException("No item \"" + name + "\" in:\n" + text.Substring(text.LastIndexOf("=== ", StringComparison.Ordinal)));
             }
         }
