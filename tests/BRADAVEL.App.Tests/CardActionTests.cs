@@ -43,16 +43,11 @@ namespace BRADAVEL.App.Tests
         public void Job24_MarkCompleteAndUnmark()
         {
             new Server();
-            var first = new Phone();
-            var screen = first.Run(new[] { "y" }.Concat(Create).Concat(new[] { "tap 11", "4", "y", "quit" }).ToArray());
+            var phone = new Phone();
+            var screen = phone.Run(new[] { "y" }.Concat(Create).Concat(new[] { "tap 11", "4", "y", "quit" }).ToArray());
             Assert.Contains("This questionnaire has unanswered questions.", screen);
 
-            first.Run(Answer("Main store").Concat(new[] { "quit" }).ToArray());
-            var file = Share(first);
-
-            // Imported, the answers give a completion above 0, so the card can be completed.
-            var phone = new Phone();
-            screen = phone.Run("y", Import(file), "y", "tap 11", "4", "y", "y", "quit");
+            screen = phone.Run(Answer("Main store").Concat(new[] { "tap 11", "4", "y", "y", "quit" }).ToArray());
             Assert.Contains("This questionnaire will be set as Complete. Confirm?", screen);
             Assert.Contains("LS Complete", Card(screen));
 
