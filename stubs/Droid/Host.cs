@@ -147,8 +147,9 @@ namespace BRADAVEL.Droid
         }
 
         /// <summary>
-        /// Runs the main queue until it has stayed empty for a moment and no page shows a running
-        /// spinner (up to a limit), or a dialog waits for an answer. Pages that came into view get
+        /// Runs the main queue until it has stayed empty for a moment, no async void method started
+        /// on it is still running and no page shows a running spinner (up to a limit), or a dialog
+        /// waits for an answer. Pages that came into view get
         /// Appearing, pages that left get Disappearing, as the platform sends them.
         /// </summary>
         void WaitUntilIdle()
@@ -173,8 +174,11 @@ namespace BRADAVEL.Droid
                 {
                     continue;
                 }
-                var busy = false;
-                _main.Run(() => busy = Screen.Capture(_app).IsBusy);
+                var busy = _main.Operations > 0;
+                if (!busy)
+                {
+                    _main.Run(() => busy = Screen.Capture(_app).IsBusy);
+                }
                 if (busy && DateTime.UtcNow - busySince < BusyLimit)
                 {
                     _main.WaitForWork(TimeSpan.FromMilliseconds(100));

@@ -14,6 +14,7 @@ namespace BRADAVEL.Droid
         readonly Queue<Action> _queue = new Queue<Action>();
         readonly Stopwatch _clock = Stopwatch.StartNew();
         long _lastActivity;
+        int _operations;
 
         public MainThread(Thread thread)
         {
@@ -97,6 +98,12 @@ namespace BRADAVEL.Droid
         }
 
         /// <summary>
+        /// The async void methods started on this thread that have not finished yet (an await of a
+        /// web call, a background write...).
+        /// </summary>
+        public int Operations => Volatile.Read(ref _operations);
+
+        /// <summary>
         /// Milliseconds since an action was last queued or run.
         /// </summary>
         public long QuietFor
@@ -156,6 +163,10 @@ namespace BRADAVEL.Droid
                     }
                 }
             }
+
+            public override void OperationStarted() => Interlocked.Increment(ref _main._operations);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref _main._operations);
 
             public override SynchronizationContext CreateCopy() => this;
         }

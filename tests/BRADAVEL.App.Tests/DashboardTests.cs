@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using BRADAVEL.App.Model;
-using BRADAVEL.Droid;
 using Xunit;
 
 namespace BRADAVEL.App.Tests
@@ -16,52 +14,6 @@ namespace BRADAVEL.App.Tests
     /// </summary>
     public class DashboardTests
     {
-        /// <summary>
-        /// Feeds the lines to the app as Phone.Run does. "{text}" in a line is the number of the
-        /// first item of the last screen whose line holds text; "{a>b}" the first holding b below
-        /// the first holding a (and so on for more steps).
-        /// </summary>
-        static string Play(Phone phone, params string[] lines)
-        {
-            Environment.SetEnvironmentVariable("BRADAVEL_DATA_DIR", phone.DataDir);
-            var output = new StringWriter();
-            Host.Run(new Script(lines.Concat(new[] { "quit" }), output), output);
-            return output.ToString();
-        }
-
-        sealed class Script : TextReader
-        {
-            readonly Queue<string> _lines;
-            readonly StringWriter _output;
-
-            public Script(IEnumerable<string> lines, StringWriter output)
-            {
-                _lines = new Queue<string>(lines);
-                _output = output;
-            }
-
-            public override string ReadLine()
-            {
-                return _lines.Count == 0 ? null : Regex.Replace(_lines.Dequeue(), @"\{([^{}]+)\}", m => Find(m.Groups[1].Value));
-            }
-
-            string Find(string name)
-            {
-                var screen = Last(_output.ToString());
-                var items = screen.Split('\n').Select(l => Regex.Match(l, @"^\s*(\d+)\. (.*)$")).Where(m => m.Success).ToList();
-                var at = -1;
-                foreach (var part in name.Split('>'))
-                {
-                    at = items.FindIndex(at + 1, m => m.Groups[2].Value.Contains(part));
-                    if (at < 0)
-                    {
-                        throw new InvalidOperationException("No item \"" + name + "\" in:\n" + screen);
-                    }
-                }
-                return items[at].Groups[1].Value;
-            }
-        }
-
         static string Last(string screen) => screen.Substring(screen.LastIndexOf("=== ", StringComparison.Ordinal));
 
         /// <summary>
@@ -72,9 +24,9 @@ namespace BRADAVEL.App.Tests
         static readonly string[] CreateAndAnswer =
         {
             "y", "tap {Questionnaire}", "tap {Create]}",
-            "pick {Country *>Picker} 0", "type {Location *>Entry} Nairobi", "pick {Supply Chain Level *>Picker} 0",
-            "type {Created by *>Entry} Ann", "tap {[Save]}",
-            "tap {Nairobi Level}", "1", "tap {2 Storage}", "tap {2.1 Cold storage>FAChevronRight}",
+            "pick {Country *=>Picker} 0", "type {Location *=>Entry} Nairobi", "pick {Supply Chain Level *=>Picker} 0",
+            "type {Created by *=>Entry} Ann", "tap {[Save]}",
+            "tap {Nairobi Level}", "1", "tap {2 Storage}", "tap {2.1 Cold storage=>FAChevronRight}",
             "tap {[Yes]}", "tap {[Save]}"
         };
 
@@ -84,7 +36,7 @@ namespace BRADAVEL.App.Tests
             new Server();
             var phone = new Phone();
 
-            var screen = Play(phone, CreateAndAnswer.Concat(new[]
+            var screen = phone.Play(CreateAndAnswer.Concat(new[]
             {
                 "tap {Dashboard]}", "tap {Tab: Category Score}", "tap {INF 33.33%}", "tap {E3-02 [1]}"
             }).ToArray());
@@ -101,7 +53,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("[E3-02.1 0 Monitoring devices are used]", detail);
 
             // A leaf opens QuestionRequirementPage; the capacity bar shows its alert; back leaves.
-            screen = Play(phone, "tap {Nairobi Level}", "1", "tap {Dashboard]}", "tap {Tab: Criterion Score}",
+            screen = phone.Play("tap {Nairobi Level}", "1", "tap {Dashboard]}", "tap {Tab: Criterion Score}",
                 "tap {E3 20%}", "tap {E3-01 1}", "back", "tap {Tab: Storage Capacity}", "tap {Positive 0%}", "",
                 "back");
             Assert.Contains("The store keeps vaccines in working cold storage.", screen);
@@ -112,7 +64,7 @@ namespace BRADAVEL.App.Tests
             // With no applicable requirement the dashboard only says so.
             var realm = Realms.Realm.GetInstance(new Realms.RealmConfiguration(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "evm.realm")));
             realm.Write(() => realm.All<Requirement>().ToList().ForEach(r => r.IsApplicable = false));
-            screen = Play(phone, "tap {Nairobi Level}", "1", "tap {Dashboard]}", "");
+            screen = phone.Play("tap {Nairobi Level}", "1", "tap {Dashboard]}", "");
             Assert.Contains("No applicable requirements", screen);
         }
 
@@ -122,9 +74,9 @@ namespace BRADAVEL.App.Tests
             new Server();
             var phone = new Phone();
 
-            var screen = Play(phone, CreateAndAnswer.Concat(new[]
+            var screen = phone.Play(CreateAndAnswer.Concat(new[]
             {
-                "tap {Requirements]}", "tap {E5 Transport>Transport>FAInfoCircle}", "tap {[E5 Transport}", "tap {[Categories]}",
+                "tap {Requirements]}", "tap {E5 Transport=>Transport=>FAInfoCircle}", "tap {[E5 Transport}", "tap {[Categories]}",
                 "tap {[MGT Management}", "tap {[Requirements]}", "tap {Criteria and Categories}"
             }).ToArray());
 
@@ -141,7 +93,7 @@ namespace BRADAVEL.App.Tests
 
             // All on both pages lists every requirement with its score; a tap opens its detail and
             // the Back buttons go a step back each.
-            screen = Play(phone, "tap {Nairobi Level}", "1", "tap {Requirements]}", "tap {[]}", "tap {[Categories]}",
+            screen = phone.Play("tap {Nairobi Level}", "1", "tap {Requirements]}", "tap {[]}", "tap {[Categories]}",
                 "tap {[]}", "tap {[Requirements]}", "tap {[E3-01}", "back", "tap {[Categories]}", "tap {[Criteria]}",
                 "tap {[Back]}");
             Assert.Contains("[E3-01 Cold storage is available 100 %]", screen);
@@ -157,18 +109,18 @@ namespace BRADAVEL.App.Tests
             var phone = new Phone();
 
             // A note, a photo and a flag on the first question of section 1.
-            Play(phone, CreateAndAnswer.Concat(new[]
+            phone.Play(CreateAndAnswer.Concat(new[]
             {
-                "tap {1 General information}", "tap {Name of the store>FAStickyNoteO}", "type {Editor} Door lock broken",
-                "tap {[Save]}", "tap {Name of the store>FAPaperclip}", "tap {Add...}", "1", "back",
-                "tap {Name of the store>FAFlagO}"
+                "tap {1 General information}", "tap {Name of the store=>FAStickyNoteO}", "type {Editor} Door lock broken",
+                "tap {[Save]}", "tap {Name of the store=>FAPaperclip}", "tap {Add...}", "1", "back",
+                "tap {Name of the store=>FAFlagO}"
             }).ToArray());
 
-            var screen = Play(phone, "tap {Nairobi Level}", "1",
-                "tap {Comments]}", "tap {1 General information - 1 comment(s)>FAChevronRight}",
-                "tap {Flags]}", "tap {1 General information - 1 flagged question(s)>FAChevronRight}",
-                "tap {Attachments]}", "tap {1 General information - 1 attachment(s)>FAChevronRight}",
-                "tap {attachment(s)]>FAExternalLink}", "tap {attachment(s)]>FATrashO}", "n", "tap {[1 General information - 1 attachment(s)]}");
+            var screen = phone.Play("tap {Nairobi Level}", "1",
+                "tap {Comments]}", "tap {1 General information - 1 comment(s)=>FAChevronRight}",
+                "tap {Flags]}", "tap {1 General information - 1 flagged question(s)=>FAChevronRight}",
+                "tap {Attachments]}", "tap {1 General information - 1 attachment(s)=>FAChevronRight}",
+                "tap {attachment(s)]=>FAExternalLink}", "tap {attachment(s)]=>FATrashO}", "n", "tap {[1 General information - 1 attachment(s)]}");
             Assert.Contains("There are 1 comments for this questionnaire", screen);
             Assert.Matches(@"1 General information - 1 comment\(s\) \{FAChevronDown\} q1 Name of the store .*Door lock broken", screen);
             Assert.Contains("There are 1 flagged question(s) for this questionnaire", screen);
@@ -177,8 +129,8 @@ namespace BRADAVEL.App.Tests
             // Cancel keeps the photo; the section title jumps to the section.
             Assert.Contains("=== 1 General information ===", Last(screen));
 
-            screen = Play(phone, "tap {Nairobi Level}", "1", "tap {Attachments]}",
-                "tap {1 General information - 1 attachment(s)>FAChevronRight}", "tap {attachment(s)]>FATrashO}", "y",
+            screen = phone.Play("tap {Nairobi Level}", "1", "tap {Attachments]}",
+                "tap {1 General information - 1 attachment(s)=>FAChevronRight}", "tap {attachment(s)]=>FATrashO}", "y",
                 "tap {Attachments]}");
             Assert.Contains("Remove resource?", screen);
             Assert.DoesNotContain("attachment(s)", Last(screen));

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading;
 using BRADAVEL.Droid;
 using Xunit;
@@ -30,6 +32,59 @@ namespace BRADAVEL.App.Tests
             var output = new StringWriter();
             ExitCode = Host.Run(new StringReader(string.Join("\n", lines) + "\n"), output);
             return output.ToString();
+        }
+
+        /// <summary>
+        /// As Run, and "quit" when the steps run out. A string step is an input line in which
+        /// "{text}" is the number of the first numbered item of the last screen whose line holds
+        /// text, "{a=>b}" the first holding b after the first holding a (and so on for more); an
+        /// Action step runs when the app reads that far.
+        /// </summary>
+        public string Play(params object[] steps)
+        {
+            Environment.SetEnvironmentVariable("BRADAVEL_DATA_DIR", DataDir);
+            var output = new StringWriter();
+            ExitCode = Host.Run(new Script(steps.Append("quit"), output), output);
+            return output.ToString();
+        }
+
+        sealed class Script : TextReader
+        {
+            readonly Queue<object> _steps;
+            readonly StringWriter _output;
+
+            public Script(IEnumerable<object> steps, StringWriter output)
+            {
+                _steps = new Queue<object>(steps);
+                _output = output;
+            }
+
+            public override string ReadLine()
+            {
+                while (_steps.Count > 0 && _steps.Peek() is Action action)
+                {
+                    _steps.Dequeue();
+                    action();
+                }
+                return _steps.Count == 0 ? null : Regex.Replace((string)_steps.Dequeue(), @"\{([^{}]+)\}", m => Find(m.Groups[1].Value));
+            }
+
+            string Find(string name)
+            {
+                var text = _output.ToString();
+                var screen = text.Substring(text.LastIndexOf("=== ", StringComparison.Ordinal));
+                var items = screen.Split('\n').Select(l => Regex.Match(l, @"^\s*(\d+)\. (.*)$")).Where(m => m.Success).ToList();
+                var at = -1;
+                foreach (var part in name.Split("=>"))
+                {
+                    at = items.FindIndex(at + 1, m => m.Groups[2].Value.Contains(part));
+                    if (at < 0)
+                    {
+                        throw new InvalidOperationException("No item \"" + name + "\" in:\n" + screen);
+                    }
+                }
+                return items[at].Groups[1].Value;
+            }
         }
     }
 

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using BRADAVEL.Droid;
 using Xunit;
 
 namespace BRADAVEL.App.Tests
@@ -14,47 +12,6 @@ namespace BRADAVEL.App.Tests
     /// </summary>
     public class QuestionnaireAnswerTests
     {
-        /// <summary>
-        /// Feeds the lines to the app as Phone.Run does. A line may name an element by its text:
-        /// "{Save]}" is the number of the first item of the screen shown last whose line holds
-        /// "Save]", "{A=>Entry}" the first item holding "Entry" after the first one holding "A".
-        /// </summary>
-        static string Play(Phone phone, params string[] lines)
-        {
-            Environment.SetEnvironmentVariable("BRADAVEL_DATA_DIR", phone.DataDir);
-            var output = new StringWriter();
-            Host.Run(new Script(lines, output), output);
-            return output.ToString();
-        }
-
-        sealed class Script : TextReader
-        {
-            readonly Queue<string> _lines;
-            readonly StringWriter _output;
-
-            public Script(IEnumerable<string> lines, StringWriter output)
-            {
-                _lines = new Queue<string>(lines);
-                _output = output;
-            }
-
-            public override string ReadLine()
-            {
-                return _lines.Count == 0 ? null : Regex.Replace(_lines.Dequeue(), @"\{([^{}]+)\}", m => Find(m.Groups[1].Value));
-            }
-
-            string Find(string name)
-            {
-                var text = _output.ToString();
-                var items = text.Substring(text.LastIndexOf("=== ", StringComparison.Ordinal)).Split('\n')
-                    .Select(l => Regex.Match(l, @"^\s*(\d+)\. (.*)$")).Where(m => m.Success).ToList();
-                var parts = name.Split(new[] { "=>" }, StringSplitOptions.None);
-                var start = parts.Length > 1 ? items.FindIndex(m => m.Groups[2].Value.Contains(parts[0])) + 1 : 0;
-                var item = start < 1 && parts.Length > 1 ? null : items.Skip(start).FirstOrDefault(m => m.Groups[2].Value.Contains(parts.Last()));
-                return item?.Groups[1].Value ?? throw new InvalidOperationException("No item \"" + name + "\" in:\n" + text.Substring(text.LastIndexOf("=== ", StringComparison.Ordinal)));
-            }
-        }
-
         /// <summary>
         /// From the start (the update check's alert first): Questionnaire > Create, filled in and
         /// saved, so the list shows the new card.
@@ -83,11 +40,11 @@ namespace BRADAVEL.App.Tests
             new Server();
             var phone = new Phone();
 
-            var screen = Play(phone, "y", "tap {Questionnaire}", "tap {Create]}", "tap {[Save]}", "y", "quit");
+            var screen = phone.Play("y", "tap {Questionnaire}", "tap {Create]}", "tap {[Save]}", "y", "quit");
             Assert.Contains("All fields marked with * are mandatory.", screen);
             Assert.Contains("## Create", Last(screen));
 
-            screen = Play(phone, Lines(Create.Skip(1), new[] { "tap {Nairobi Level}", "1", "tap {Contents]}", "quit" }));
+            screen = phone.Play(Lines(Create.Skip(1), new[] { "tap {Nairobi Level}", "1", "tap {Contents]}", "quit" }));
             Assert.Contains("> Nairobi Level Assessment Country Primary Standalone Kenya Status LM LS New", screen);
             // The sections for the Primary level, from the synced structure.
             var contents = Last(screen);
@@ -101,15 +58,15 @@ namespace BRADAVEL.App.Tests
         {
             new Server();
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
-            var screen = Play(phone, "tap {Nairobi Level}", "2", "type {Location *=>Entry} ", "tap {[Save]}", "y",
+            var screen = phone.Play("tap {Nairobi Level}", "2", "type {Location *=>Entry} ", "tap {[Save]}", "y",
                 "type {Location *=>Entry} Mombasa", "type {Created by *=>Entry} Bob", "type {Description=>Editor} Second visit",
                 "tap {[Save]}", "quit");
             Assert.Contains("All fields marked with * are mandatory.", screen);
             Assert.Contains("> Mombasa Level", Last(screen));
 
-            screen = Last(Play(phone, "tap {Mombasa Level}", "2", "quit"));
+            screen = Last(phone.Play("tap {Mombasa Level}", "2", "quit"));
             Assert.Contains("Entry: Mombasa", screen);
             Assert.Contains("Entry: Bob", screen);
             Assert.Contains("Editor: Second visit", screen);
@@ -121,9 +78,9 @@ namespace BRADAVEL.App.Tests
             new Server();
             Environment.SetEnvironmentVariable("BRADAVEL_GPS", "12.5,-7.25");
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
-            var screen = Play(phone, "tap {Nairobi Level}", "1", "tap {[Get]}", "y", "quit");
+            var screen = phone.Play("tap {Nairobi Level}", "1", "tap {[Get]}", "y", "quit");
             Assert.Contains("Nairobi (PR)", screen);
             Assert.Contains("Standalone", screen);
             Assert.Contains("GPS Location updated.", screen);
@@ -131,7 +88,7 @@ namespace BRADAVEL.App.Tests
             Environment.SetEnvironmentVariable("BRADAVEL_GPS", null);
 
             // The menu moves; with an unsaved answer it asks first.
-            screen = Play(phone, "tap {Nairobi Level}", "1", "tap {1 General information}", "type {Name of the store=>Entry} Central",
+            screen = phone.Play("tap {Nairobi Level}", "1", "tap {1 General information}", "type {Name of the store=>Entry} Central",
                 "tap {Contents]}", "n", "tap {Contents]}", "y", "quit");
             Assert.Contains("Lat:12.5 Long:-7.25", screen);
             Assert.Contains("Leave page? Any unsaved work will be lost", screen);
@@ -143,9 +100,9 @@ namespace BRADAVEL.App.Tests
         {
             new Server();
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
-            var screen = Play(phone, "tap {Nairobi Level}", "1", "tap {Contents]}", "tap {> 2 Storage=>FAChevronRight}",
+            var screen = phone.Play("tap {Nairobi Level}", "1", "tap {Contents]}", "tap {> 2 Storage=>FAChevronRight}",
                 "tap {3 Vehicles}", "tap {Add}", "tap {Add}", "tap {3.1 Vehicles 1=>FATrashO}", "y", "quit");
             Assert.Contains("> 1 General information {FAInfoCircle} 0 %", screen);
             Assert.Contains("> 2.1 Cold storage {FAInfoCircle} 0 %", screen);
@@ -161,9 +118,9 @@ namespace BRADAVEL.App.Tests
         {
             new Server();
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
-            var screen = Play(phone, Lines(OpenColdStorage, new[]
+            var screen = phone.Play(Lines(OpenColdStorage, new[]
             {
                 "tap {Does the store have cold storage?=>[Yes]}", "type {How many refrigerators=>Entry} 3",
                 "type {How many refrigerators=>Entry} abc", "tap {[Save]}", "y",
@@ -180,11 +137,11 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("2 Storage 50 %", saved);
 
             // The answers come back as given; Next saves the change before it moves on.
-            screen = Play(phone, Lines(OpenColdStorage, new[] { "type {How many refrigerators=>Entry} 5", "tap {[Next: 3]}", "quit" }));
+            screen = phone.Play(Lines(OpenColdStorage, new[] { "type {How many refrigerators=>Entry} 5", "tap {[Next: 3]}", "quit" }));
             Assert.Contains("Entry: 111", screen);
             Assert.Contains("Picker: Gas", screen);
             Assert.Contains("## 3 Vehicles", Last(screen));
-            screen = Last(Play(phone, Lines(OpenColdStorage, new[] { "quit" })));
+            screen = Last(phone.Play(Lines(OpenColdStorage, new[] { "quit" })));
             Assert.Contains("Entry: 5", screen);
             Assert.Contains("Entry: 277.5", screen);
         }
@@ -194,9 +151,9 @@ namespace BRADAVEL.App.Tests
         {
             new Server();
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
-            var screen = Play(phone, Lines(OpenColdStorage, new[]
+            var screen = phone.Play(Lines(OpenColdStorage, new[]
             {
                 "tap {Add Row]}", "tap {[Edit]}", "type {Equipment model=>Entry} TCW 40", "type {Year installed=>Entry} 2019",
                 "pick {Condition=>Picker} 2", "tap {[Ok]}", "tap {[Copy]}", "tap {[Remove]}", "y", "tap {[Save]}", "quit"
@@ -204,7 +161,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("## Cold chain equipment", screen);
             Assert.Contains("Remove row?", screen);
 
-            var rows = Last(Play(phone, Lines(OpenColdStorage, new[] { "quit" })));
+            var rows = Last(phone.Play(Lines(OpenColdStorage, new[] { "quit" })));
             Assert.Single(Regex.Matches(rows, @"\[Edit\]"));
             Assert.Contains("TCW 40", rows);
             Assert.Contains("2019", rows);
@@ -216,10 +173,10 @@ namespace BRADAVEL.App.Tests
         {
             new Server();
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
             var open = new[] { "tap {Nairobi Level}", "1", "tap {1 General information}" };
-            var screen = Play(phone, Lines(open, new[]
+            var screen = phone.Play(Lines(open, new[]
             {
                 "tap {Name of the store=>FAQuestionCircle}", "tap {Name of the store=>FACommentingO}", "y",
                 "tap {Name of the store=>FAListUl}", "tap {Name of the store=>FAFlagO}", "quit"
@@ -233,7 +190,7 @@ namespace BRADAVEL.App.Tests
             var before = Regex.Match(screen, @"\[\{FAFlagO\}\] \((#\w+)\)").Groups[1].Value;
             var flagged = Regex.Match(Last(screen), @"\[\{FAFlagO\}\] \((#\w+)\)").Groups[1].Value;
             Assert.NotEqual(before, flagged);
-            screen = Last(Play(phone, Lines(open, new[] { "quit" })));
+            screen = Last(phone.Play(Lines(open, new[] { "quit" })));
             Assert.Equal(flagged, Regex.Match(screen, @"\[\{FAFlagO\}\] \((#\w+)\)").Groups[1].Value);
         }
 
@@ -242,9 +199,9 @@ namespace BRADAVEL.App.Tests
         {
             new Server();
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
-            var screen = Play(phone, Lines(OpenColdStorage, new[]
+            var screen = phone.Play(Lines(OpenColdStorage, new[]
             {
                 "tap {Does the store have cold storage?=>[Yes]}", "type {How many refrigerators=>Entry} 4",
                 "tap {Does the store have cold storage?=>[No]}", "tap {[Save]}", "quit"
@@ -254,7 +211,7 @@ namespace BRADAVEL.App.Tests
             Assert.DoesNotContain("How many refrigerators", Last(screen));
 
             // Stored as not applicable, and the answer given before is gone when it applies again.
-            screen = Play(phone, Lines(OpenColdStorage, new[] { "tap {Does the store have cold storage?=>[Yes]}", "quit" }));
+            screen = phone.Play(Lines(OpenColdStorage, new[] { "tap {Does the store have cold storage?=>[Yes]}", "quit" }));
             Assert.DoesNotContain("How many refrigerators", screen.Substring(0, screen.LastIndexOf("> tap", StringComparison.Ordinal)));
             Assert.Contains("How many refrigerators", Last(screen));
             Assert.DoesNotContain("Entry: 4", Last(screen));
@@ -266,10 +223,10 @@ namespace BRADAVEL.App.Tests
         {
             new Server();
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
             var open = new[] { "tap {Nairobi Level}", "1", "tap {1 General information}" };
-            var screen = Play(phone, Lines(open, new[]
+            var screen = phone.Play(Lines(open, new[]
             {
                 "type {Name of the store=>Entry} Central", "type {Telephone number=>Entry} abc",
                 "type {E-mail address=>Entry} ann@", "tap {[Save]}", "y", "tap {Contents]}", "y", "quit"
@@ -279,7 +236,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Invalid answer, must be a valid email address", screen);
             Assert.Contains("> 1 General information {FAInfoCircle} 0 %", Last(screen));
 
-            screen = Play(phone, Lines(open, new[]
+            screen = phone.Play(Lines(open, new[]
             {
                 "type {Telephone number=>Entry} 020 555 1234", "type {E-mail address=>Entry} ann@example.org",
                 "type {Date of the last supervisory visit=>Date} 2026-03-04", "tap {[Save]}", "quit"
@@ -288,7 +245,7 @@ namespace BRADAVEL.App.Tests
             Assert.DoesNotContain("invalid answers", screen);
             // The two dates are answered from the start: 4 of 7.
             Assert.Contains("1 General information 57 %", Last(screen));
-            Assert.Contains("Date: 03/04/2026", Last(Play(phone, Lines(open, new[] { "quit" }))));
+            Assert.Contains("Date: 03/04/2026", Last(phone.Play(Lines(open, new[] { "quit" }))));
         }
 
         [Fact]
@@ -296,10 +253,10 @@ namespace BRADAVEL.App.Tests
         {
             new Server();
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
             // No: the two dependent questions drop out, 1 of 6 is answered.
-            var screen = Play(phone, Lines(OpenColdStorage, new[]
+            var screen = phone.Play(Lines(OpenColdStorage, new[]
             {
                 "tap {Does the store have cold storage?=>[No]}", "tap {[Save]}", "tap {Contents]}", "tap {Home]}", "quit"
             }));
@@ -309,7 +266,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("LS In progress", Last(screen));
 
             // Yes with both dependents answered (one by its formula): 3 of 8.
-            screen = Play(phone, Lines(OpenColdStorage, new[]
+            screen = phone.Play(Lines(OpenColdStorage, new[]
             {
                 "tap {Does the store have cold storage?=>[Yes]}", "type {How many refrigerators=>Entry} 1", "tap {[Save]}", "quit"
             }));
@@ -321,9 +278,9 @@ namespace BRADAVEL.App.Tests
         {
             new Server();
             var phone = new Phone();
-            Play(phone, Lines(Create, new[] { "quit" }));
+            phone.Play(Lines(Create, new[] { "quit" }));
 
-            var screen = Play(phone, "tap {Nairobi Level}", "1", "tap {3 Vehicles}", "tap {Add}", "tap {Add}",
+            var screen = phone.Play("tap {Nairobi Level}", "1", "tap {3 Vehicles}", "tap {Add}", "tap {Add}",
                 "tap {3.1 Vehicles 1=>FAChevronRight}", "type {Type of vehicle=>Entry} Truck",
                 "tap {Is the vehicle in working order?=>[Yes]}", "type {Distance driven=>Entry} 1200", "tap {[Save]}",
                 "tap {3 Vehicles}", "tap {3.2 Vehicles 2=>FAChevronRight}", "quit");
@@ -336,7 +293,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("3 Vehicles 50 %", second);
 
             // Removing the first copy renumbers the second, which keeps its answer.
-            screen = Play(phone, "tap {Nairobi Level}", "1", "tap {3 Vehicles}", "tap {3.2 Vehicles 2=>FAChevronRight}",
+            screen = phone.Play("tap {Nairobi Level}", "1", "tap {3 Vehicles}", "tap {3.2 Vehicles 2=>FAChevronRight}",
                 "type {Type of vehicle=>Entry} Van", "tap {Type of vehicle=>FAFlagO}", "tap {[Save]}", "tap {3 Vehicles}",
                 "tap {3.1 Vehicles 1=>FATrashO}", "y", "tap {3.1 Vehicles 1=>FAChevronRight}", "quit");
             Assert.Contains("## 3.1 Vehicles 1", Last(screen));

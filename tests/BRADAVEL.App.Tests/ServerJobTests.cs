@@ -36,7 +36,7 @@ namespace BRADAVEL.App.Tests
 
             // Restarted, the launch check finds nothing to fetch; then the server's countries
             // change; then the server is gone.
-            var screen = Run(phone, "tap 5", "tap 11", "ok",
+            var screen = phone.Play("tap 5", "tap 11", "ok",
                 (Action)(() => WithChangedSeed("countries.json", "\"Kenya\"", "\"Kenya (changed)\"")),
                 "tap 11", "y", "ok", "tap 11", "ok",
                 (Action)(() => new Server(running: false)),
@@ -148,38 +148,6 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("This questionnaire is not on the server, so it cannot be uploaded.", screen);
             Assert.Empty(Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("BRADAVEL_SERVER_DATA"), "uploads")));
             Assert.Contains("Depot X", phone.Run("quit").Split('\n').Single(l => l.Contains("LS New")));
-        }
-
-        /// <summary>
-        /// Runs the app on the phone's data with the given input lines; an Action among them runs
-        /// when the app reads that far.
-        /// </summary>
-        static string Run(Phone phone, params object[] steps)
-        {
-            Environment.SetEnvironmentVariable("BRADAVEL_DATA_DIR", phone.DataDir);
-            var output = new StringWriter();
-            Host.Run(new Script(steps), output);
-            return output.ToString();
-        }
-
-        sealed class Script : TextReader
-        {
-            readonly Queue<object> _steps;
-
-            public Script(IEnumerable<object> steps)
-            {
-                _steps = new Queue<object>(steps);
-            }
-
-            public override string ReadLine()
-            {
-                while (_steps.Count > 0 && _steps.Peek() is Action action)
-                {
-                    _steps.Dequeue();
-                    action();
-                }
-                return _steps.Count > 0 ? (string)_steps.Dequeue() : null;
-            }
         }
 
         /// <summary>
