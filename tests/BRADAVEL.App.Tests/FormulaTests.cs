@@ -18,11 +18,14 @@ namespace BRADAVEL.App.Tests
         [Fact]
         public void Job32_FormulasAreComputedFromTheAnswers()
         {
-            var helper = Helper(Answer("q1", "4"), Answer("q2", "6"));
+            var helper = Helper(Answer("q1", "4"), Answer("q2", "6"), Answer("q3", "1.5"));
 
             Assert.Equal("1", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("Q1<Q2")));
             Assert.Equal("0", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("Q1>Q2")));
             Assert.Equal("24", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("Q1*Q2")));
+            // A decimal answer counts as the same number whatever the device's culture.
+            Assert.Equal("5.5", helper.ApplyFormula("sum(q1,q3)"));
+            Assert.Equal("4", helper.ApplyFormula("max(q1,q3)"));
         }
 
         [Fact]

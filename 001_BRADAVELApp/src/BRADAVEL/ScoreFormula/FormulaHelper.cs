@@ -1070,7 +1070,7 @@ namespace BRADAVEL.ScoreFormula
 
                 foreach (var ans in answers)
                 {
-                    result += Double.Parse(ans.Replace('.', ','));
+                    result += Double.Parse(ans.Replace(',', '.'), CultureInfo.InvariantCulture);
                 }
             }
 
@@ -1104,8 +1104,8 @@ namespace BRADAVEL.ScoreFormula
 
                 foreach (var ans in answers)
                 {
-                    var value1 = Double.Parse(ans.Replace('.', ','));
-                    var value2 = Double.Parse(value.Replace('.', ','));
+                    var value1 = Double.Parse(ans.Replace(',', '.'), CultureInfo.InvariantCulture);
+                    var value2 = Double.Parse(value.Replace(',', '.'), CultureInfo.InvariantCulture);
                 if (value1.Equals(value2))
                     {
                         result++;
@@ -1134,7 +1134,7 @@ namespace BRADAVEL.ScoreFormula
                         foreach (var item in q.Answers?.Where(a => a != null) ?? Enumerable.Empty<string>())
                         {
                             double num = 0;
-                            if (double.TryParse(item.Replace('.', ','), out num) && num > max)
+                            if (double.TryParse(item.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num) && num > max)
                             {
                                 max = num;
                             }
@@ -1144,7 +1144,7 @@ namespace BRADAVEL.ScoreFormula
                 else
                 {
                     double num = 0;
-                    if (double.TryParse(arg.Replace('.', ','), out num) || double.TryParse(ApplyFormula(arg), out num))
+                    if (double.TryParse(arg.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num) || double.TryParse(ApplyFormula(arg), out num))
                     {
                         if (num > max) max = num;
                     }
@@ -1165,7 +1165,7 @@ namespace BRADAVEL.ScoreFormula
                         foreach (var item in q.Answers ?? new List<string>())
                         {
                             double num = 0;
-                            if (double.TryParse(arg.Replace('.', ','), out num) || double.TryParse(ApplyFormula(arg), out num))
+                            if (double.TryParse(arg.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num) || double.TryParse(ApplyFormula(arg), out num))
                             {
                                 if (num < min) min = num;
                             }
@@ -1175,7 +1175,7 @@ namespace BRADAVEL.ScoreFormula
                 else
                 {
                     double num = 0;
-                    if (double.TryParse(arg.Replace('.', ','), out num) || double.TryParse(ApplyFormula(arg), out num) && num < min)
+                    if (double.TryParse(arg.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num) || double.TryParse(ApplyFormula(arg), out num) && num < min)
                     {
                         min = num;
                     }
@@ -1530,7 +1530,7 @@ namespace BRADAVEL.ScoreFormula
         {
             var numValue = 0d;
 
-            if (Double.TryParse(argument?.Replace('.', ','), out numValue))
+            if (Double.TryParse(argument?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out numValue))
             {
                 return numValue.ToString();
             }
