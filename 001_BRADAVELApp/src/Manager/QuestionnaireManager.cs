@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using BRADAVEL.App.Data;
 using BRADAVEL.App.Model;
+using BRADAVEL.App.ViewModels;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Xamarin.Forms;
@@ -16,19 +17,6 @@ namespace BRADAVEL.App.Manager
     /// </summary>
     public class QuestionnaireManager
     {
-        private static readonly string[] TracerNames =
-        {
-            QuestionnaireGlobalVariable.AAA_tracer.ToString(),
-            QuestionnaireGlobalVariable.Freeze_dried_tracer.ToString(),
-            QuestionnaireGlobalVariable.No_Freeze_sensitive_tracer.ToString(),
-            QuestionnaireGlobalVariable.Freeze_sensitive_tracer.ToString(),
-            QuestionnaireGlobalVariable.MDVP_tracer.ToString(),
-            QuestionnaireGlobalVariable.No_MDVP_tracer.ToString(),
-            QuestionnaireGlobalVariable.Shake_test_tracer.ToString(),
-            QuestionnaireGlobalVariable.VVM2_tracer.ToString(),
-            QuestionnaireGlobalVariable.VVM_tracer.ToString()
-        };
-
         public static QuestionnaireManager Instance { get; } = new QuestionnaireManager();
 
         private QuestionnaireManager()
@@ -87,7 +75,7 @@ namespace BRADAVEL.App.Manager
                 return UpdateQuestionnaires(sectionId, sectionVersionId, (questionnaire, section) =>
                 {
                     var tracerQuestions = section.Questions
-                        .Where(q => TracerNames.Contains(q.GlobalVariable) && !string.IsNullOrWhiteSpace(q.Value)).ToList();
+                        .Where(q => QuestionnairePageViewModel.IsTracer(q.GlobalVariable) && !string.IsNullOrWhiteSpace(q.Value)).ToList();
                     if (!tracerQuestions.Any())
                     {
                         return;

@@ -362,7 +362,7 @@ namespace BRADAVEL.App.ViewModels
             }
         }
 
-        private bool IsTracer(string globalVariable)
+        internal static bool IsTracer(string globalVariable)
         {
             var tracersName = new[] {
                     QuestionnaireGlobalVariable.AAA_tracer.ToString(),
