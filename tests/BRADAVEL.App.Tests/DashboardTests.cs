@@ -14,8 +14,6 @@ namespace BRADAVEL.App.Tests
     /// </summary>
     public class DashboardTests
     {
-        static string Last(string screen) => screen.Substring(screen.LastIndexOf("=== ", StringComparison.Ordinal));
-
         /// <summary>
         /// From the start (the update check's alert first): a standalone questionnaire created,
         /// opened, and 2.1's first question answered Yes and saved. That makes E3-01 score 1 of 1
@@ -47,7 +45,7 @@ namespace BRADAVEL.App.Tests
             Assert.Matches(@"TOTAL\s+\d+\. \[33\]\s+\d+\. \[0\]\s+\d+\. \[17\]", heatMap);
             Assert.Contains("[MGT 0% Management]", screen);
             // A node with children opens DetailChartPage with the node beside its child.
-            var detail = Last(screen);
+            var detail = Phone.Last(screen);
             Assert.Contains("E3-02 - Cold storage is monitored", detail);
             Assert.Contains("[E3-02 0 Cold storage is monitored]", detail);
             Assert.Contains("[E3-02.1 0 Monitoring devices are used]", detail);
@@ -59,7 +57,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("The store keeps vaccines in working cold storage.", screen);
             Assert.Contains("--- alert: Storage Capacity: Positive ---\nRequired capacity: 0", screen);
             Assert.Contains("Available capacity: 0", screen);
-            Assert.Contains("Technical ID", Last(screen));
+            Assert.Contains("Technical ID", Phone.Last(screen));
 
             // With no applicable requirement the dashboard only says so.
             var realm = Realms.Realm.GetInstance(new Realms.RealmConfiguration(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "evm.realm")));
@@ -84,7 +82,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Vehicles and transport equipment are fit for purpose.", screen);
             var categories = screen.Substring(screen.LastIndexOf("=== Categories", StringComparison.Ordinal));
             Assert.DoesNotContain("INF Infrastructure", categories);
-            var requirements = Last(screen);
+            var requirements = Phone.Last(screen);
             Assert.Contains("MGT: Management", requirements);
             Assert.Contains("E5: Transport", requirements);
             Assert.Contains("[E3-03 Store records are complete 0 %]", requirements);
@@ -127,13 +125,13 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("There are 1 attachments in this questionnaire ( 0 Mb )", screen);
             Assert.StartsWith(Path.Combine(phone.DataDir, "EvmFiles"), Xamarin.Essentials.Launcher.Opened.Last());
             // Cancel keeps the photo; the section title jumps to the section.
-            Assert.Contains("=== 1 General information ===", Last(screen));
+            Assert.Contains("=== 1 General information ===", Phone.Last(screen));
 
             screen = phone.Play("tap {Nairobi Level}", "1", "tap {Attachments]}",
                 "tap {1 General information - 1 attachment(s)=>FAChevronRight}", "tap {attachment(s)]=>FATrashO}", "y",
                 "tap {Attachments]}");
             Assert.Contains("Remove resource?", screen);
-            Assert.DoesNotContain("attachment(s)", Last(screen));
+            Assert.DoesNotContain("attachment(s)", Phone.Last(screen));
         }
 
         static Category Category(string id, string code, string parentId = null) =>

@@ -48,6 +48,11 @@ namespace BRADAVEL.App.Tests
             return output.ToString();
         }
 
+        /// <summary>
+        /// The screen shown last in the output of Run or Play.
+        /// </summary>
+        public static string Last(string output) => output.Substring(output.LastIndexOf("=== ", StringComparison.Ordinal));
+
         sealed class Script : TextReader
         {
             readonly Queue<object> _steps;
@@ -72,7 +77,7 @@ namespace BRADAVEL.App.Tests
             string Find(string name)
             {
                 var text = _output.ToString();
-                var screen = text.Substring(text.LastIndexOf("=== ", StringComparison.Ordinal));
+                var screen = Last(text);
                 var items = screen.Split('\n').Select(l => Regex.Match(l, @"^\s*(\d+)\. (.*)$")).Where(m => m.Success).ToList();
                 var at = -1;
                 foreach (var part in name.Split("=>"))

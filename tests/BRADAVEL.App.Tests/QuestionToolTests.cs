@@ -29,8 +29,6 @@ namespace BRADAVEL.App.Tests
         /// <summary>
         /// The last screen shown.
         /// </summary>
-        static string Last(string screen) => screen.Substring(screen.LastIndexOf("\n=== ", StringComparison.Ordinal));
-
         static string LastOpened() => Launcher.Opened.Last();
 
         [Fact]
@@ -42,15 +40,15 @@ namespace BRADAVEL.App.Tests
             var screen = phone.Run(OpenColdStorage("tap 22", "type 16 Door seal broken", "tap 17"));
             Assert.Contains("=== Add note: Cold storage 1. Does the store have cold storage? ===", screen);
             // Back on the question, its note button shows it has one; the next question's does not.
-            Assert.Contains("22. [{FAStickyNoteO}] (#FF59C6B9)", Last(screen));
-            Assert.Contains("33. [{FAStickyNoteO}] (#FFA7AAAE)", Last(screen));
+            Assert.Contains("22. [{FAStickyNoteO}] (#FF59C6B9)", Phone.Last(screen));
+            Assert.Contains("33. [{FAStickyNoteO}] (#FFA7AAAE)", Phone.Last(screen));
 
             // Reopened: the stored note (its date now shown above Save 18 and Cancel 19); a changed
             // text asks before leaving, and leaving keeps the stored note.
             screen = phone.Run("tap 11", "1", "tap 8", "tap 20", "tap 22", "type 16 Changed", "tap 19", "n", "tap 19", "y", "tap 22", "quit");
             Assert.Contains("16. Editor: Door seal broken", screen);
             Assert.Contains("Any unsaved work will be lost. Return to questionnaire?", screen);
-            Assert.Contains("16. Editor: Door seal broken", Last(screen));
+            Assert.Contains("16. Editor: Door seal broken", Phone.Last(screen));
         }
 
         [Fact]
@@ -72,7 +70,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("20. > store.png", screen);
             Assert.Contains("23. > report.txt", screen);
             // Back on the question: the count of its attachments.
-            Assert.Contains("24. 3", Last(screen));
+            Assert.Contains("24. 3", Phone.Last(screen));
 
             // Opened from the copy kept on the device, or, once that is gone, from the stored data.
             var kept = Path.Combine(phone.DataDir, "EvmFiles", "store.png");
@@ -87,8 +85,8 @@ namespace BRADAVEL.App.Tests
             // Delete asks; Cancel keeps, Ok removes.
             screen = phone.Run("tap 11", "1", "tap 8", "tap 20", "tap 23", "tap 22", "n", "tap 22", "y", "quit");
             Assert.Contains("Remove resource?", screen);
-            Assert.Contains("20. > report.txt", Last(screen));
-            Assert.DoesNotContain("store.png", Last(screen));
+            Assert.Contains("20. > report.txt", Phone.Last(screen));
+            Assert.DoesNotContain("store.png", Phone.Last(screen));
         }
 
         [Fact]
@@ -100,7 +98,7 @@ namespace BRADAVEL.App.Tests
             // q9's requirement E3-02 links two resources, listed by title; Title (Z-A) turns them.
             var screen = phone.Run(OpenColdStorage("tap 38", "pick 17 1", "tap 20", "1", "tap 18", "2", "ok", "tap 18", "1"));
             Assert.Contains("=== Resources - q9 - Is a temperature alarm fitted? ===", screen);
-            var sorted = Last(screen);
+            var sorted = Phone.Last(screen);
             Assert.True(sorted.IndexOf("Temperature monitoring fact sheet", StringComparison.Ordinal) < sorted.IndexOf("EVM assessment user guide", StringComparison.Ordinal));
             Assert.Contains("Resource downloaded successfully", screen);
             Assert.Contains("Download status: Downloaded", sorted);
@@ -114,9 +112,9 @@ namespace BRADAVEL.App.Tests
             // Kept after a restart; then removed, and the guide starred.
             screen = phone.Run("tap 11", "1", "tap 8", "tap 20", "tap 38", "tap 20", "2", "tap 19", "quit");
             Assert.Contains("Download status: Downloaded", screen);
-            Assert.Contains("Download status: Not downloaded", Last(screen));
+            Assert.Contains("Download status: Not downloaded", Phone.Last(screen));
             Assert.False(File.Exists(opened[1]));
-            Assert.Contains("19. [{FAStar}] (#FF59C6B9)", Last(screen));
+            Assert.Contains("19. [{FAStar}] (#FF59C6B9)", Phone.Last(screen));
         }
 
         [Fact]
@@ -149,11 +147,11 @@ namespace BRADAVEL.App.Tests
             // removed; Select copies the net capacity in m3.
             var screen = phone.Run("y", "tap 4", "tap 5", "type 12 500", "type 15 400", "type 18 250",
                 "type 32 200", "type 33 100", "type 34 4", "type 35 5", "type 36 20", "tap 39", "tap 45", "tap 45", "ok", "quit");
-            Assert.Contains("22. Entry: 50 (disabled)", Last(screen));
-            Assert.Contains("37. 2680", Last(screen));
-            Assert.Contains("41. Entry: 2680 (disabled)", Last(screen));
-            Assert.Contains("43. Entry: 2.68 (disabled)", Last(screen));
-            Assert.Contains("47. Entry: " + (50 / 2.68), Last(screen));
+            Assert.Contains("22. Entry: 50 (disabled)", Phone.Last(screen));
+            Assert.Contains("37. 2680", Phone.Last(screen));
+            Assert.Contains("41. Entry: 2680 (disabled)", Phone.Last(screen));
+            Assert.Contains("43. Entry: 2.68 (disabled)", Phone.Last(screen));
+            Assert.Contains("47. Entry: " + (50 / 2.68), Phone.Last(screen));
             Assert.Contains("Copied to clipboard", screen);
             Assert.Equal(2.68.ToString(), await Clipboard.GetTextAsync());
 
@@ -165,9 +163,9 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("48. 4. Estimated net storage capacity (litres)", question);
             Assert.Contains("50. Entry: 2.68", question);
             Assert.Contains("56. [{FACalculator}] (#FF59C6B9)", question);
-            Assert.Contains("19. Entry: 500", Last(screen));
-            Assert.Contains("43. Entry: 20", Last(screen));
-            Assert.Contains("50. Entry: 2.68 (disabled)", Last(screen));
+            Assert.Contains("19. Entry: 500", Phone.Last(screen));
+            Assert.Contains("43. Entry: 20", Phone.Last(screen));
+            Assert.Contains("50. Entry: 2.68 (disabled)", Phone.Last(screen));
         }
 
         [Fact]

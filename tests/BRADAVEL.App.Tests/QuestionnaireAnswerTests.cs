@@ -32,8 +32,6 @@ namespace BRADAVEL.App.Tests
         static string[] Lines(params IEnumerable<string>[] parts) => parts.SelectMany(p => p).ToArray();
 
         // The last screen shown.
-        static string Last(string screen) => screen.Substring(screen.LastIndexOf("=== ", StringComparison.Ordinal));
-
         [Fact]
         public void Job09_CreateBuildsAStandaloneQuestionnaire()
         {
@@ -42,12 +40,12 @@ namespace BRADAVEL.App.Tests
 
             var screen = phone.Play("y", "tap {Questionnaire}", "tap {Create]}", "tap {[Save]}", "y", "quit");
             Assert.Contains("All fields marked with * are mandatory.", screen);
-            Assert.Contains("## Create", Last(screen));
+            Assert.Contains("## Create", Phone.Last(screen));
 
             screen = phone.Play(Lines(Create.Skip(1), new[] { "tap {Nairobi Level}", "1", "tap {Contents]}", "quit" }));
             Assert.Contains("> Nairobi Level Assessment Country Primary Standalone Kenya Status LM LS New", screen);
             // The sections for the Primary level, from the synced structure.
-            var contents = Last(screen);
+            var contents = Phone.Last(screen);
             Assert.Contains("1 General information", contents);
             Assert.Contains("2 Storage", contents);
             Assert.Contains("3 Vehicles", contents);
@@ -64,9 +62,9 @@ namespace BRADAVEL.App.Tests
                 "type {Location *=>Entry} Mombasa", "type {Created by *=>Entry} Bob", "type {Description=>Editor} Second visit",
                 "tap {[Save]}", "quit");
             Assert.Contains("All fields marked with * are mandatory.", screen);
-            Assert.Contains("> Mombasa Level", Last(screen));
+            Assert.Contains("> Mombasa Level", Phone.Last(screen));
 
-            screen = Last(phone.Play("tap {Mombasa Level}", "2", "quit"));
+            screen = Phone.Last(phone.Play("tap {Mombasa Level}", "2", "quit"));
             Assert.Contains("Entry: Mombasa", screen);
             Assert.Contains("Entry: Bob", screen);
             Assert.Contains("Editor: Second visit", screen);
@@ -84,7 +82,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Nairobi (PR)", screen);
             Assert.Contains("Standalone", screen);
             Assert.Contains("GPS Location updated.", screen);
-            Assert.Contains("Lat:12.5 Long:-7.25", Last(screen));
+            Assert.Contains("Lat:12.5 Long:-7.25", Phone.Last(screen));
             Environment.SetEnvironmentVariable("BRADAVEL_GPS", null);
 
             // The menu moves; with an unsaved answer it asks first.
@@ -92,7 +90,7 @@ namespace BRADAVEL.App.Tests
                 "tap {Contents]}", "n", "tap {Contents]}", "y", "quit");
             Assert.Contains("Lat:12.5 Long:-7.25", screen);
             Assert.Contains("Leave page? Any unsaved work will be lost", screen);
-            Assert.Contains("## Sections Page", Last(screen));
+            Assert.Contains("## Sections Page", Phone.Last(screen));
         }
 
         [Fact]
@@ -108,7 +106,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("> 2.1 Cold storage {FAInfoCircle} 0 %", screen);
             Assert.Contains("3.2 Vehicles 2", screen);
             Assert.Contains("Remove section?", screen);
-            var copies = Last(screen);
+            var copies = Phone.Last(screen);
             Assert.Contains("3.1 Vehicles 1", copies);
             Assert.DoesNotContain("3.2", copies);
         }
@@ -130,7 +128,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Entry: 166.5", screen);
             Assert.Contains("One or more questions have invalid answers.", screen);
             Assert.Contains("Invalid answer, must be a whole number", screen);
-            var saved = Last(screen);
+            var saved = Phone.Last(screen);
             Assert.Contains("Entry: 111", saved);
             Assert.DoesNotContain("Invalid answer", saved);
             // 4 of the 8 applicable questions: the section and its parent.
@@ -140,8 +138,8 @@ namespace BRADAVEL.App.Tests
             screen = phone.Play(Lines(OpenColdStorage, new[] { "type {How many refrigerators=>Entry} 5", "tap {[Next: 3]}", "quit" }));
             Assert.Contains("Entry: 111", screen);
             Assert.Contains("Picker: Gas", screen);
-            Assert.Contains("## 3 Vehicles", Last(screen));
-            screen = Last(phone.Play(Lines(OpenColdStorage, new[] { "quit" })));
+            Assert.Contains("## 3 Vehicles", Phone.Last(screen));
+            screen = Phone.Last(phone.Play(Lines(OpenColdStorage, new[] { "quit" })));
             Assert.Contains("Entry: 5", screen);
             Assert.Contains("Entry: 277.5", screen);
         }
@@ -161,7 +159,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("## Cold chain equipment", screen);
             Assert.Contains("Remove row?", screen);
 
-            var rows = Last(phone.Play(Lines(OpenColdStorage, new[] { "quit" })));
+            var rows = Phone.Last(phone.Play(Lines(OpenColdStorage, new[] { "quit" })));
             Assert.Single(Regex.Matches(rows, @"\[Edit\]"));
             Assert.Contains("TCW 40", rows);
             Assert.Contains("2019", rows);
@@ -188,9 +186,9 @@ namespace BRADAVEL.App.Tests
 
             // The flag is stored: it is still set when the section is opened again.
             var before = Regex.Match(screen, @"\[\{FAFlagO\}\] \((#\w+)\)").Groups[1].Value;
-            var flagged = Regex.Match(Last(screen), @"\[\{FAFlagO\}\] \((#\w+)\)").Groups[1].Value;
+            var flagged = Regex.Match(Phone.Last(screen), @"\[\{FAFlagO\}\] \((#\w+)\)").Groups[1].Value;
             Assert.NotEqual(before, flagged);
-            screen = Last(phone.Play(Lines(open, new[] { "quit" })));
+            screen = Phone.Last(phone.Play(Lines(open, new[] { "quit" })));
             Assert.Equal(flagged, Regex.Match(screen, @"\[\{FAFlagO\}\] \((#\w+)\)").Groups[1].Value);
         }
 
@@ -208,14 +206,14 @@ namespace BRADAVEL.App.Tests
             }));
             Assert.DoesNotContain("How many refrigerators", screen.Substring(0, screen.IndexOf("> tap", StringComparison.Ordinal)));
             Assert.Contains("Entry: 222", screen);
-            Assert.DoesNotContain("How many refrigerators", Last(screen));
+            Assert.DoesNotContain("How many refrigerators", Phone.Last(screen));
 
             // Stored as not applicable, and the answer given before is gone when it applies again.
             screen = phone.Play(Lines(OpenColdStorage, new[] { "tap {Does the store have cold storage?=>[Yes]}", "quit" }));
             Assert.DoesNotContain("How many refrigerators", screen.Substring(0, screen.LastIndexOf("> tap", StringComparison.Ordinal)));
-            Assert.Contains("How many refrigerators", Last(screen));
-            Assert.DoesNotContain("Entry: 4", Last(screen));
-            Assert.DoesNotContain("Entry: 222", Last(screen));
+            Assert.Contains("How many refrigerators", Phone.Last(screen));
+            Assert.DoesNotContain("Entry: 4", Phone.Last(screen));
+            Assert.DoesNotContain("Entry: 222", Phone.Last(screen));
         }
 
         [Fact]
@@ -234,7 +232,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("One or more questions have invalid answers.", screen);
             Assert.Contains("Invalid answer, must be a valid phone number", screen);
             Assert.Contains("Invalid answer, must be a valid email address", screen);
-            Assert.Contains("> 1 General information {FAInfoCircle} 0 %", Last(screen));
+            Assert.Contains("> 1 General information {FAInfoCircle} 0 %", Phone.Last(screen));
 
             screen = phone.Play(Lines(open, new[]
             {
@@ -244,8 +242,8 @@ namespace BRADAVEL.App.Tests
             Assert.DoesNotContain("Entry: Central", screen);
             Assert.DoesNotContain("invalid answers", screen);
             // The two dates are answered from the start: 4 of 7.
-            Assert.Contains("1 General information 57 %", Last(screen));
-            Assert.Contains("Date: 03/04/2026", Last(phone.Play(Lines(open, new[] { "quit" }))));
+            Assert.Contains("1 General information 57 %", Phone.Last(screen));
+            Assert.Contains("Date: 03/04/2026", Phone.Last(phone.Play(Lines(open, new[] { "quit" }))));
         }
 
         [Fact]
@@ -263,14 +261,14 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("> 2 Storage {FAInfoCircle} 17 %", screen);
             Assert.Contains("> 1 General information {FAInfoCircle} 0 %", screen);
             Assert.Contains("> 3 Vehicles {FAInfoCircle} 0 %", screen);
-            Assert.Contains("LS In progress", Last(screen));
+            Assert.Contains("LS In progress", Phone.Last(screen));
 
             // Yes with both dependents answered (one by its formula): 3 of 8.
             screen = phone.Play(Lines(OpenColdStorage, new[]
             {
                 "tap {Does the store have cold storage?=>[Yes]}", "type {How many refrigerators=>Entry} 1", "tap {[Save]}", "quit"
             }));
-            Assert.Contains("2 Storage 38 %", Last(screen));
+            Assert.Contains("2 Storage 38 %", Phone.Last(screen));
         }
 
         [Fact]
@@ -285,7 +283,7 @@ namespace BRADAVEL.App.Tests
                 "tap {Is the vehicle in working order?=>[Yes]}", "type {Distance driven=>Entry} 1200", "tap {[Save]}",
                 "tap {3 Vehicles}", "tap {3.2 Vehicles 2=>FAChevronRight}", "quit");
             // The second copy starts blank, with its own applicability, and is the last one.
-            var second = Last(screen);
+            var second = Phone.Last(screen);
             Assert.Contains("## 3.2 Vehicles 2", second);
             Assert.DoesNotContain("Truck", second);
             Assert.DoesNotContain("Distance driven", second);
@@ -296,11 +294,11 @@ namespace BRADAVEL.App.Tests
             screen = phone.Play("tap {Nairobi Level}", "1", "tap {3 Vehicles}", "tap {3.2 Vehicles 2=>FAChevronRight}",
                 "type {Type of vehicle=>Entry} Van", "tap {Type of vehicle=>FAFlagO}", "tap {[Save]}", "tap {3 Vehicles}",
                 "tap {3.1 Vehicles 1=>FATrashO}", "y", "tap {3.1 Vehicles 1=>FAChevronRight}", "quit");
-            Assert.Contains("## 3.1 Vehicles 1", Last(screen));
-            Assert.Contains("Entry: Van", Last(screen));
-            Assert.Contains("3 Vehicles 50 %", Last(screen));
+            Assert.Contains("## 3.1 Vehicles 1", Phone.Last(screen));
+            Assert.Contains("Entry: Van", Phone.Last(screen));
+            Assert.Contains("3 Vehicles 50 %", Phone.Last(screen));
             // Its flag too: the first question's flag differs from the second's.
-            var flags = Regex.Matches(Last(screen), @"\[\{FAFlagO\}\] \((#\w+)\)");
+            var flags = Regex.Matches(Phone.Last(screen), @"\[\{FAFlagO\}\] \((#\w+)\)");
             Assert.NotEqual(flags[0].Groups[1].Value, flags[1].Groups[1].Value);
         }
     }
