@@ -177,6 +177,8 @@ namespace Realms
                 obj.SetStoredValue(property.Name, property.Get(obj));
             if (hasKey && info.PrimaryKey.Woven)
                 obj.SetStoredValue(info.PrimaryKey.Name, key);
+            foreach (var property in info.Properties.Where(p => p.IsList))
+                property.CopyList(obj);
 
             lock (_data)
             {

@@ -22,10 +22,11 @@ namespace Realms
 
     internal sealed class StoredProperty
     {
-        public StoredProperty(PropertyInfo property, bool woven)
+        public StoredProperty(PropertyInfo property, bool woven, FieldInfo backingField)
         {
             Property = property;
             Woven = woven;
+            BackingField = backingField;
             Name = property.Name;
             var listElement = ListElementType(property.PropertyType);
             if (listElement != null)
@@ -41,6 +42,7 @@ namespace Realms
 
         public string Name { get; }
         public PropertyInfo Property { get; }
+        public FieldInfo BackingField { get; }
         public bool Woven { get; }
         public StoredKind Kind { get; }
         public Type ElementType { get; }
@@ -61,6 +63,20 @@ namespace Realms
                 Set(target, list);
             }
             return list;
+        }
+
+        /// <summary>Gives the object a list of its own holding the same items, as Realm copies an
+        /// unmanaged object's lists into the realm when it becomes managed.</summary>
+        public void CopyList(object target)
+        {
+            var list = (IList)Get(target);
+            if (list == null)
+                return;
+            var own = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(ElementType), list);
+            if (CanSet)
+                Set(target, own);
+            else
+                BackingField?.SetValue(target, own);
         }
 
         internal static Type ListElementType(Type type)
@@ -112,7 +128,7 @@ namespace Realms
                         continue;
                     if (property.SetMethod == null && !isList)
                         continue;
-                    var stored = new StoredProperty(property, isWoven);
+                    var stored = new StoredProperty(property, isWoven, backingField);
                     properties.Add(stored);
                     if (property.IsDefined(typeof(PrimaryKeyAttribute), true))
                         PrimaryKey = stored;
