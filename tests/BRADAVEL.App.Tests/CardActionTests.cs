@@ -40,6 +40,24 @@ namespace BRADAVEL.App.Tests
         }
 
         [Fact]
+        public void Job02_FilterOnStandaloneNarrowsTheCardsAndPickers()
+        {
+            new Server();
+            var phone = new Phone();
+            // A standalone card and a downloaded one; the Assessment picker's "Standalone" is the name
+            // the standalone card shows.
+            var screen = phone.Play(new[] { "y" }.Concat(Create).Concat(new[]
+            {
+                "tap 2", "tap 5", "tap 14", "y", "ok", "tap 1", "tap {Filter}", "pick {| 1 Standalone} 1"
+            }).ToArray());
+            Assert.Contains("Central vaccine store, Nairobi Level", screen);
+            var filtered = Phone.Last(screen);
+            Assert.Contains("Primary Standalone Kenya", filtered);
+            Assert.DoesNotContain("Central vaccine store", filtered);
+            Assert.Contains("Picker: - {0 Kenya}", filtered);
+        }
+
+        [Fact]
         public void Job24_MarkCompleteAndUnmark()
         {
             new Server();

@@ -106,32 +106,32 @@ namespace BRADAVEL.App.Tests
             new Server();
             var phone = new Phone();
 
-            // A note, a photo and a flag on the first question of section 1.
+            // A note, two photos and a flag on the first question of section 1.
             phone.Play(CreateAndAnswer.Concat(new[]
             {
                 "tap {1 General information}", "tap {Name of the store=>FAStickyNoteO}", "type {Editor} Door lock broken",
-                "tap {[Save]}", "tap {Name of the store=>FAPaperclip}", "tap {Add...}", "1", "back",
+                "tap {[Save]}", "tap {Name of the store=>FAPaperclip}", "tap {Add...}", "1", "tap {Add...}", "1", "back",
                 "tap {Name of the store=>FAFlagO}"
             }).ToArray());
 
             var screen = phone.Play("tap {Nairobi Level}", "1",
                 "tap {Comments]}", "tap {1 General information - 1 comment(s)=>FAChevronRight}",
                 "tap {Flags]}", "tap {1 General information - 1 flagged question(s)=>FAChevronRight}",
-                "tap {Attachments]}", "tap {1 General information - 1 attachment(s)=>FAChevronRight}",
-                "tap {attachment(s)]=>FAExternalLink}", "tap {attachment(s)]=>FATrashO}", "n", "tap {[1 General information - 1 attachment(s)]}");
+                "tap {Attachments]}", "tap {1 General information - 2 attachment(s)=>FAChevronRight}",
+                "tap {attachment(s)]=>FAExternalLink}", "tap {attachment(s)]=>FATrashO}", "n", "tap {[1 General information - 2 attachment(s)]}");
             Assert.Contains("There are 1 comments for this questionnaire", screen);
             Assert.Matches(@"1 General information - 1 comment\(s\) \{FAChevronDown\} q1 Name of the store .*Door lock broken", screen);
             Assert.Contains("There are 1 flagged question(s) for this questionnaire", screen);
-            Assert.Contains("There are 1 attachments in this questionnaire ( 0 Mb )", screen);
+            Assert.Contains("There are 2 attachments in this questionnaire ( 0 Mb )", screen);
             Assert.StartsWith(Path.Combine(phone.DataDir, "EvmFiles"), Xamarin.Essentials.Launcher.Opened.Last());
-            // Cancel keeps the photo; the section title jumps to the section.
+            // Cancel keeps the photos; the section title jumps to the section.
             Assert.Contains("=== 1 General information ===", Phone.Last(screen));
 
             screen = phone.Play("tap {Nairobi Level}", "1", "tap {Attachments]}",
-                "tap {1 General information - 1 attachment(s)=>FAChevronRight}", "tap {attachment(s)]=>FATrashO}", "y",
-                "tap {Attachments]}");
+                "tap {1 General information - 2 attachment(s)=>FAChevronRight}", "tap {attachment(s)]=>FATrashO}", "y");
             Assert.Contains("Remove resource?", screen);
-            Assert.DoesNotContain("attachment(s)", Phone.Last(screen));
+            Assert.Contains("There are 1 attachments in this questionnaire", Phone.Last(screen));
+            Assert.Contains("1 General information - 1 attachment(s)", Phone.Last(screen));
         }
 
         static Category Category(string id, string code, string parentId = null) =>

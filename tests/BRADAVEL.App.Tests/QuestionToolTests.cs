@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using BRADAVEL.App.Helpers;
 using BRADAVEL.App.ViewModels;
+using SkiaSharp;
 using Xamarin.Essentials;
 using Xunit;
 
@@ -49,6 +50,10 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("16. Editor: Door seal broken", screen);
             Assert.Contains("Any unsaved work will be lost. Return to questionnaire?", screen);
             Assert.Contains("16. Editor: Door seal broken", Phone.Last(screen));
+
+            // In copies of a repeated section (3 > Add, Add), a note on 3.1 stays on 3.1: 3.2's is empty.
+            screen = Phone.Last(phone.Run("tap 11", "1", "tap 9", "tap 17", "tap 21", "tap 20", "tap 20", "type 16 Tyres worn", "tap 17", "tap 39", "tap 20", "quit"));
+            Assert.Contains("## Add note: Vehicles 2 1. Type of vehicle\n16. Editor: \n", screen);
         }
 
         [Fact]
@@ -62,15 +67,21 @@ namespace BRADAVEL.App.Tests
             var imageBytes = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 1, 2, 3, 4, 5 };
             File.WriteAllBytes(image, imageBytes);
             File.WriteAllText(report, "Fridge 2 out of order.");
+            var photo = Path.Combine(folder, "photo.png");
+            using (var bitmap = new SKBitmap(1000, 500))
+            using (var data = SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100))
+                File.WriteAllBytes(photo, data.ToArray());
 
-            // Add: 1 take photo, 2 pick photo (the path asked for), 3 pick file.
-            var screen = phone.Run(OpenColdStorage("tap 23", "tap 17", "1", "tap 20", "2", image, "tap 23", "3", report, "tap 27"));
+            // Add: 1 take photo, 2 pick photo (the path asked for), 3 pick file (a picked image is resized).
+            var screen = phone.Run(OpenColdStorage("tap 23", "tap 17", "1", "tap 20", "2", image, "tap 23", "3", report, "tap 26", "3", photo, "tap 30"));
             Assert.Contains("=== Resources for question Cold storage - Does the store have cold storage? ===", screen);
             Assert.Matches(@"17\. > \d{4}-\d\d-\d\d-\d{6}\.jpg", screen);
             Assert.Contains("20. > store.png", screen);
             Assert.Contains("23. > report.txt", screen);
+            Assert.Contains("26. > photo.png", screen);
+            Assert.Equal(800, SKBitmap.Decode(Path.Combine(phone.DataDir, "EvmFiles", "photo.png")).Width);
             // Back on the question: the count of its attachments.
-            Assert.Contains("24. 3", Phone.Last(screen));
+            Assert.Contains("24. 4", Phone.Last(screen));
 
             // Opened from the copy kept on the device, or, once that is gone, from the stored data.
             var kept = Path.Combine(phone.DataDir, "EvmFiles", "store.png");
@@ -87,6 +98,10 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Remove resource?", screen);
             Assert.Contains("20. > report.txt", Phone.Last(screen));
             Assert.DoesNotContain("store.png", Phone.Last(screen));
+
+            // Another questionnaire's same question has none of them.
+            screen = phone.Run("tap 7", "pick 8 1", "type 10 Kathmandu", "pick 12 0", "type 14 Ann", "tap 18", "tap 11", "1", "tap 8", "tap 20", "quit");
+            Assert.Contains("23. [{FAPaperclip}] (#FFA7AAAE)\n24. [{FAQuestionCircle}]", Phone.Last(screen));
         }
 
         [Fact]

@@ -83,14 +83,18 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Standalone", screen);
             Assert.Contains("GPS Location updated.", screen);
             Assert.Contains("Lat:12.5 Long:-7.25", Phone.Last(screen));
+            Assert.Matches(@"Status\n\d+\. In progress", Phone.Last(screen));
             Environment.SetEnvironmentVariable("BRADAVEL_GPS", null);
 
-            // The menu moves; with an unsaved answer it asks first.
+            // The menu moves; with an unsaved answer it asks first, and once left by the Back key it
+            // asks no more.
             screen = phone.Play("tap {Nairobi Level}", "1", "tap {1 General information}", "type {Name of the store=>Entry} Central",
-                "tap {Contents]}", "n", "tap {Contents]}", "y", "quit");
+                "tap {Contents]}", "n", "tap {Contents]}", "y", "tap {1 General information}", "type {Name of the store=>Entry} Central",
+                "back", "y", "tap {Cover Page]}", "quit");
             Assert.Contains("Lat:12.5 Long:-7.25", screen);
-            Assert.Contains("Leave page? Any unsaved work will be lost", screen);
-            Assert.Contains("## Sections Page", Phone.Last(screen));
+            Assert.Equal(3, Regex.Matches(screen, "Leave page. Any unsaved work will be lost").Count);
+            Assert.Contains("## Sections Page", screen);
+            Assert.Contains("## Nairobi", Phone.Last(screen));
         }
 
         [Fact]
@@ -121,12 +125,13 @@ namespace BRADAVEL.App.Tests
             var screen = phone.Play(Lines(OpenColdStorage, new[]
             {
                 "tap {Does the store have cold storage?=>[Yes]}", "type {How many refrigerators=>Entry} 3",
-                "type {How many refrigerators=>Entry} abc", "tap {[Save]}", "y",
+                "type {How many refrigerators=>Entry} abc", "tap {[Save]}", "y", "type {How many refrigerators=>Entry}", "tap {[Save]}",
                 "type {How many refrigerators=>Entry} 2", "pick {Main energy source=>Picker} 2", "tap {[Save]}", "quit"
             }));
             // The answer makes the next questions applicable and fills the autofill one (3 x 55.5).
             Assert.Contains("Entry: 166.5", screen);
-            Assert.Contains("One or more questions have invalid answers.", screen);
+            // Once cleared, the answer no longer counts as invalid.
+            Assert.Single(Regex.Matches(screen, "One or more questions have invalid answers."));
             Assert.Contains("Invalid answer, must be a whole number", screen);
             var saved = Phone.Last(screen);
             Assert.Contains("Entry: 111", saved);

@@ -30,13 +30,17 @@ namespace BRADAVEL.App.Tests
         [Fact]
         public void Job03_UpdateCheckFillsTheSetsThenFindsThemUpToDateUntilTheServerChanges()
         {
-            new Server();
+            // The launch check fails with no server; with the server back, Settings' check fills the
+            // sets and shows their date.
+            new Server(running: false);
             var phone = new Phone();
-            Assert.Contains("Update was successful.", phone.Run("ok", "quit"));
+            var screen = phone.Play("ok", "tap 5", (Action)(() => new Server()), "tap 11", "y", "ok");
+            Assert.Contains("Update was successful.", screen);
+            Assert.Matches(@"Content:\n\d+\. last updated on", Phone.Last(screen));
 
             // Restarted, the launch check finds nothing to fetch; then the server's countries
             // change; then the server is gone.
-            var screen = phone.Play("tap 5", "tap 11", "ok",
+            screen = phone.Play("tap 5", "tap 11", "ok",
                 (Action)(() => WithChangedSeed("countries.json", "\"Kenya\"", "\"Kenya (changed)\"")),
                 "tap 11", "y", "ok", "tap 11", "ok",
                 (Action)(() => new Server(running: false)),

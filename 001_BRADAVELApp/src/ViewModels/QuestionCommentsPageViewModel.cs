@@ -77,7 +77,7 @@ namespace BRADAVEL.App.ViewModels
             // navigation reads the ids and reloads the stored comment.
             if (parameters.GetNavigationMode() == NavigationMode.Back) return;
 
-            // All six ids and "qtnnbr" are expected in the parameters.
+            // All six ids, "rscId" and "qtnnbr" are expected in the parameters.
             QuestionnaireId = parameters["qid"].ToString();
             QuestionnaireVersionId = parameters["qvid"].ToString();
             SectionId = parameters["sid"].ToString();
@@ -85,9 +85,14 @@ namespace BRADAVEL.App.ViewModels
             QuestionId = parameters["qtnid"].ToString();
             QuestionVersionId = parameters["qtnvid"].ToString();
             var questionNbr = parameters["qtnnbr"].ToString();
+            // A blank id selects the section whose RepeatableSectionChildId is null, as on the
+            // question's resources page.
+            RepeatableSectionChildId = (string)parameters["rscId"];
             var questionnaire = _questionnaireRepo.Get(QuestionnaireId);
             var section = questionnaire.Sections
-                .FirstOrDefault(s => s.Id.Equals(SectionId) && s.VersionId.Equals(SectionVersionId));
+                .FirstOrDefault(s => s.Id.Equals(SectionId) && s.VersionId.Equals(SectionVersionId)
+                                     && ((string.IsNullOrWhiteSpace(RepeatableSectionChildId) && s.RepeatableSectionChildId == null)
+                                         || s.RepeatableSectionChildId == RepeatableSectionChildId));
             // Single throws unless exactly one question in the section matches both id and
             // version.
             question = section.Questions.Single(q => q.Id == QuestionId && q.VersionId == QuestionVersionId);

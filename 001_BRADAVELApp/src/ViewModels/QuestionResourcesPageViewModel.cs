@@ -223,6 +223,8 @@ namespace BRADAVEL.App.ViewModels
             {
                 if(IsImage(fileStream))
                 {
+                    // IsImage leaves the stream after the bytes it read; the image is decoded from the start.
+                    fileStream.Seek(0, SeekOrigin.Begin);
                     fileStream = new MemoryStream(await DependencyService.Get<IPlatformHelper>().ResizeImage(fileStream, 800f, 600f));
                 }
             }
@@ -269,6 +271,8 @@ namespace BRADAVEL.App.ViewModels
 
             if (IsImage(fileStream))
             {
+                // IsImage leaves the stream after the bytes it read; the image is decoded from the start.
+                fileStream.Seek(0, SeekOrigin.Begin);
                 fileStream = new MemoryStream(await DependencyService.Get<IPlatformHelper>().ResizeImage(fileStream, 800f, 600f));
             }
 

@@ -208,12 +208,15 @@ namespace BRADAVEL.App.ViewModels
             var result = await _dialogService.DisplayAlertAsync(_warning, _remove, _ok, _cancel);
             if (result)
             {
-                // The resource is removed from the question inside a Realm write. The lists are
-                // then rebuilt from the questionnaire.
+                // The resource is removed from the question inside a Realm write. The lists and
+                // the total are then rebuilt from the questionnaire.
                 question.Realm.Write(() => { question.Resources.Remove(r); });
 
                 Attachments.Remove(vm);
                 PopulateList();
+                TotalLabel = string.Format(_translate.GetTranslation("QuestionnaireAttachmentsCountLabel",
+                    "There are {0} attachments in this questionnaire ( {1} Mb )"), TotalAttachments, TotalSize);
+                RaisePropertyChanged(nameof(IsNotEmpty));
             }
         }
     }

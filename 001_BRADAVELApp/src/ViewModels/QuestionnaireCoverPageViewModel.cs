@@ -397,6 +397,7 @@ namespace BRADAVEL.App.ViewModels
                     if (isNew)
                     {
                         StatusCode = QuestionnaireStatus.InProgress.Code;
+                        StatusName = _translate.GetTranslation(QuestionnaireStatus.GetStatus(StatusCode).Name, QuestionnaireStatus.GetStatus(StatusCode).Name);
                     }
 
                     // Realm objects can only be changed inside a write transaction.
@@ -436,6 +437,7 @@ namespace BRADAVEL.App.ViewModels
                     if (isNew)
                     {
                         StatusCode = QuestionnaireStatus.InProgress.Code;
+                        StatusName = _translate.GetTranslation(QuestionnaireStatus.GetStatus(StatusCode).Name, QuestionnaireStatus.GetStatus(StatusCode).Name);
                     }
 
                     qst.Realm.Write(() =>

@@ -207,6 +207,8 @@ namespace BRADAVEL.App.ViewModels {
 					if (Section.ParentId != null || Section.RepeatableSectionChildId != null)
 						nextPage = "SectionCoverPage";
 
+					// The questionnaire menu is told that nothing unsaved is left.
+					MessagingCenter.Send(false.ToString(), "hasChanges");
 					NavigateTo(nextPage);
 				}
 			}

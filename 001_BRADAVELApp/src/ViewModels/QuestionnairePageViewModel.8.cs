@@ -20,8 +20,15 @@ namespace BRADAVEL.App.ViewModels
             {
                 Questions = AllQuestionValues
             };
-            // Only applicable, visible and non-blank answers are checked. Questions skipped here
-            // keep whatever IsNotValid and InvalidMessage they had before.
+            // A blank answer is never invalid, whatever an earlier pass found.
+            foreach (var q in Questions.Where(q => string.IsNullOrWhiteSpace(q.Value?.ToString())))
+            {
+                q.IsNotValid = false;
+                q.InvalidMessage = null;
+            }
+
+            // Only applicable, visible and non-blank answers are checked. Hidden or not applicable
+            // questions keep whatever IsNotValid and InvalidMessage they had before.
             var relevantQuestions = Questions.Where(q => q.IsApplicable && q.IsVisible && !string.IsNullOrWhiteSpace(q.Value?.ToString()));
 
             foreach (var q in relevantQuestions)

@@ -952,7 +952,11 @@ namespace BRADAVEL.App.ViewModels
 
             if (!string.IsNullOrWhiteSpace(_assessment))
             {
-                questionnaires = questionnaires.Where(x => _assessment.Equals(x.AssessmentName));
+                // The assessment filter compares the name the cards show, "Standalone" for a standalone
+                // questionnaire with no assessment name.
+                questionnaires = questionnaires.Where(x => _assessment.Equals((x.IsOrphan && string.IsNullOrWhiteSpace(x.AssessmentName))
+                    ? _translate.GetTranslation("Standalone", "Standalone")
+                    : x.AssessmentName));
             }
 
             if (!string.IsNullOrWhiteSpace(_country))

@@ -355,6 +355,7 @@ namespace BRADAVEL.App.ViewModels {
 								appInfo.ContentLastUpdate = DateTimeOffset.Now;
 							});
 						}
+						UpdateLabels();
 					}
 				}
 			}
