@@ -95,7 +95,7 @@ namespace BRADAVEL.App.Tests
             var screens = Screens(phone.Run("y", "tap 6", "back", "tap 1", "quit"));
 
             Assert.Contains("=== About ===", screens[2]);
-            Assert.Contains("About EVM Text goes here", screens[2]);
+            Assert.Contains("This app lets an assessor download supply-chain assessment questionnaires, answer them offline, see their scores and upload them when done.", screens[2]);
             // Back is handled by the page (the app stays open); the menu's Home returns to the list.
             Assert.DoesNotContain("the app is closed", screens[3]);
             Assert.Contains("Filter", screens[4]);

@@ -158,7 +158,7 @@ namespace BRADAVEL.App.Tests
 
             var screen = phone.Play(Lines(OpenColdStorage, new[]
             {
-                "tap {Add Row]}", "tap {[Edit]}", "type {Equipment model=>Entry} TCW 40", "type {Year installed=>Entry} 2019",
+                "tap {Cold chain equipment=>Add Row]}", "tap {[Edit]}", "type {Equipment model=>Entry} TCW 40", "type {Year installed=>Entry} 2019",
                 "pick {Condition=>Picker} 2", "tap {[Ok]}", "tap {[Copy]}", "tap {[Remove]}", "y", "tap {[Save]}", "quit"
             }));
             Assert.Contains("## Cold chain equipment", screen);
