@@ -169,6 +169,13 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("TCW 40", rows);
             Assert.Contains("2019", rows);
             Assert.Contains(". Good", rows);
+
+            // A vaccine row's picker lists the synced vaccines, and the row edited again shows its answer.
+            screen = Phone.Last(phone.Play(Lines(OpenColdStorage, new[]
+            {
+                "tap {Vaccines stored=>Add Row]}", "tap {[Edit]}", "pick {Vaccine type=>Picker} 2", "tap {[Ok]}", "tap {[Save]}", "tap {[Edit]}", "quit"
+            })));
+            Assert.Contains("Picker: DTP-HepB-Hib {0   | 1 bOPV | 2 DTP-HepB-Hib | 3 Measles and Rubella}", screen);
         }
 
         [Fact]

@@ -408,7 +408,10 @@ public partial class QuestionnairePageViewModel : BaseQuestionnaireComponentView
                 plist.Add(vn);
             }
 
+            // The bound picker clears the answer when its items change, so the answer is put back.
+            var value = vq.Value;
             vq.PickerItems = plist;
+            vq.Value = value;
 
             SetSelectedIndex(vq);
         }
