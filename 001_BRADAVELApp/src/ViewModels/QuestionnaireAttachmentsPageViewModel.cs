@@ -98,14 +98,7 @@ namespace BRADAVEL.App.ViewModels
                 MessagingCenter.Send(new SectionViewModel(), "updateSectionIcon");
             }
             
-            // Must run before the label is formatted, because it recomputes the count and
-            // TotalSize used there.
             PopulateList();
-
-            var totalAttachmentsLabel = _translate.GetTranslation("QuestionnaireAttachmentsCountLabel",
-                "There are {0} attachments in this questionnaire ( {1} Mb )");
-            TotalLabel = string.Format(totalAttachmentsLabel, TotalAttachments, TotalSize);
-            RaisePropertyChanged(nameof(IsNotEmpty));
         }
 
         private void PopulateList()
@@ -169,6 +162,12 @@ namespace BRADAVEL.App.ViewModels
                     
                     Sections.Add(vm);
                 });
+
+            // Formatted after the rebuild, which recomputes the count and TotalSize used here.
+            var totalAttachmentsLabel = _translate.GetTranslation("QuestionnaireAttachmentsCountLabel",
+                "There are {0} attachments in this questionnaire ( {1} Mb )");
+            TotalLabel = string.Format(totalAttachmentsLabel, TotalAttachments, TotalSize);
+            RaisePropertyChanged(nameof(IsNotEmpty));
         }
         
         private async void OnOpen(QuestionResourceAttachmentPageViewModel vm)
@@ -214,9 +213,6 @@ namespace BRADAVEL.App.ViewModels
 
                 Attachments.Remove(vm);
                 PopulateList();
-                TotalLabel = string.Format(_translate.GetTranslation("QuestionnaireAttachmentsCountLabel",
-                    "There are {0} attachments in this questionnaire ( {1} Mb )"), TotalAttachments, TotalSize);
-                RaisePropertyChanged(nameof(IsNotEmpty));
             }
         }
     }

@@ -952,11 +952,8 @@ namespace BRADAVEL.App.ViewModels
 
             if (!string.IsNullOrWhiteSpace(_assessment))
             {
-                // The assessment filter compares the name the cards show, "Standalone" for a standalone
-                // questionnaire with no assessment name.
-                questionnaires = questionnaires.Where(x => _assessment.Equals((x.IsOrphan && string.IsNullOrWhiteSpace(x.AssessmentName))
-                    ? _translate.GetTranslation("Standalone", "Standalone")
-                    : x.AssessmentName));
+                // The assessment filter compares the name the cards show.
+                questionnaires = questionnaires.Where(x => _assessment.Equals(GetAssessmentName(x)));
             }
 
             if (!string.IsNullOrWhiteSpace(_country))
@@ -972,9 +969,7 @@ namespace BRADAVEL.App.ViewModels
                                        {
                                            Id = q.Id,
                                            VersionId = q.VersionId,
-                                           AssessmentName = (q.IsOrphan && string.IsNullOrWhiteSpace(q.AssessmentName))
-                                               ? _translate.GetTranslation("Standalone", "Standalone")
-                                               : q.AssessmentName,
+                                           AssessmentName = GetAssessmentName(q),
                                            CountryName = q.CountryName,
                                            CompletionPercentage = q.CompletionPercentage,
                                            LocationName = q.LocationName,
@@ -990,6 +985,16 @@ namespace BRADAVEL.App.ViewModels
                                            Description = q.Description,
                                        });
             }
+        }
+
+        /// <summary>
+        /// The assessment name a card shows: "Standalone" for a standalone questionnaire with none.
+        /// </summary>
+        private string GetAssessmentName(Questionnaire q)
+        {
+            return (q.IsOrphan && string.IsNullOrWhiteSpace(q.AssessmentName))
+                ? _translate.GetTranslation("Standalone", "Standalone")
+                : q.AssessmentName;
         }
 
         /// <summary>
