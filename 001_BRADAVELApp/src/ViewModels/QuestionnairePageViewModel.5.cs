@@ -394,6 +394,9 @@ public partial class QuestionnairePageViewModel : BaseQuestionnaireComponentView
                 PageTitle = qParent.Title;
 
         });
+        // The cells' Questions.Add calls were queued on the main thread; yielding lets them run
+        // before the questions are read below.
+        await Task.Yield();
 
 
 

@@ -400,6 +400,10 @@ namespace BRADAVEL.App.ViewModels
                 {
                     PrepareQuestions();
                 });
+                // PrepareQuestions queues its Questions.Add calls on the main thread. When the task
+                // is already done at the await, the code goes on at once, ahead of them; yielding
+                // lets the queued additions run first.
+                await Task.Yield();
 
                 if (Questions.Any(q => q.IsTracerQuestion))
                 {
