@@ -183,6 +183,9 @@ namespace BRADAVEL.App.Controls
             if (this._width < 0 || this._height < 0)
                 return;
 
+            if (this.Data == null || !this.Data.Any() || this.Axis.Children.Count < 6)
+                return;
+
             // Example: width 1200, height 800, ratio 6 gives description 200 and plot 1000. A
             // score of 50 out of 100 then gives a bar of 200 + 1000 * 50 / 100 = 700.
             var descriptionWidth = this._width / descriptionRatio;
@@ -246,6 +249,8 @@ namespace BRADAVEL.App.Controls
                 };
                 return;
             }
+
+            this.Content = MainContainer;
 
             // AllPoints keeps only the first non-empty list that arrives; later lists do not
             // replace it.
@@ -345,8 +350,6 @@ namespace BRADAVEL.App.Controls
                 scoreFrame.Content = innerGrid;
                 scoreFrame.HeightRequest = innerGrid.HeightRequest;
 
-                BarContainer.Children.Add(scoreFrame);
-
                 //-----------------------------------
                 // Build the outer bar
                 //-----------------------------------
@@ -426,7 +429,10 @@ namespace BRADAVEL.App.Controls
         {
             // ItemsSource is Filter itself, so the picker index maps straight back to the selected
             // object. That object is sent as the event source, with null arguments.
-            var s = Filter[((Picker)sender).SelectedIndex];
+            var index = ((Picker)sender).SelectedIndex;
+            if (Filter == null || index < 0 || index >= Filter.Count)
+                return;
+            var s = Filter[index];
             FilterChanged?.Invoke(s, null);
             Resize();
         }
