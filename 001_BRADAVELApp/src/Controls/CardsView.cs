@@ -84,6 +84,24 @@ namespace BRADAVEL.App.Controls
                     Children.RemoveAt(args.OldStartingIndex);
                     break;
 
+                case NotifyCollectionChangedAction.Replace:
+                    for (var r = 0; r < args.OldItems.Count; r++)
+                    {
+                        Children.RemoveAt(args.OldStartingIndex);
+                    }
+                    var n = args.NewStartingIndex;
+                    foreach (var replaced_item in args.NewItems)
+                    {
+                        Children.Insert(n++, GetItemView(replaced_item));
+                    }
+                    break;
+
+                case NotifyCollectionChangedAction.Move:
+                    var moved = Children[args.OldStartingIndex];
+                    Children.RemoveAt(args.OldStartingIndex);
+                    Children.Insert(args.NewStartingIndex, moved);
+                    break;
+
                 // A reset carries no item lists, so the views are rebuilt from the current
                 // ItemsSource.
                 case NotifyCollectionChangedAction.Reset:
@@ -119,6 +137,7 @@ namespace BRADAVEL.App.Controls
             // clear the view first, it's the easiest way to remove
             // any additional or excess child items.
             Children.Clear();
+            ObservableSource = null;
 
             // check if it's null and return we don't have anything to create
             if (ItemsSource == null)
