@@ -79,7 +79,7 @@ namespace BRADAVEL.App.Controls
             });
 
         public static readonly BindableProperty IconPositionProperty = BindableProperty.Create(
-            nameof(IconPosition), typeof(IconPosition), typeof(IconButton), Controls.IconPosition.Start, BindingMode.OneWay, null, (BindableObject o, object ov, object nv) =>
+            nameof(IconPosition), typeof(IconPosition), typeof(IconButton), Controls.IconPosition.End, BindingMode.OneWay, null, (BindableObject o, object ov, object nv) =>
             {
                 var control = (IconButton)o;
                 if (!control._isInitialized) { return; }
