@@ -107,11 +107,15 @@ namespace BRADAVEL.App.Controls {
             set => SetValue(LabelProperty, value);
         }
 
+        public StripedProgressBar() {
+            UpdateVisualElement();
+        }
+
         /// <summary>
         /// Each call builds a new StackLayout and replaces Content, so setting several properties
         /// in a row rebuilds the bar once per property. Property-changed callbacks fire only when a
-        /// value actually changes, so nothing is drawn until at least one property differs from its
-        /// default.
+        /// value actually changes, so the constructor draws the initial layout from the default
+        /// values.
         /// </summary>
         private void UpdateVisualElement() {
             var stackLayout = new StackLayout {
