@@ -52,7 +52,7 @@ namespace BRADAVEL.App.Data
 
         public void EndUnitOfWork(IUnitOfWork unitOfWork)
         {
-            if (unitOfWork is Realm)
+            if (_realmInstance == null && unitOfWork is DbContext)
                 unitOfWork.Dispose();
         }
 
