@@ -447,9 +447,9 @@ namespace BRADAVEL.App.Model
             foreach (var cr in Criteria.Where(c => c.ParentId != null && c.Code.StartsWith("SY")).OrderBy(c => c.Code))
             {
                 var requirements = Requirements.Where(r => r.ParentId == null && r.Criteria.Any(c => c.Id == cr.Id));
-                // Convert.ToInt16 turns a null maximum into 0, and it throws on text that is not a
-                // whole number. A NaN result, as from 0/0, is shown as 0 on the next line.
-                var ISCScore = (requirements.Sum(r => r.Score) / requirements.Sum(r => Convert.ToInt16(r.MaximumScore))) * 100;
+                // A null maximum counts as 0, and HandleDivision turns a zero total into 100 for
+                // positive scores or 0 otherwise.
+                var ISCScore = HandleDivision(requirements.Sum(r => r.Score), requirements.Sum(r => Convert.ToDouble(r.MaximumScore ?? "0"))) * 100;
                 ISCScore = double.IsNaN(ISCScore) ? 0 : ISCScore;
                 var requirementData = new DashboardChartDataPoint() { Id = cr.Id, Code = cr.Code, Score = ISCScore, Name = cr.Name, FilterMapping = new List<string>(), Description = cr.Guidance };
                 ISCData.Add(requirementData);
@@ -484,7 +484,7 @@ namespace BRADAVEL.App.Model
             foreach (var cr in Criteria.Where(c => c.ParentId != null && c.Code.StartsWith("SCE")).OrderBy(c => c.Code))
             {
                 var requirements = Requirements.Where(r => r.ParentId == null && r.Criteria.Any(c => c.Id == cr.Id));
-                var SCEScore = (requirements.Sum(r => r.Score) / requirements.Sum(r => Convert.ToInt16(r.MaximumScore))) * 100;
+                var SCEScore = HandleDivision(requirements.Sum(r => r.Score), requirements.Sum(r => Convert.ToDouble(r.MaximumScore ?? "0"))) * 100;
                 SCEScore = double.IsNaN(SCEScore) ? 0 : SCEScore;
                 var requirementData = new DashboardChartDataPoint() { Id = cr.Id, Code = cr.Code, Score = SCEScore, Name = cr.Name, FilterMapping = new List<string>(), Description = cr.Guidance };
                 SCEData.Add(requirementData);
