@@ -14,9 +14,9 @@ namespace BRADAVEL.App.Model
         public DateTimeOffset CreationDate { get; set; }
         public string SupplyChainGroup { get; set; }
         public string Description { get; set; }
-        public IList<V3PVaccine> Vaccines { get; }
-        public IList<ColdChainEquipmentE003> ColdChainEquipmentE003List { get; }
-        public IList<ColdChainEquipmentE004> ColdChainEquipmentE004List { get; }
-        public IList<ColdChainEquipmentE005> ColdChainEquipmentE005List { get; }
+        public IList<V3PVaccine> Vaccines { get; } = new List<V3PVaccine>();
+        public IList<ColdChainEquipmentE003> ColdChainEquipmentE003List { get; } = new List<ColdChainEquipmentE003>();
+        public IList<ColdChainEquipmentE004> ColdChainEquipmentE004List { get; } = new List<ColdChainEquipmentE004>();
+        public IList<ColdChainEquipmentE005> ColdChainEquipmentE005List { get; } = new List<ColdChainEquipmentE005>();
     }
 }
