@@ -40,6 +40,7 @@ namespace BRADAVEL.App.Model
             this.IsApplicable = q.IsApplicable;
             this.IsVisible = q.IsVisible;
             this.Validation = q.Validation;
+            this.SupplyChainLevels = q.SupplyChainLevels;
             this.Comment = q.Comment;
             this.Resources = q.Resources;
             this.IsFromTabular = q.IsFromTabular;
