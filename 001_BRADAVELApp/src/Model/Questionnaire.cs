@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Realms;
 using BRADAVEL.App.Model;
 
@@ -237,11 +238,11 @@ namespace BRADAVEL.App.Model
         private double ParseDouble(string val)
         {
             var res = 0.0;
-            // The comma is swapped for a dot so both separators are accepted. TryParse still uses
-            // the current culture. On failure, TryParse writes 0 into res, so the initial value is
-            // not kept.
+            // The comma is swapped for a dot so both separators are accepted. TryParse uses the
+            // invariant culture, so the dot is always the decimal separator. On failure, TryParse
+            // writes 0 into res, so the initial value is not kept.
             if (!string.IsNullOrWhiteSpace(val))
-                double.TryParse(val.Replace(',', '.'), out res);
+                double.TryParse(val.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out res);
             // Rounds to two decimals. For example, 3.14159 becomes 3.14.
             return Math.Round(res, 2);
         }
