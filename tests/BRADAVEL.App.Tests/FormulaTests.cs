@@ -26,6 +26,12 @@ namespace BRADAVEL.App.Tests
             // A decimal answer counts as the same number whatever the device's culture.
             Assert.Equal("5.5", helper.ApplyFormula("sum(q1,q3)"));
             Assert.Equal("4", helper.ApplyFormula("max(q1,q3)"));
+
+            // A repeated call or a code that prefixes another one is rewritten in place only.
+            helper = Helper(Answer("q1", "4"), Answer("q2", "6"), Answer("q12", "10"));
+            Assert.Equal("15", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("1+Q1+Q12")));
+            Assert.Equal("2", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("IF(AND(Q1<Q2,Q2>0),1,0)+IF(AND(Q1<Q2,Q2>0),1,0)")));
+            Assert.Equal("2", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("IF(NOT(Q1>Q2),1,0)+IF(NOT(Q1>Q2),1,0)")));
         }
 
         [Fact]

@@ -208,7 +208,7 @@ namespace ScoreFormula
                     varNewFormula = string.Format("({0})", varsParams);
                 }
 
-                formula = formula.Replace(fullExp, varNewFormula);
+                formula = formula.Substring(0, var.Index) + varNewFormula + formula.Substring(endPos + 1);
             }
 
             return formula;
@@ -225,7 +225,7 @@ namespace ScoreFormula
                 string varsParams = formula.Substring(startPos, endPos - startPos);
                 // Set the new formula variable IF(param,0,1)
                 string varNewFormula = string.Format("IF({0},0,1)", varsParams);
-                formula = formula.Replace(fullExp, varNewFormula);
+                formula = formula.Substring(0, var.Index) + varNewFormula + formula.Substring(endPos + 1);
             }
 
             return formula;
@@ -275,7 +275,7 @@ namespace ScoreFormula
                 string v = var.ToString();
                 string q = FormulaSanitizer.QuestionRegex.Match(v).ToString();
                 v = v.Replace(q, "val(" + q + ")");
-                formula = formula.Replace(var.ToString(), v);
+                formula = Regex.Replace(formula, Regex.Escape(var.ToString()) + "(?![0-9])", v);
             }
 
             // Q1=1+max(
@@ -286,7 +286,7 @@ namespace ScoreFormula
                 {
                     v = v.Replace(var2.ToString(), string.Format("val({0})", var2));
                 }
-                formula = formula.Replace(var.ToString(), v);
+                formula = Regex.Replace(formula, Regex.Escape(var.ToString()) + "(?![0-9])", v);
             }
 
             // Q17/Q55  (not covered by the prefix 'val(' of previous regel)
