@@ -162,7 +162,7 @@ namespace BRADAVEL.App.Services
             {
                 return ((decimal)value).ToString(CultureInfo.InvariantCulture);
             }
-            return Uri.EscapeDataString(value.ToString());
+            return Uri.EscapeDataString(Convert.ToString(value, CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -213,9 +213,16 @@ namespace BRADAVEL.App.Services
                 {
                     task.Result.Content.ReadAsStringAsync().ContinueWith(t2 =>
                     {
-                        var exceptionResult = (JObject)JsonConvert.DeserializeObject(t2.Result);
-                        // Uses the body's "reason" property, falling back to the reason phrase.
-                        tcs.TrySetException(new Exception(exceptionResult?["reason"]?.ToString() ?? task.Result.ReasonPhrase));
+                        try
+                        {
+                            var exceptionResult = (JObject)JsonConvert.DeserializeObject(t2.Result);
+                            // Uses the body's "reason" property, falling back to the reason phrase.
+                            tcs.TrySetException(new Exception(exceptionResult?["reason"]?.ToString() ?? task.Result.ReasonPhrase));
+                        }
+                        catch (Exception)
+                        {
+                            tcs.TrySetException(new Exception(task.Result.ReasonPhrase));
+                        }
                     });
                 }
                 else
