@@ -97,6 +97,8 @@ namespace BRADAVEL.App.ViewModels
                 {
                     Items.ForEach(i => i.IsSelected = true);
                 }
+
+                RaisePropertyChanged(nameof(AllSelected));
             }
 
             // Raised on both paths, since either one can change whether anything is ticked.
