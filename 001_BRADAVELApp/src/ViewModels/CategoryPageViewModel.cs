@@ -72,7 +72,7 @@ namespace BRADAVEL.App.ViewModels
                 // is a parent of "1.2.3". The category itself is excluded because it is already in
                 // questionnaireCategories.
                 var parents = CategoriesRepository.Get().Where(c => c.VersionId == cat.VersionId
-                                                                    && cat.Code.StartsWith(c.Code)
+                                                                    && cat.Code.StartsWith(c.Code + ".")
                                                                     && !missingParents.Any(mp => mp.Id == c.Id) //if it's already in the list
                                                                     && !questionnaireCategories.Any(qc => qc.Id == c.Id));
 
@@ -91,14 +91,14 @@ namespace BRADAVEL.App.ViewModels
                 }));
 
             // Ticking or clearing an item applies the same state to every other item whose code
-            // starts with its code. Each child's setter then cascades further down.
+            // starts with its code followed by a dot. Each child's setter then cascades further down.
             items.OrderBy(c=>c.Code, new SortComparer()).ForEach(c =>
             {
                 c.SelectedChanged += delegate (object sender, EventArgs e)
                 {
                     var item = sender as CategoryViewModel;
 
-                    Items.Where(cc => cc.Id != item.Id && cc.Code.StartsWith(item.Code)).ForEach(cc => cc.IsSelected = item.IsSelected);
+                    Items.Where(cc => cc.Id != item.Id && cc.Code.StartsWith(item.Code + ".")).ForEach(cc => cc.IsSelected = item.IsSelected);
                 };
                 // The handler is attached before the item is added, so the cascade is in place as
                 // soon as the item is visible.

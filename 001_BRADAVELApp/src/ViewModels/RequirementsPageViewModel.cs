@@ -91,8 +91,8 @@ namespace BRADAVEL.App.ViewModels
                     {
                         // Matching is by code prefix, e.g. a selected criterion "E1" matches
                         // "E1.2". If nothing is selected, no requirement is listed.
-                        if (requirement.Criteria.Any(c => Criteria.Any(ct => c.Code.StartsWith(ct.Code))) && 
-                            Categories.Any(ct => requirement.Category.Code.StartsWith(ct.Code)))
+                        if (requirement.Criteria.Any(c => Criteria.Any(ct => (c.Code + ".").StartsWith(ct.Code + "."))) && 
+                            Categories.Any(ct => (requirement.Category.Code + ".").StartsWith(ct.Code + ".")))
                         {
                             var requirementViewModel = new RequirementViewModel(requirement);
 
