@@ -77,7 +77,7 @@ namespace BRADAVEL.App.ViewModels
 
                     // Children are found by code prefix: selecting "1.2" sets "1.2.1" and "1.2.3"
                     // to the same state.
-                    Items.Where(cc => cc.Id != item.Id && cc.Code.StartsWith(item.Code)).ForEach(cc =>
+                    Items.Where(cc => cc.Id != item.Id && cc.Code.StartsWith(item.Code + ".")).ForEach(cc =>
                         cc.IsSelected = item.IsSelected);
                 };
 
