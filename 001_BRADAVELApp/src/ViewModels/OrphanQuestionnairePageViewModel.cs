@@ -227,7 +227,8 @@ namespace BRADAVEL.App.ViewModels
                     st.Questions.Any(question => question.SupplyChainLevels.Any(sc => sc.Id == sclevel.GroupId)));
             var parentsOfApplicableSections = sections
                 .Where(st =>
-                    applicableSectionsWithQuestions.Any(s => s.ParentId == st.Id));
+                    applicableSectionsWithQuestions.Any(s => s.ParentId == st.Id) &&
+                    !applicableSectionsWithQuestions.Contains(st));
             sectionList.AddRange(applicableSectionsWithQuestions);
             sectionList.AddRange(parentsOfApplicableSections);
 
@@ -276,7 +277,17 @@ namespace BRADAVEL.App.ViewModels
                 IsBusy = true;
                 WaitText = _translate.GetTranslation("PreparingQuestionnaireMessage", "Preparing questionnaire, please wait");
 
-                await Task.Run(() => CreateQuestionnaire());
+                try
+                {
+                    await Task.Run(() => CreateQuestionnaire());
+                }
+                catch (Exception ex)
+                {
+                    IsBusy = false;
+                    _isCreating = false;
+                    await _dialogService.DisplayAlertAsync(_error, ex.Message, _ok);
+                    return;
+                }
                 
                 GoBack();
             }
