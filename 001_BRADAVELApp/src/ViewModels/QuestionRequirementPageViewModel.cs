@@ -143,16 +143,16 @@ namespace BRADAVEL.App.ViewModels {
             WeightedScore = _requirement.WeightedScore;
             IsApplicable = _requirement.IsApplicable;
 
-            // QuestionsEvolved is a comma-separated list of question codes; a comma is appended to
-            // both sides and the match ignores case. For "q1,Q12" the text "Q1,Q12," contains
-            // "Q1," and "Q12," but not "Q2,". Repeatable sections are left out.
+            // QuestionsEvolved is a comma-separated list of question codes; both sides are wrapped
+            // in commas and the match ignores case. For "q1,Q12" the text ",Q1,Q12," contains
+            // ",Q1," and ",Q12," but not ",Q2,". Repeatable sections are left out.
             var sectionsWithQuestions = questionnaire.Sections
-                .Where(s=>!s.IsRepeatable && s.Questions.Any(qt=>(_requirement.QuestionsEvolved.ToUpper()+",").Contains(qt.Code.ToUpper()+",")))
+                .Where(s=>!s.IsRepeatable && s.Questions.Any(qt=>(","+_requirement.QuestionsEvolved.Replace(" ", "").ToUpper()+",").Contains(","+qt.Code.ToUpper()+",")))
                 .OrderBy(s => s.DisplayOrder);
             foreach (var section in sectionsWithQuestions) {
                 // Same match per section; sections follow DisplayOrder and questions follow Order
                 // within each section.
-                var sectionQuestionsList = section.Questions.Where(qt => (_requirement.QuestionsEvolved.ToUpper()+",").Contains(qt.Code.ToUpper()+",")).OrderBy(q => q.Order);
+                var sectionQuestionsList = section.Questions.Where(qt => (","+_requirement.QuestionsEvolved.Replace(" ", "").ToUpper()+",").Contains(","+qt.Code.ToUpper()+",")).OrderBy(q => q.Order);
                 foreach (var question in sectionQuestionsList) {
                     // A question counts as used by a formula when its code appears anywhere in the
                     // formula text, ignoring case; these flags become the [a] and [s] markers.

@@ -116,11 +116,11 @@ namespace BRADAVEL.App.ViewModels
 
             PageTitle = string.Format(_translate.GetTranslation("QuestionRequirementResourcesPageTitle", "Resources - {0}"), QuestionName);
 
-            // Both sides get a trailing comma so a code only matches as a whole entry,
-            // case-insensitively. For "A1,A12" the text becomes "A1,A12,": code A1 matches via
-            // "A1," and A12 via "A12,", while a field holding only "A12" gives "A12," and does not
-            // match code A1.
-            var requirements = questionnaire.Requirements.Where(r => r.QuestionsEvolved != null && (r.QuestionsEvolved.ToUpper() + ",").Contains(question.Code.ToUpper() + ",")).ToList();
+            // Both sides are wrapped in commas, with spaces removed, so a code only matches as a
+            // whole entry, case-insensitively. For "A1,A12" the text becomes ",A1,A12,": code A1
+            // matches via ",A1," and A12 via ",A12,", while a field holding only "A12" gives ",A12,"
+            // and does not match code A1 or code 12.
+            var requirements = questionnaire.Requirements.Where(r => r.QuestionsEvolved != null && ("," + r.QuestionsEvolved.Replace(" ", "").ToUpper() + ",").Contains("," + question.Code.Replace(" ", "").ToUpper() + ",")).ToList();
 
             // Despite its name, this adds the parents of the collected requirements, repeating
             // until a pass adds nothing new. It ends because each pass only adds requirements not
