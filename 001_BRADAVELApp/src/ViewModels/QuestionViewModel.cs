@@ -1000,12 +1000,12 @@ namespace BRADAVEL.App.ViewModels
         }
 
         /// <summary>
-        /// Rebuilds the answer from the checked options in display order: keys inside a table,
-        /// values elsewhere, joined with '|'.
+        /// Rebuilds the answer from the checked options in display order: keys joined with ';'
+        /// inside a table, values joined with '|' elsewhere.
         /// </summary>
         private void OnOptionCheckedChanged(object sender, EventArgs args)
         {
-            var newValue = string.Join("|", Options.Where(p => p.Checked).Select(p => IsFromTabular ? p.Key : p.Value).ToArray());
+            var newValue = string.Join(IsFromTabular ? ";" : "|", Options.Where(p => p.Checked).Select(p => IsFromTabular ? p.Key : p.Value).ToArray());
             if (newValue != Value?.ToString())
             {
                 Value = newValue;
