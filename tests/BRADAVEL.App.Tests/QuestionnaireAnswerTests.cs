@@ -86,6 +86,11 @@ namespace BRADAVEL.App.Tests
             Assert.Matches(@"Status\n\d+\. In progress", Phone.Last(screen));
             Environment.SetEnvironmentVariable("BRADAVEL_GPS", null);
 
+            // Opening the cover again leaves the stored modification date alone.
+            var realm = Realms.Realm.GetInstance(new Realms.RealmConfiguration(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "evm.realm")));
+            realm.Write(() => realm.All<BRADAVEL.App.Model.Questionnaire>().ToList().ForEach(q => q.LastModified = new DateTimeOffset(2020, 1, 2, 12, 0, 0, TimeSpan.Zero)));
+            Assert.Contains("02/01/2020", Phone.Last(phone.Play("tap {Nairobi Level}", "1", "quit")));
+
             // The menu moves; with an unsaved answer it asks first, and once left by the Back key it
             // asks no more.
             screen = phone.Play("tap {Nairobi Level}", "1", "tap {1 General information}", "type {Name of the store=>Entry} Central",

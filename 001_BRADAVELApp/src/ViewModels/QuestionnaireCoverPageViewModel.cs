@@ -73,10 +73,11 @@ namespace BRADAVEL.App.ViewModels
                 StatusCode = q.StatusCode;
                 // The status name serves both as translation key and as fallback text.
                 StatusName = _translate.GetTranslation(QuestionnaireStatus.GetStatus(StatusCode).Name, QuestionnaireStatus.GetStatus(StatusCode).Name);
-                // These two setters persist any change of value, so loading a record whose values
-                // differ from the current ones also writes them back and updates LastModified.
-                GpsLocation = q.GpsLocation;
-                ReachablePopulation = q.ReachablePopulation;
+                // These two are loaded through their fields, as their setters persist any change
+                // of value and would update LastModified.
+                this.SetProperty(ref _gpsLocation, string.IsNullOrWhiteSpace(q.GpsLocation) ? null : q.GpsLocation, nameof(GpsLocation));
+                this.RaisePropertyChanged(nameof(GpsLocationText));
+                this.SetProperty(ref _reachablePopulation, q.ReachablePopulation, nameof(ReachablePopulation));
                 Description = q.Description;
                 TechnicalId = QuestionnaireId;
                 CreatedBy = q.AuthorName;
