@@ -48,6 +48,8 @@ namespace BRADAVEL.App.ViewModels
 
             var questionnaire = _questionnaireRepo.Get().FirstOrDefault(q => q.Id == QuestionnaireId);
 
+            Sections.Clear();
+
             // Only sections with at least one applicable flagged question are listed, in display
             // order.
             questionnaire.Sections.Where(s => s.Questions.Any(q => q.IsApplicable && q.IsFlagged)).OrderBy(s => s.DisplayOrder).ForEach(s =>
