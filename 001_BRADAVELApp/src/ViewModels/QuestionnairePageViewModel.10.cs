@@ -80,7 +80,7 @@ namespace BRADAVEL.App.ViewModels
                         case QuestionAnswerType.Date:
                             var dateValue = DateTime.Now;
                             // Parsing follows the current culture.
-                            DateTime.TryParse(q.Value?.ToString(), out dateValue);
+                            if (!DateTime.TryParse(q.Value?.ToString(), out dateValue)) { dateValue = DateTime.Now; }
                             val = dateValue.ToUniversalTime().ToString("yyyyMMddTHHmmss");
                             break;
                         case QuestionAnswerType.Tabular:
