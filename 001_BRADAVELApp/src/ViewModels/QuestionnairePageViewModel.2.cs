@@ -368,19 +368,20 @@ namespace BRADAVEL.App.ViewModels
                                 var supplyChainData = (supplyChainQuestion?.Value == null)
                                     ? new List<List<string>>()
                                     : JsonConvert
-                                        .DeserializeObject<List<List<string>>>(supplyChainQuestion.Value);
+                                        .DeserializeObject<List<List<string>>>(supplyChainQuestion.Value) ?? new List<List<string>>();
 
                                 var stockStatusData = questionnaire.Sections.SelectMany(x => x.Questions)
                                     .FirstOrDefault(x => x.IsStockStatus);
 
+                                List<List<string>> stockStatus;
                                 if (stockStatusData?.Value != null)
                                 {
-                                    var stockStatus = JsonConvert
-                                        .DeserializeObject<List<List<string>>>(stockStatusData.Value);
+                                    stockStatus = JsonConvert
+                                        .DeserializeObject<List<List<string>>>(stockStatusData.Value) ?? new List<List<string>>();
                                 }
                                 else
                                 {
-                                    var stockStatus = new List<List<string>>();
+                                    stockStatus = new List<List<string>>();
                                 }
 
                                 for (var r = 0; r < valueRows.Count; r++)
@@ -391,17 +392,17 @@ namespace BRADAVEL.App.ViewModels
 
                                     VaccinationScheduleRows[guid] = valueRows[r];
 
-                                    if (supplyChainQuestion != null)
+                                    if (supplyChainQuestion != null && r < supplyChainData.Count)
                                     {
                                         // Supply-chain rows are paired with schedule rows by
-                                        // position. This needs a supply-chain row at every
-                                        // schedule row index.
+                                        // position. A schedule row with no supply-chain row at
+                                        // its index gets no entry.
                                         SupplyChainRows[guid] = supplyChainData[r];
                                     }
 
-                                    if (stockStatusData != null)
+                                    if (stockStatusData != null && r < stockStatus.Count)
                                     {
-                                        StockStatusRows[guid] = supplyChainData[r];
+                                        StockStatusRows[guid] = stockStatus[r];
                                     }
                                 }
 
