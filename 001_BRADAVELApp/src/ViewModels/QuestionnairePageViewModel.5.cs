@@ -61,7 +61,8 @@ public partial class QuestionnairePageViewModel : BaseQuestionnaireComponentView
         var pqsq = Questions.FirstOrDefault(q => q.SecondaryType == QuestionSecondaryType.PQSCode);
 
 
-        var pqsNumber = eqList.FirstOrDefault(eq=>eq.Model == model && eq.Manufacturer==eq.Manufacturer)?.PQSNumber;
+        var manufacturer = Questions.FirstOrDefault(q => q.SecondaryType == QuestionSecondaryType.EquipmentManufacturer)?.Value?.ToString();
+        var pqsNumber = eqList.FirstOrDefault(eq=>eq.Model == model && (string.IsNullOrWhiteSpace(manufacturer) || eq.Manufacturer==manufacturer))?.PQSNumber;
         // "NA" is shown when no catalogue entry matches. The branch below tests pqsNumber, not
         // this value, so "NA" still clears the capacity fields.
         if(pqsq!=null)
@@ -364,10 +365,10 @@ public partial class QuestionnairePageViewModel : BaseQuestionnaireComponentView
                         });
 
                         // Appending "," to both sides matches whole codes. With "Q10,Q2" as the
-                        // list, code "Q1" looks for "Q1," in "Q10,Q2,", which is absent. The match
+                        // list, code "Q1" looks for ",Q1," in ",Q10,Q2,", which is absent. The match
                         // ignores case.
                         var requirementsL = from r in requirements
-                                            where (r.QuestionsEvolved.ToUpper() + ",").Contains(q.Code.ToUpper() + ",")
+                                            where ("," + r.QuestionsEvolved.Replace(" ", "").ToUpper() + ",").Contains("," + q.Code.ToUpper() + ",")
                                             select new RequirementViewModel(r) { ApplicabilityImpacted = r.ApplicabilityFormula?.ToLower().Contains(q.Code.ToLower()) ?? false, ScoreImpacted = r.ScoreFormula?.ToLower().Contains(q.Code.ToLower()) ?? false };
 
                         if (requirementsL.Any())
