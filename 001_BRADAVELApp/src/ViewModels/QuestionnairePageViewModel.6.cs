@@ -144,6 +144,8 @@ namespace BRADAVEL.App.ViewModels {
         /// </summary>
         private void SetUpEquipmentModelQuestion(QuestionViewModel equipmentManufacturerQuestion) {
             var modelQuestion = Questions.FirstOrDefault(q => q.SecondaryType == Model.QuestionSecondaryType.EquipmentModel);
+            if (modelQuestion == null)
+                return;
             modelQuestion.PickerItems.Clear();
 
             var models = _e003Repository.Get()
