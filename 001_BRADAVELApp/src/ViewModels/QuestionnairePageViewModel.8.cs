@@ -343,7 +343,7 @@ namespace BRADAVEL.App.ViewModels
 
                 var vaccineTypes = new List<string>();
 
-                if (tracer.Options.Intersect(vaccinesInSchedule.Select(v => v.Id)).Any())
+                if (tracer != null && tracer.Options.Intersect(vaccinesInSchedule.Select(v => v.Id)).Any())
                 {
                     foreach (var opt in tracer.Options.Intersect(vaccinesInSchedule.Select(v => v.Id)))
                     {
