@@ -22,6 +22,8 @@ namespace BRADAVEL.App.ViewModels
             foreach (QuestionViewModel q in Questions)
             {
                 AllQuestionValues.RemoveAll(qt => string.Equals(qt.Code, q.Code, StringComparison.CurrentCultureIgnoreCase));
+                if (q.GlobalVariable != null)
+                    AllQuestionValues.RemoveAll(qt => string.Equals(qt.Code, q.GlobalVariable.ToString(), StringComparison.CurrentCultureIgnoreCase));
             }
 
             foreach (QuestionViewModel q in Questions.Where(qt => qt.CellType != QuestionAnswerType.Tabular))
@@ -119,8 +121,8 @@ namespace BRADAVEL.App.ViewModels
                                         if (string.IsNullOrWhiteSpace(answers[rix][cix])) break;
 
                                         // Multiselect cells hold the chosen values joined by '|'.
-                                        // They are added as stored, without lowercasing.
-                                        valueList.AddRange(answers[rix][cix].Split('|'));
+                                        // They are lowercased to match the possible values.
+                                        valueList.AddRange(answers[rix][cix].Split('|').Select(v => v.ToLower()));
                                         q.Options.ForEach(o => possibleAnswers.Add(o.Value.ToLower()));
 
                                         break;
@@ -161,7 +163,7 @@ namespace BRADAVEL.App.ViewModels
                 if (supplyChainParams != null && !string.IsNullOrWhiteSpace(supplyChainParams.Value))
                 {
                     var supChainChildQuestions = questionnaire.Sections.SelectMany(s => s.Questions)
-                        .Where(q => q.ParentId == supplyChainParams.Id).ToList();
+                        .Where(q => q.ParentId == supplyChainParams.Id).OrderBy(q => q.Order).ToList();
                     AllQuestionValues.RemoveAll(e => supChainChildQuestions.Select(q => q.Code.ToLower()).Contains(e.Code.ToLower()));
                     var supplyChainParamRows = new List<List<string>>();
                     try
