@@ -386,7 +386,7 @@ namespace BRADAVEL.App.ViewModels
                                 var downloaded = downloadedQuestionnaires.Any(i => i == q.Id);
 
                                 // SupplyChainLevelName is the translated group name. When the code
-                                // is longer than two characters, it also gets the code's third
+                                // without spaces is longer than two characters, it also gets the code's third
                                 // character with spaces removed. For example, code "AB3" gives the
                                 // group name followed by " 3", and code "AB" gives the name alone.
                                 OriginalDownloadList.Add(new QuestionnaireCardViewModel()
@@ -397,7 +397,7 @@ namespace BRADAVEL.App.ViewModels
                                     CountryName = q.CountryName,
                                     LocationName = q.LocationName,
                                     QuestionnaireDate = q.CreationDate,
-                                    SupplyChainLevelName = Utils.GetTranslatedSupplyChainGroupName(transExt, scgRepo.GetGroupForCode(q.SupplyChainLevel).Code) + (q.SupplyChainLevel.Length > 2 ? " " + q.SupplyChainLevel.Replace(" ", "")[2] : ""),
+                                    SupplyChainLevelName = Utils.GetTranslatedSupplyChainGroupName(transExt, scgRepo.GetGroupForCode(q.SupplyChainLevel).Code) + (q.SupplyChainLevel.Replace(" ", "").Length > 2 ? " " + q.SupplyChainLevel.Replace(" ", "")[2] : ""),
                                     SupplyChainLevelCode = q.SupplyChainLevel,
                                     IsDownloaded = downloaded,
                                     IsUploaded = q.IsUploaded,
@@ -548,7 +548,7 @@ namespace BRADAVEL.App.ViewModels
                     {
                         error = true;
                     }
-                }, token);
+                }, token).Unwrap();
             }
             catch
             {
@@ -657,6 +657,7 @@ namespace BRADAVEL.App.ViewModels
                     getUploadedAnswersDecision = await _pageDialogService.DisplayActionSheetAsync($"{card.AssessmentName} - {card.LocationName}", _cancel, null, getUploadedAnswersOptions.ToArray());
                     if (string.IsNullOrWhiteSpace(getUploadedAnswersDecision) || getUploadedAnswersDecision == _cancel)
                     {
+                        IsBusy = false;
                         return;
                     }
 
@@ -737,14 +738,14 @@ namespace BRADAVEL.App.ViewModels
             }
         }
 
-        private Task PrepareQuestionnaireAsync(QuestionnaireCardViewModel card, Questionnaire questionnaire, CancellationToken cancellationToken = default)
+        private async Task PrepareQuestionnaireAsync(QuestionnaireCardViewModel card, Questionnaire questionnaire, CancellationToken cancellationToken = default)
         {
-            // Preparation blocks the calling thread until it finishes. A cancelled token makes
-            // Wait throw OperationCanceledException instead of returning.
-            _questionnairesService.PrepareQuestionnaireAsync(questionnaire, cancellationToken).Wait(cancellationToken);
+            // Preparation is awaited until it finishes. A cancelled token makes the await throw
+            // instead of returning.
+            await _questionnairesService.PrepareQuestionnaireAsync(questionnaire, cancellationToken);
 
             // The Add and the IsDownloaded flag are queued for the main thread, where the bound
-            // cards live. The completed task returned below therefore does not mean the
+            // cards live. Completion of this task therefore does not mean the
             // questionnaire is stored yet.
             Device.BeginInvokeOnMainThread(() =>
             {
@@ -753,8 +754,6 @@ namespace BRADAVEL.App.ViewModels
 
                 SetProperty(ref _availableQuestionnaires, AvailableQuestionnaires);
             });
-
-            return Task.CompletedTask;
         }
 
         /// <summary>
@@ -825,7 +824,7 @@ namespace BRADAVEL.App.ViewModels
 
                     //And replace the old one with the newly downloaded one
                     await PrepareQuestionnaireAsync(card, q, cancellationToken);
-                    questionnaireRepo.Dispose();
+                    Device.BeginInvokeOnMainThread(() => questionnaireRepo.Dispose());
                 }
             }
             else
