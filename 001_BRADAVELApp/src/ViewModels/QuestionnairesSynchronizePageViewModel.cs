@@ -45,7 +45,7 @@ namespace BRADAVEL.App.ViewModels {
             // place before orphans are checked against them and added after them.
             questionnairesService.ListAvailableQuestionnaires().ContinueWith(t => {
                 if (!t.IsFaulted) {
-                    results = t.Result;
+                    results = t.Result ?? new List<QuestionnaireHeader>();
                     if (results != null && results.Any()) {
                         foreach (var r in results) {
                             AvailableQuestionnaires.Add(new QuestionnaireCardViewModel {
