@@ -112,7 +112,7 @@ namespace BRADAVEL.App.ViewModels {
 
         public void Init(Question model, QuestionnaireSection section,  bool isFromApplicability, bool isFromScore) {
             Id = model.Id;
-            VersionId = model.Id;
+            VersionId = model.VersionId;
             Code = model.Code;
             Title = model.Title;
             Order = model.Order;
