@@ -264,11 +264,11 @@ namespace BRADAVEL.App.ViewModels
             }
             else if (sortParam == _sortResourceByDateAsc)
             {
-                Resources = new ObservableCollection<RequirementResourceViewModel>(Resources.OrderBy(r => r.PublishYear));
+                Resources = new ObservableCollection<RequirementResourceViewModel>(Resources.OrderByDescending(r => r.PublishYear));
             }
             else if (sortParam == _sortResourceByDateDesc)
             {
-                Resources = new ObservableCollection<RequirementResourceViewModel>(Resources.OrderByDescending(r => r.PublishYear));
+                Resources = new ObservableCollection<RequirementResourceViewModel>(Resources.OrderBy(r => r.PublishYear));
             }
             else if (sortParam == _sortResourceByTitleAsc)
             {

@@ -194,7 +194,7 @@ namespace BRADAVEL.App.ViewModels
 					(c, v) => new { Category = c, Version = v }
 				)
 				.GroupBy(c => c.Category.Id)
-				.Select(g => g.OrderByDescending(c => c.Version.Major + c.Version.Minor / 100).FirstOrDefault())
+				.Select(g => g.OrderByDescending(c => c.Version.Major).ThenByDescending(c => c.Version.Minor).FirstOrDefault())
 				.OrderBy(c => c.Category.Code, new Helpers.SortComparer());
 
 			// The "Code - Name" label is both the picker text and the key of CategoryMapping.
@@ -213,7 +213,7 @@ namespace BRADAVEL.App.ViewModels
 					(c, v) => new { Criterion = c, Version = v }
 				)
 				.GroupBy(c => c.Criterion.Id)
-				.Select(g => g.OrderByDescending(c => c.Version.Major + c.Version.Minor / 100).FirstOrDefault())
+				.Select(g => g.OrderByDescending(c => c.Version.Major).ThenByDescending(c => c.Version.Minor).FirstOrDefault())
 				.OrderBy(c => c.Criterion.Code, new Helpers.SortComparer());
 
 			Criteria = latestCriteria.ToDictionary(
@@ -235,7 +235,7 @@ namespace BRADAVEL.App.ViewModels
 			CriterionMapping = new Dictionary<string, IList<string>>();
 			foreach (var criterion in latestCriteria.Select(c => c.Criterion))
 			{
-				CriterionMapping[criterion.Code + " - " + criterion.Name] = rs.Where(r => r.Criteria.Any(c => c.Code.StartsWith(criterion.Code)))
+				CriterionMapping[criterion.Code + " - " + criterion.Name] = rs.Where(r => r.Criteria.Any(c => c.Code == criterion.Code || c.Code.StartsWith(criterion.Code + ".")))
 					.SelectMany(r => r.Resources.Select(rr => rr.ResourceId)).Distinct().ToList();
 			}
 		}
@@ -447,11 +447,11 @@ namespace BRADAVEL.App.ViewModels
 					r.Author
 				));
 			else if (sortParam == _sortResourceByDateAsc)
-				this.Resources = new ObservableCollection<RequirementResourceViewModel>(this.Resources.OrderBy(r =>
+				this.Resources = new ObservableCollection<RequirementResourceViewModel>(this.Resources.OrderByDescending(r =>
 					r.PublishYear
 				));
 			else if (sortParam == _sortResourceByDateDesc)
-				this.Resources = new ObservableCollection<RequirementResourceViewModel>(this.Resources.OrderByDescending(r =>
+				this.Resources = new ObservableCollection<RequirementResourceViewModel>(this.Resources.OrderBy(r =>
 					r.PublishYear
 				));
 			else if (sortParam == _sortResourceByTitleAsc)
