@@ -213,6 +213,10 @@ namespace BRADAVEL.App.ViewModels {
 			var appInfo = _appInfoRepository.Get().FirstOrDefault();
 			if (orphanUpdated)
 			{
+				if (appInfo == null) {
+					appInfo = new AppInfo();
+					_appInfoRepository.Add(appInfo);
+				}
 				appInfo.Realm.Write(() =>
 				{
 					appInfo.QuestionnaireVersionLastUpdate = DateTimeOffset.Now;
