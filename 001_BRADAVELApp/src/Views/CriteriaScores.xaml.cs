@@ -126,7 +126,7 @@ namespace BRADAVEL.App.Views
             var extension = new TranslateExtension();
             if (filter == extension.GetTranslation("AllCategories", "All Categories", false))
             {
-                var criterionData = model.GetCriterionData();
+                var criterionData = model.GetCriterionData().Where(c => !c.Code.StartsWith("SY")).ToList();
                 graph.Data = criterionData;
             }
             else
