@@ -34,6 +34,7 @@ namespace BRADAVEL.App.Views
         {
             List<HeatMapCell> data = model.GetHeatMapData();
             List<DashboardChartDataPoint> categories = model.GetCategoryData();
+            categories = categories.Where(c => c.Code != "O" && c.Code != "P").Concat(categories.Where(c => c.Code == "O" || c.Code == "P").OrderBy(c => c.Code)).ToList();
             // Deferred query, enumerated twice: once for the row headers and again for the score
             // rows. Both passes must yield the same criteria in the same order so the rows match.
             IEnumerable<DashboardChartDataPoint> criteria = model.GetCriterionData().Where(c => !c.Code.StartsWith("SY"));
@@ -188,9 +189,8 @@ namespace BRADAVEL.App.Views
                 // Columns 0 and 1 hold the criterion name and code, so score cells start at column
                 // 2.
                 col = 2;
-                // Score cells follow the categories list order, but the headers put O and P last,
-                // ordered by code. The columns line up only when the list already has O and P at
-                // its end, O before P.
+                // Score cells follow the categories list order, which matches the headers: O and P
+                // last, ordered by code.
                 categories.ForEach(cat =>
                 {
                     // Expects data to hold a cell for every criterion/category pair; there is no
