@@ -261,7 +261,7 @@ namespace BRADAVEL.App
 
             // Each repository gets its own unit of work, opened by the factory.
             var container = containerRegistry.GetContainer();
-            container.RegisterFactory<IUnitOfWorkFactory>(Container_resolveUserViewModel);
+            container.RegisterFactory<IUnitOfWorkFactory>(CreateUnitOfWorkFactory);
             container.RegisterFactory<IUnitOfWork>(c => c.Resolve<IUnitOfWorkFactory>().BeginUnitOfWork());
 
             containerRegistry.Register<IAppInfoRepository, AppInfoRepository>();
@@ -325,7 +325,7 @@ namespace BRADAVEL.App
             containerRegistry.RegisterForNavigation<QuestionnaireFlagsPage>(nameof(QuestionnaireFlagsPage));
         }
 
-        object Container_resolveUserViewModel(IUnityContainer m)
+        object CreateUnitOfWorkFactory(IUnityContainer m)
         {
             // A Realm registered as "EvmContext" takes precedence over the RealmConfiguration
             // field.

@@ -7,6 +7,6 @@ namespace BRADAVEL.App.Data
     /// </summary>
     public class SupplyChainLevelRepository : Repository<SupplyChainLevel>, ISupplyChainLevelRepository
     {
-        public SupplyChainLevelRepository(IUnitOfWork ouw) : base(ouw) { }
+        public SupplyChainLevelRepository(IUnitOfWork uow) : base(uow) { }
     }
 }

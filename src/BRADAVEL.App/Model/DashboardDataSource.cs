@@ -425,19 +425,19 @@ namespace BRADAVEL.App.Model
             // attached to its parent by Id. Parents are searched among both roots and non-roots,
             // and the same objects are shared, so any depth nests. A requirement whose parent is
             // not in the list is dropped.
-            var g1 = Requirements.Where(r => r.ParentId == null).Select(r => { var d = new DashboardChartDataPoint() { Id = r.Id, Code = r.Code, Score = r.Score, FilterMapping = new List<string>(), Name = r.Name }; d.MaxScore = double.Parse(r.MaximumScore ?? 0.ToString()); d.Children = new List<DashboardChartDataPoint>(); return d; }).OrderBy(r => r.Code, new SortComparer()).ToList();
+            var roots = Requirements.Where(r => r.ParentId == null).Select(r => { var d = new DashboardChartDataPoint() { Id = r.Id, Code = r.Code, Score = r.Score, FilterMapping = new List<string>(), Name = r.Name }; d.MaxScore = double.Parse(r.MaximumScore ?? 0.ToString()); d.Children = new List<DashboardChartDataPoint>(); return d; }).OrderBy(r => r.Code, new SortComparer()).ToList();
             // Sorting before attaching makes each parent's Children follow SortComparer order.
-            var g2 = Requirements.Where(r => r.ParentId != null).Select(r => { var d = new DashboardChartDataPoint() { Id = r.Id, Code = r.Code, ParentId = r.ParentId, Score = r.Score, FilterMapping = new List<string>(), Name = r.Name }; d.MaxScore = double.Parse(r.MaximumScore ?? 0.ToString()); d.Children = new List<DashboardChartDataPoint>(); return d; }).OrderBy(r => r.Code, new SortComparer()).ToList();
-            foreach (var c in g2)
+            var nonRoots = Requirements.Where(r => r.ParentId != null).Select(r => { var d = new DashboardChartDataPoint() { Id = r.Id, Code = r.Code, ParentId = r.ParentId, Score = r.Score, FilterMapping = new List<string>(), Name = r.Name }; d.MaxScore = double.Parse(r.MaximumScore ?? 0.ToString()); d.Children = new List<DashboardChartDataPoint>(); return d; }).OrderBy(r => r.Code, new SortComparer()).ToList();
+            foreach (var c in nonRoots)
             {
-                var p = g1.FirstOrDefault(x => x.Id == c.ParentId) ?? g2.FirstOrDefault(x => x.Id == c.ParentId);
+                var p = roots.FirstOrDefault(x => x.Id == c.ParentId) ?? nonRoots.FirstOrDefault(x => x.Id == c.ParentId);
                 if (p != null)
                 {
                     p.Children.Add(c);
                 }
             }
 
-            RequirementsData = g1;
+            RequirementsData = roots;
 
             ISCData = new List<DashboardChartDataPoint>();
             ISCRequirementData = new List<DashboardChartDataPoint>();
@@ -471,9 +471,8 @@ namespace BRADAVEL.App.Model
                         Children = children,
                     };
 
-                    DashboardChartDataPoint rCriteriaRow = rRow;
-                    rCriteriaRow.FilterMapping.Add(cr.Code + " - " + cr.Name);
-                    ISCRequirementData.Add(rCriteriaRow);
+                    rRow.FilterMapping.Add(cr.Code + " - " + cr.Name);
+                    ISCRequirementData.Add(rRow);
                 }
             }
 
@@ -504,9 +503,8 @@ namespace BRADAVEL.App.Model
                         Children = children,
                     };
 
-                    DashboardChartDataPoint rCriteriaRow = rRow;
-                    rCriteriaRow.FilterMapping.Add(cr.Code + " - " + cr.Name);
-                    SCERequirementData.Add(rCriteriaRow);
+                    rRow.FilterMapping.Add(cr.Code + " - " + cr.Name);
+                    SCERequirementData.Add(rRow);
                 }
             }
         }
@@ -517,15 +515,15 @@ namespace BRADAVEL.App.Model
         /// </summary>
         private DashboardChartDataPoint ConvertToDashboardChartPoint(DashboardDataRequirement rr)
         {
-            var g2 = new DashboardChartDataPoint() { Id = rr.Id, Code = rr.Code, ParentId = rr.ParentId, Score = rr.Score, FilterMapping = new List<string>(), Name = rr.Name };
-            g2.MaxScore = double.Parse(rr.MaximumScore ?? 0.ToString());
-            g2.Children = new List<DashboardChartDataPoint>();
+            var point = new DashboardChartDataPoint() { Id = rr.Id, Code = rr.Code, ParentId = rr.ParentId, Score = rr.Score, FilterMapping = new List<string>(), Name = rr.Name };
+            point.MaxScore = double.Parse(rr.MaximumScore ?? 0.ToString());
+            point.Children = new List<DashboardChartDataPoint>();
 
             foreach (var c in Requirements.Where(f => f.ParentId == rr.Id).OrderBy(f => f.Code, new SortComparer()))
             {
-                g2.Children.Add(new DashboardChartDataPoint() { Id = c.Id, Code = c.Code, ParentId = c.ParentId, Score = c.Score, FilterMapping = new List<string>(), Name = c.Name, MaxScore = double.Parse(c.MaximumScore ?? 0.ToString()), Children = new List<DashboardChartDataPoint>() });
+                point.Children.Add(new DashboardChartDataPoint() { Id = c.Id, Code = c.Code, ParentId = c.ParentId, Score = c.Score, FilterMapping = new List<string>(), Name = c.Name, MaxScore = double.Parse(c.MaximumScore ?? 0.ToString()), Children = new List<DashboardChartDataPoint>() });
             }
-            return g2;
+            return point;
         }
     }
 }

@@ -11,7 +11,7 @@ namespace BRADAVEL.App.Model
     [Woven(typeof(DefaultValues.RealmHelper))]
     public class DefaultValues: RealmObject
     {
-        private string _deafult;
+        private string _default;
 
         [Preserve]
         [WovenProperty]
@@ -21,13 +21,13 @@ namespace BRADAVEL.App.Model
             {
                 if (IsManaged)
                     return GetStringValue("Default");
-                return this._deafult;
+                return this._default;
             }
             set
             {
                 if (!IsManaged)
                 {
-                    this._deafult = value;
+                    this._default = value;
                     RaisePropertyChanged(nameof(Default));
                 }
                 else
@@ -60,8 +60,8 @@ namespace BRADAVEL.App.Model
             public void CopyToRealm(RealmObject instance, bool update, bool skipDefaults)
             {
                 var defaultValues = (DefaultValues)instance;
-                if (!skipDefaults || defaultValues._deafult != null)
-                    defaultValues.Default = defaultValues._deafult;
+                if (!skipDefaults || defaultValues._default != null)
+                    defaultValues.Default = defaultValues._default;
             }
 
             [Preserve]

@@ -21,8 +21,8 @@ namespace BRADAVEL.App.Model
         /// Caches for the two lists: a plain List while unmanaged, the realm-backed list once
         /// managed. CopyToRealm resets them to null so the getters switch over.
         /// </summary>
-        IList<QuestionnaireSection> _orphanQuestionnaireMetadata;
-        private IList< Requirement> _orphanQuestionnaireMetadataA;
+        IList<QuestionnaireSection> _sections;
+        private IList< Requirement> _requirements;
 
         [Preserve]
         [WovenProperty]
@@ -119,14 +119,14 @@ namespace BRADAVEL.App.Model
             // so callers fill it with Add.
             get
             {
-                if (_orphanQuestionnaireMetadata == null)
+                if (_sections == null)
                 {
                     if (IsManaged)
-                        this._orphanQuestionnaireMetadata = GetListValue<QuestionnaireSection>("Sections");
+                        this._sections = GetListValue<QuestionnaireSection>("Sections");
                     else
-                        this._orphanQuestionnaireMetadata = new List<QuestionnaireSection>();
+                        this._sections = new List<QuestionnaireSection>();
                 }
-                return _orphanQuestionnaireMetadata;
+                return _sections;
             }
         }
 
@@ -136,14 +136,14 @@ namespace BRADAVEL.App.Model
         {
             get
             {
-                if (_orphanQuestionnaireMetadataA == null)
+                if (_requirements == null)
                 {
                     if (IsManaged)
-                        this._orphanQuestionnaireMetadataA = GetListValue< Requirement>("Requirements");
+                        this._requirements = GetListValue< Requirement>("Requirements");
                     else
-                        this._orphanQuestionnaireMetadataA = new List< Requirement>();
+                        this._requirements = new List< Requirement>();
                 }
-                return _orphanQuestionnaireMetadataA;
+                return _requirements;
             }
         }
 
@@ -181,12 +181,12 @@ namespace BRADAVEL.App.Model
                 if (!skipDefaults || structure._minor != 0)
                     structure.Minor = structure._minor;
 
-                if (!skipDefaults || structure._orphanQuestionnaireMetadata != null)
+                if (!skipDefaults || structure._sections != null)
                 {
-                    var sections = structure._orphanQuestionnaireMetadata;
+                    var sections = structure._sections;
                     // Must be nulled before the next Sections access, or the getter returns the
                     // plain List again and the added sections never reach the realm.
-                    structure._orphanQuestionnaireMetadata = null;
+                    structure._sections = null;
                     // Cleared only when defaults are not skipped, so the stored list is replaced
                     // rather than appended to.
                     if (!skipDefaults)
@@ -203,12 +203,12 @@ namespace BRADAVEL.App.Model
                     }
                 }
 
-                if (!skipDefaults || structure._orphanQuestionnaireMetadataA != null)
+                if (!skipDefaults || structure._requirements != null)
                 {
-                    var requirements = structure._orphanQuestionnaireMetadataA;
+                    var requirements = structure._requirements;
                     // Same handover as for Sections: null the cache, optionally clear, then add
                     // each requirement to the realm before linking it.
-                    structure._orphanQuestionnaireMetadataA = null;
+                    structure._requirements = null;
                     if (!skipDefaults)
                         structure.Requirements.Clear();
                     if (requirements != null)

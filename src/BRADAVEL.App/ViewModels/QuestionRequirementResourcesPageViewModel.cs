@@ -41,7 +41,7 @@ namespace BRADAVEL.App.ViewModels
         private string _notDownloadedLabel = "Not downloaded";
         private string _notDownloadableLabel = "N/A";
         private ObservableCollection<RequirementResourceViewModel> _resources;
-        private string _sectionName;
+        private string _questionName;
 
         public ObservableCollection<RequirementResourceViewModel> Resources
         {
@@ -50,8 +50,8 @@ namespace BRADAVEL.App.ViewModels
         }
 
         public string QuestionName {
-            get => _sectionName;
-            set => SetProperty(ref _sectionName, value);
+            get => _questionName;
+            set => SetProperty(ref _questionName, value);
         }
 
         public ICommand OpenCommand { get; private set; }

@@ -106,9 +106,9 @@ namespace BRADAVEL.App.ViewModels
                             // and the int.Parse below depends on the same format.
                             var t = Enum.Parse(typeof(QuestionAnswerType), q.AnswerType);
 
-                            if (t is QuestionAnswerType tsw)
+                            if (t is QuestionAnswerType answerType)
 
-                                switch (tsw)
+                                switch (answerType)
                                 {
                                     case QuestionAnswerType.Boolean:
                                     case QuestionAnswerType.Trinean:

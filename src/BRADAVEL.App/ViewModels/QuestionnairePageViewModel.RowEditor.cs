@@ -281,7 +281,7 @@ public partial class QuestionnairePageViewModel : BaseQuestionnaireComponentView
                 SectionId = qvm.SectionId;
                 SectionVersionId = qvm.SectionVersionId;
                 // A blank child id becomes null so it matches sections stored without one.
-                RepeatableSectionChildId = string.IsNullOrWhiteSpace(qvm.RepeatableSectionChildId) ? (string)null : qvm.RepeatableSectionChildId;
+                RepeatableSectionChildId = string.IsNullOrWhiteSpace(qvm.RepeatableSectionChildId) ? null : qvm.RepeatableSectionChildId;
                 ParentQuestionId = qvm.QuestionId;
                 ParentQuestionVersionId = qvm.QuestionVersionId;
 
@@ -330,35 +330,34 @@ public partial class QuestionnairePageViewModel : BaseQuestionnaireComponentView
 
                         qvmr.Order = (q_order++).ToString();
 
-                        var qvm1 = qvmr;
                         // These types are read-only in the row editor. PQS code and freeze
                         // protection come from the catalogue.
-                        qvm1.IsEnabled = !(new QuestionSecondaryType?[] { QuestionSecondaryType.SupplyChainParametersVaccineType, QuestionSecondaryType.StockStatusVaccineType, QuestionSecondaryType.PQSCode, QuestionSecondaryType.FreezeProtection }.Contains(qvm1.SecondaryType)) ? true : false;
+                        qvmr.IsEnabled = !(new QuestionSecondaryType?[] { QuestionSecondaryType.SupplyChainParametersVaccineType, QuestionSecondaryType.StockStatusVaccineType, QuestionSecondaryType.PQSCode, QuestionSecondaryType.FreezeProtection }.Contains(qvmr.SecondaryType)) ? true : false;
 
                         // Subscriptions and Questions.Add run on the main thread because the
                         // collection is bound to the UI.
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            if (qvm1.IsVaccineIdentifyingField)
+                            if (qvmr.IsVaccineIdentifyingField)
                             {
-                                qvm1.ValueChanged += OnVaccineIdentifyingFieldChanged;
+                                qvmr.ValueChanged += OnVaccineIdentifyingFieldChanged;
                             }
-                            else if (qvm1.IsEquipmentIdentifyingField)
+                            else if (qvmr.IsEquipmentIdentifyingField)
                             {
                                 // EquipmentType reacts to ValueChanged. The other equipment fields
                                 // react only when typing finishes.
-                                if(qvm1.SecondaryType==QuestionSecondaryType.EquipmentType)
-                                    qvm1.ValueChanged+= OnEquipmentIdentifyingFieldChanged;
+                                if(qvmr.SecondaryType==QuestionSecondaryType.EquipmentType)
+                                    qvmr.ValueChanged+= OnEquipmentIdentifyingFieldChanged;
                                 else
-                                    qvm1.FinishedTyping += OnEquipmentIdentifyingFieldChanged;
+                                    qvmr.FinishedTyping += OnEquipmentIdentifyingFieldChanged;
                             }
-                            else if (qvm1.IsTypingCell)
+                            else if (qvmr.IsTypingCell)
                             {
-                                qvm1.FinishedTyping += OnValueChanged;
+                                qvmr.FinishedTyping += OnValueChanged;
                             }
                             else
                             {
-                                qvm1.FinishedTyping += OnValueChanged;
+                                qvmr.FinishedTyping += OnValueChanged;
                             }
 
 

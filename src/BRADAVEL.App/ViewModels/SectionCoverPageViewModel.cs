@@ -29,7 +29,7 @@ namespace BRADAVEL.App.ViewModels
         private readonly TranslateExtension _translate;
         private readonly IPageDialogService _dialogService;
         private string _title;
-        private bool _showButton;
+        private bool _showTrashButton;
         private bool _showAddButton;
         private string _guidance;
         
@@ -40,8 +40,8 @@ namespace BRADAVEL.App.ViewModels
         }
         public bool ShowTrashButton
         {
-            get => _showButton;
-            set => SetProperty(ref _showButton, value);
+            get => _showTrashButton;
+            set => SetProperty(ref _showTrashButton, value);
         }
 
         public bool ShowAddButton

@@ -98,17 +98,16 @@ namespace BRADAVEL.App.Views
 
             // add total row header
             map.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-            var lbeft = new Label { Text = "TOTAL", FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = mainEvmColor };
-            lbeft.BackgroundColor = Color.White;
-            lbeft.Margin = new Thickness(2, 2, 0, 2);
-            var leftCell = lbeft;
+            var bottomLeftCell = new Label { Text = "TOTAL", FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, TextColor = mainEvmColor };
+            bottomLeftCell.BackgroundColor = Color.White;
+            bottomLeftCell.Margin = new Thickness(2, 2, 0, 2);
 
-            map.Children.Add(leftCell);
-            Grid.SetColumn(leftCell, 0);
+            map.Children.Add(bottomLeftCell);
+            Grid.SetColumn(bottomLeftCell, 0);
             // After the loop, row is 2 plus the number of criteria, the row just below the last
             // criterion.
-            Grid.SetRow(leftCell, row);
-            Grid.SetColumnSpan(leftCell, 2);
+            Grid.SetRow(bottomLeftCell, row);
+            Grid.SetColumnSpan(bottomLeftCell, 2);
 
             int col = 2;
             //add each category main
@@ -173,13 +172,13 @@ namespace BRADAVEL.App.Views
             // Extra column for the per-criterion totals, to the right of all category columns.
             map.ColumnDefinitions.Add(new ColumnDefinition());
 
-            var leftBottomCell = new Label { Text = "TOTAL", FontAttributes = FontAttributes.Bold, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, TextColor = mainEvmColor };
-            leftBottomCell.BackgroundColor = Color.White;
-            leftBottomCell.Margin = new Thickness(2, 2, 2, 0);
-            map.Children.Add(leftBottomCell);
-            Grid.SetRow(leftBottomCell, 0);
-            Grid.SetRowSpan(leftBottomCell, 2);
-            Grid.SetColumn(leftBottomCell, col++);
+            var topRightCell = new Label { Text = "TOTAL", FontAttributes = FontAttributes.Bold, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center, TextColor = mainEvmColor };
+            topRightCell.BackgroundColor = Color.White;
+            topRightCell.Margin = new Thickness(2, 2, 2, 0);
+            map.Children.Add(topRightCell);
+            Grid.SetRow(topRightCell, 0);
+            Grid.SetRowSpan(topRightCell, 2);
+            Grid.SetColumn(topRightCell, col++);
 
             row = 2;
             // Restarts at row 2, the first criterion row, so each score row lines up with its
@@ -199,27 +198,27 @@ namespace BRADAVEL.App.Views
                     // Math.Round uses banker's rounding, so 72.5 shows as 72 and 73.5 as 74. The
                     // colour below uses the unrounded score, so 79.6 shows "80" on the fair
                     // colour.
-                    Label leb = new Label { Text = cc.ShowScore ? Math.Round(cc.Score).ToString() : "" };
+                    Label scoreCell = new Label { Text = cc.ShowScore ? Math.Round(cc.Score).ToString() : "" };
 
                     if (cc.ShowScore)
-                        leb.TextColor = GetTextColorForScore(cc.Score);
+                        scoreCell.TextColor = GetTextColorForScore(cc.Score);
 
-                    leb.BackgroundColor = cc.ShowScore ? GetCellColorForScore(cc.Score) : Color.White;
-                    leb.WidthRequest = 3;
-                    leb.HeightRequest = 2;
-                    leb.HorizontalTextAlignment = TextAlignment.Center;
-                    leb.VerticalTextAlignment = TextAlignment.Center;
-                    map.Children.Add(leb);
-                    Grid.SetColumn(leb, col);
-                    Grid.SetRow(leb, row);
+                    scoreCell.BackgroundColor = cc.ShowScore ? GetCellColorForScore(cc.Score) : Color.White;
+                    scoreCell.WidthRequest = 3;
+                    scoreCell.HeightRequest = 2;
+                    scoreCell.HorizontalTextAlignment = TextAlignment.Center;
+                    scoreCell.VerticalTextAlignment = TextAlignment.Center;
+                    map.Children.Add(scoreCell);
+                    Grid.SetColumn(scoreCell, col);
+                    Grid.SetRow(scoreCell, row);
                     if (cc.ShowScore)
-                        leb.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command<HeatMapCell>(GoToCellDetail), CommandParameter = cc });
+                        scoreCell.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command<HeatMapCell>(GoToCellDetail), CommandParameter = cc });
                     col++;
                 });
 
                 //labels for the totals 
 
-                Label critScore = new Label { Text = Math.Round((double)crit.Score).ToString() };
+                Label critScore = new Label { Text = Math.Round(crit.Score).ToString() };
                 critScore.BackgroundColor = GetCellColorForScore(crit.Score);
                 critScore.TextColor = GetTextColorForScore(crit.Score);
                 critScore.VerticalTextAlignment = TextAlignment.Center;

@@ -39,13 +39,13 @@ namespace BRADAVEL.App.Views
 
         private void GetMasterGraphicData(object o)
         {
-            var g =
+            var graphic =
                 new BarGraph("%", 100, scoreDecimalPlaces: 2)
                 {
                     Data = model.GetSCEData()
                 };
-            g.BarTapped += OnRowTapped;
-            MasterGraphic.Content = g;
+            graphic.BarTapped += OnRowTapped;
+            MasterGraphic.Content = graphic;
         }
 
         private void OnRowTapped(object source, ChartRowTappedEventArgs args)
@@ -57,18 +57,18 @@ namespace BRADAVEL.App.Views
 
         private void GetDetailedGraphic(string criterionCode)
         {
-            var g =
+            var graphic =
                 new BarGraph(string.Empty, 5, showMaxScoreBox: true, scoreDecimalPlaces: 2)
                 {
                     Data = model.GetSCERequirementData(criterionCode)
                 };
-            var _translate = new TranslateExtension();
-            g.Title = _translate.GetTranslation("CategoryScoreDetailGraphTitle", "Requirements from criterion ")
+            var extension = new TranslateExtension();
+            graphic.Title = extension.GetTranslation("CategoryScoreDetailGraphTitle", "Requirements from criterion ")
                              + criterionCode;
-            g.BarTapped += OnRequirementRowTapped;
-            DetailGraphic.Content = g;
+            graphic.BarTapped += OnRequirementRowTapped;
+            DetailGraphic.Content = graphic;
             _isDetailInitialized = true;
-            _translate.Dispose();
+            extension.Dispose();
         }
 
         private void OnRequirementRowTapped(object source, ChartRowTappedEventArgs args)

@@ -336,13 +336,13 @@ namespace BRADAVEL.ScoreFormula
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
                     string args = formula.Substring(i, j - i);
-                    int s1 = args.LastIndexOf(',');
-                    string s11 = args.Substring(0, s1);
-                    string s12 = args.Substring(s1 + 1);
-                    var res = ValidateFormula(s11);
+                    int lastComma = args.LastIndexOf(',');
+                    string valueExpression = args.Substring(0, lastComma);
+                    string fallback = args.Substring(lastComma + 1);
+                    var res = ValidateFormula(valueExpression);
                     if(res=="NaN")
                     {
-                        res = s12;
+                        res = fallback;
                     }
                     // A null inner result, from blank or rejected text, makes Replace delete the
                     // whole iferror call.
@@ -677,13 +677,13 @@ namespace BRADAVEL.ScoreFormula
                     j = findMatchingClosingParenthesis(i, formula);
                     target = formula.Substring(f, (j - f) + 1);
                     sub = formula.Substring(i, j - i);
-                    int s1 = sub.LastIndexOf(',');
-                    string s11 =sub.Substring(0, s1);
-                    string s12 = sub.Substring(s1 + 1);
-                    var res = ApplyFormula(s11);
+                    int lastComma = sub.LastIndexOf(',');
+                    string valueExpression =sub.Substring(0, lastComma);
+                    string fallback = sub.Substring(lastComma + 1);
+                    var res = ApplyFormula(valueExpression);
                     if(res == "NaN")
                     {
-                        res = s12;
+                        res = fallback;
                     }
                     formula = formula.Replace(target, res);
                 }

@@ -141,13 +141,13 @@ namespace welsaFen.Security.Cryptography
         /// <summary>
         /// Builds a new array; neither input is modified.
         /// </summary>
-        private byte[] Combine(byte[] a1, byte[] a2)
+        private byte[] Combine(byte[] first, byte[] second)
         {
-            byte[] combined = new byte[a1.Length + a2.Length];
-            for (int i = 0; i < a1.Length; i++)
-                combined[i] = a1[i];
-            for (int i = 0; i < a2.Length; i++)
-                combined[i + a1.Length] = a2[i];
+            byte[] combined = new byte[first.Length + second.Length];
+            for (int i = 0; i < first.Length; i++)
+                combined[i] = first[i];
+            for (int i = 0; i < second.Length; i++)
+                combined[i + first.Length] = second[i];
             return combined;
         }
     }
