@@ -16,7 +16,7 @@ internal class RealmModuleInitializer
     {
         // Model.Version is fully qualified because the using for System also brings System.Version
         // into scope.
-        RealmSchema.AddDefaultTypes((IEnumerable<Type>)new Type[] {
+        RealmSchema.AddDefaultTypes(new Type[] {
                         typeof(TranslationResource),
              typeof(SupportedCulture),
              typeof(Resource),

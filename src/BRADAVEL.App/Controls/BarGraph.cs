@@ -483,7 +483,7 @@ namespace BRADAVEL.App.Controls
             };
             
             // With a maximum of 100, markers 1 to 6 give 0, 20, 40, 60, 80 and 100.
-            double count = ((double)_maximumScore/5.0) * (markerNumber-1);
+            double count = (_maximumScore/5.0) * (markerNumber-1);
             var label = new Label
             {
                 Text = count.ToString(),

@@ -171,7 +171,7 @@ namespace BRADAVEL.App.Controls
         public TextAlignment VerticalTextAlignment { get => (TextAlignment)GetValue(VerticalTextAlignmentProperty); set { SetValue(VerticalTextAlignmentProperty, value); } }
         public IconPosition IconPosition { get => (IconPosition)GetValue(IconPositionProperty); set { SetValue(IconPositionProperty, value); } }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set { SetValue(CommandProperty, value); } }
-        public Object CommandParameter { get => (Object)GetValue(CommandParameterProperty); set { SetValue(CommandParameterProperty, value); } }
+        public Object CommandParameter { get => GetValue(CommandParameterProperty); set { SetValue(CommandParameterProperty, value); } }
         public Thickness InnerPadding { get => (Thickness)GetValue(InnerPaddingProperty); set { SetValue(InnerPaddingProperty, value); } }
         public Color ButtonColor { get => (Color)GetValue(ButtonColorProperty); set { SetValue(ButtonColorProperty, value); } }
         public bool IconLeft { get => (bool)GetValue(IconLeftProperty); set { SetValue(IconLeftProperty, value); } }

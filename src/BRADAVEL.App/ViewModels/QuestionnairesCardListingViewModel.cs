@@ -412,7 +412,7 @@ namespace BRADAVEL.App.ViewModels
                 var status = questionnaire.StatusCode;
 
                 var error = false;
-                var ex = new Exception() as Exception;
+                var ex = new Exception();
 
                 CheckUploadResponse response = await _questionnairesService.CheckUpload(id);
 

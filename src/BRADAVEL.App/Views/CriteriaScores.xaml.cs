@@ -209,7 +209,7 @@ namespace BRADAVEL.App.Views
             var data = new List<DashboardChartDataPoint> { masterReq };
 
             selectedRequirement.Children.ForEach(c => c.IsSubEntity = true);
-            data.AddRange(selectedRequirement.Children.OrderBy(r => (object)r.Code, new SortComparer()));
+            data.AddRange(selectedRequirement.Children.OrderBy(r => r.Code, new SortComparer()));
             graph.Data = data;
             // The handler is attached again after ResetSubscriptions because the reused graph
             // keeps the same instance across drill-downs.
