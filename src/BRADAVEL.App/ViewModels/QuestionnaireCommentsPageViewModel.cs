@@ -132,7 +132,7 @@ namespace BRADAVEL.App.ViewModels
             if (question.Value != null && !string.IsNullOrWhiteSpace(question.Value) && !question.IsFromTabular)
             {
                 // if not tabular section
-                if (question.AnswerType != "8")
+                if (question.AnswerType != ((int)AnswerTypes.Table).ToString())
                 {
                     // if multiple select
                     if (question.Options.Count > 0)
@@ -146,7 +146,7 @@ namespace BRADAVEL.App.ViewModels
                     }
                     else
                     {
-                        if (question.AnswerType == "2" || question.AnswerType == "3")
+                        if (question.AnswerType == ((int)AnswerTypes.YesNo).ToString() || question.AnswerType == ((int)AnswerTypes.YesNoNA).ToString())
                         {
                             // Any value other than "1", "0" or "-1" leaves the answer empty.
                             switch (question.Value)
@@ -164,7 +164,7 @@ namespace BRADAVEL.App.ViewModels
 
                         }
                         // if date-time specified -> convert back to local time
-                        else if (question.AnswerType == "10" || question.AnswerType == "11")
+                        else if (question.AnswerType == ((int)AnswerTypes.DateOptionalTime).ToString() || question.AnswerType == ((int)AnswerTypes.DateTime).ToString())
                         {
                             IFormatProvider culture = CultureInfo.InvariantCulture;
                             string format = "yyyyMMddTHHmmss";
@@ -193,7 +193,7 @@ namespace BRADAVEL.App.ViewModels
             }
 
             // if question has no value or not applicable
-            if (question.IsFromTabular || question.AnswerType == "8")
+            if (question.IsFromTabular || question.AnswerType == ((int)AnswerTypes.Table).ToString())
             {
                 answer = translate.GetTranslation("QuestionIsFromTabularViewSection", "View section to see the answers");
             }
