@@ -734,6 +734,13 @@ namespace BRADAVEL.App.Helpers
         }
 
         /// <summary>
+        /// Whether a requirement's comma-separated QuestionsEvolved list names the code as a whole
+        /// entry, ignoring case and the list's spaces: "q1, Q12" names Q1 and Q12 but not Q2.
+        /// </summary>
+        public static bool ListsQuestion(string questionsEvolved, string code) =>
+            ("," + questionsEvolved.Replace(" ", "").ToUpper() + ",").Contains("," + code.ToUpper() + ",");
+
+        /// <summary>
         /// A requirement without an applicability formula is applicable; one with a formula only
         /// when the result is exactly "1". The score is the score formula's result; a blank,
         /// "NaN" or error result, or a requirement that is not applicable, scores 0.

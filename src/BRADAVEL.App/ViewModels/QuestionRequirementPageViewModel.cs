@@ -147,12 +147,12 @@ namespace BRADAVEL.App.ViewModels {
             // in commas and the match ignores case. For "q1,Q12" the text ",Q1,Q12," contains
             // ",Q1," and ",Q12," but not ",Q2,". Repeatable sections are left out.
             var sectionsWithQuestions = questionnaire.Sections
-                .Where(s=>!s.IsRepeatable && s.Questions.Any(qt=>(","+_requirement.QuestionsEvolved.Replace(" ", "").ToUpper()+",").Contains(","+qt.Code.ToUpper()+",")))
+                .Where(s=>!s.IsRepeatable && s.Questions.Any(qt=>Utils.ListsQuestion(_requirement.QuestionsEvolved, qt.Code)))
                 .OrderBy(s => s.DisplayOrder);
             foreach (var section in sectionsWithQuestions) {
                 // Same match per section; sections follow DisplayOrder and questions follow Order
                 // within each section.
-                var sectionQuestionsList = section.Questions.Where(qt => (","+_requirement.QuestionsEvolved.Replace(" ", "").ToUpper()+",").Contains(","+qt.Code.ToUpper()+",")).OrderBy(q => q.Order);
+                var sectionQuestionsList = section.Questions.Where(qt => Utils.ListsQuestion(_requirement.QuestionsEvolved, qt.Code)).OrderBy(q => q.Order);
                 foreach (var question in sectionQuestionsList) {
                     // A question counts as used by a formula when its code appears anywhere in the
                     // formula text, ignoring case; these flags become the [a] and [s] markers.

@@ -120,7 +120,7 @@ namespace BRADAVEL.App.ViewModels
             // whole entry, case-insensitively. For "A1,A12" the text becomes ",A1,A12,": code A1
             // matches via ",A1," and A12 via ",A12,", while a field holding only "A12" gives ",A12,"
             // and does not match code A1 or code 12.
-            var requirements = questionnaire.Requirements.Where(r => r.QuestionsEvolved != null && ("," + r.QuestionsEvolved.Replace(" ", "").ToUpper() + ",").Contains("," + question.Code.Replace(" ", "").ToUpper() + ",")).ToList();
+            var requirements = questionnaire.Requirements.Where(r => r.QuestionsEvolved != null && Utils.ListsQuestion(r.QuestionsEvolved, question.Code.Replace(" ", ""))).ToList();
 
             // Despite its name, this adds the parents of the collected requirements, repeating
             // until a pass adds nothing new. It ends because each pass only adds requirements not

@@ -108,7 +108,7 @@ namespace BRADAVEL.App.ViewModels
                         // requirement matches when its QuestionsEvolved list names this question's
                         // code, compared as in NavigateToEditRowPage.
                         var requirementsFromQuestion = requirements.Where(r => !string.IsNullOrEmpty(r.QuestionsEvolved) &&
-                            ("," + r.QuestionsEvolved.Replace(" ", "").ToUpper() + ",").Contains("," + q.Code.ToUpper() + ","));
+                            Utils.ListsQuestion(r.QuestionsEvolved, q.Code));
 
                         var requirementsFromQuestionParsed =
                             requirementsFromQuestion.Select(r => new RequirementViewModel(r)).ToList();

@@ -367,7 +367,7 @@ public partial class QuestionnairePageViewModel : BaseQuestionnaireComponentView
                         // list, code "Q1" looks for ",Q1," in ",Q10,Q2,", which is absent. The match
                         // ignores case.
                         var requirementsL = from r in requirements
-                                            where ("," + r.QuestionsEvolved.Replace(" ", "").ToUpper() + ",").Contains("," + q.Code.ToUpper() + ",")
+                                            where Helpers.Utils.ListsQuestion(r.QuestionsEvolved, q.Code)
                                             select new RequirementViewModel(r) { ApplicabilityImpacted = r.ApplicabilityFormula?.ToLower().Contains(q.Code.ToLower()) ?? false, ScoreImpacted = r.ScoreFormula?.ToLower().Contains(q.Code.ToLower()) ?? false };
 
                         if (requirementsL.Any())
