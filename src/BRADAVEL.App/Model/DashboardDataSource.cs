@@ -450,7 +450,6 @@ namespace BRADAVEL.App.Model
                 // A null maximum counts as 0, and HandleDivision turns a zero total into 100 for
                 // positive scores or 0 otherwise.
                 var ISCScore = HandleDivision(requirements.Sum(r => r.Score), requirements.Sum(r => Convert.ToDouble(r.MaximumScore ?? "0"))) * 100;
-                ISCScore = double.IsNaN(ISCScore) ? 0 : ISCScore;
                 var requirementData = new DashboardChartDataPoint() { Id = cr.Id, Code = cr.Code, Score = ISCScore, Name = cr.Name, FilterMapping = new List<string>(), Description = cr.Guidance };
                 ISCData.Add(requirementData);
 
@@ -484,7 +483,6 @@ namespace BRADAVEL.App.Model
             {
                 var requirements = Requirements.Where(r => r.ParentId == null && r.Criteria.Any(c => c.Id == cr.Id));
                 var SCEScore = HandleDivision(requirements.Sum(r => r.Score), requirements.Sum(r => Convert.ToDouble(r.MaximumScore ?? "0"))) * 100;
-                SCEScore = double.IsNaN(SCEScore) ? 0 : SCEScore;
                 var requirementData = new DashboardChartDataPoint() { Id = cr.Id, Code = cr.Code, Score = SCEScore, Name = cr.Name, FilterMapping = new List<string>(), Description = cr.Guidance };
                 SCEData.Add(requirementData);
 

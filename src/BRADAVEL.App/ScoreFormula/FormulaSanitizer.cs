@@ -221,7 +221,6 @@ namespace ScoreFormula
             {
                 int startPos = var.Index + var.Length;
                 int endPos = FindMatchingClosingParenthesis(startPos, formula);
-                string fullExp = formula.Substring(var.Index, endPos - var.Index + 1);
                 string varsParams = formula.Substring(startPos, endPos - startPos);
                 // Set the new formula variable IF(param,0,1)
                 string varNewFormula = string.Format("IF({0},0,1)", varsParams);
