@@ -99,6 +99,13 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("20. > report.txt", Phone.Last(screen));
             Assert.DoesNotContain("store.png", Phone.Last(screen));
 
+            // A picked text whose first bytes hold a signature's letters out of order is no image: kept as it is.
+            var text = Path.Combine(folder, "mobile.txt");
+            File.WriteAllText(text, "MOBILE fridge 3 out of order.");
+            screen = phone.Play("tap 11", "1", "tap 8", "tap 20", "tap 23", "tap {Add...}", "3", text);
+            Assert.Contains("> mobile.txt", Phone.Last(screen));
+            Assert.Equal(File.ReadAllBytes(text), File.ReadAllBytes(Path.Combine(phone.DataDir, "EvmFiles", "mobile.txt")));
+
             // Another questionnaire's same question has none of them.
             screen = phone.Run("tap 7", "pick 8 1", "type 10 Kathmandu", "pick 12 0", "type 14 Ann", "tap 18", "tap 11", "1", "tap 8", "tap 20", "quit");
             Assert.Contains("23. [{FAPaperclip}] (#FFA7AAAE)\n24. [{FAQuestionCircle}]", Phone.Last(screen));

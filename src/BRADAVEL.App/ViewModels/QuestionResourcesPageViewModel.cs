@@ -373,8 +373,8 @@ namespace BRADAVEL.App.ViewModels
         }
 
         /// <summary>
-        /// Reads at most the first 8 bytes and returns true as soon as every byte of one signature
-        /// list has appeared among the bytes read so far. The stream must support seeking. It is
+        /// Reads at most the first 8 bytes and returns true as soon as the bytes read so far begin
+        /// with one signature list, in its order. The stream must support seeking. It is
         /// rewound to the start first, and its position is left just after the bytes read.
         /// </summary>
         private bool IsImage(Stream stream)
@@ -393,10 +393,10 @@ namespace BRADAVEL.App.ViewModels
                 var bit = stream.ReadByte().ToString("X2");
                 bytesIterated.Add(bit);
 
-                // Except removes every byte already read from the signature, so an empty result
-                // means all of that signature's bytes have been seen. The three-byte GIF list can
-                // match by the third byte, and the PNG list needs all 8.
-                var isImage = imgTypes.Any(img => !img.Except(bytesIterated).Any());
+                // Take gives fewer bytes than the signature until enough are read, so no match
+                // before then. The three-byte GIF list can match by the third byte, and the PNG
+                // list needs all 8.
+                var isImage = imgTypes.Any(img => img.SequenceEqual(bytesIterated.Take(img.Count)));
                 if (isImage)
                 {
                     return true;
