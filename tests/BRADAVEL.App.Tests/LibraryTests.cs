@@ -37,6 +37,13 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Tab: My favourites (shown)", again);
             Assert.Contains("EVM assessment user guide", again);
             Assert.DoesNotContain("Vehicle maintenance checklist", again);
+
+            // A category takes its dotted sub-codes only: INF leaves out the resources of INF2 (MGT renamed).
+            var realm = Realms.Realm.GetInstance(new Realms.RealmConfiguration(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "evm.realm")));
+            realm.Write(() => realm.All<BRADAVEL.App.Model.Category>().Where(c => c.Code == "MGT").ToList().ForEach(c => c.Code = "INF2"));
+            var inf = Screens(phone.Run("tap 3", "tap 7", "pick 11 1", "quit"))[3];
+            Assert.Contains("Temperature monitoring fact sheet", inf);
+            Assert.DoesNotContain("Vehicle maintenance checklist", inf);
         }
 
         [Fact]

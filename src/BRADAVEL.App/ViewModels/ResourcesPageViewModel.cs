@@ -226,9 +226,9 @@ namespace BRADAVEL.App.ViewModels
 			CategoryMapping = new Dictionary<string, IList<string>>();
 			foreach (var category in latestCategories.Select(c => c.Category))
 			{
-				// Prefix match, so category "E1" also takes requirements coded "E1.2" or "E10". rs
-				// is deferred and is queried again on each pass.
-				CategoryMapping[category.Code + " - " + category.Name] = rs.Where(r => r.Category.Code.StartsWith(category.Code))
+				// The category itself and its dotted sub-codes, so category "E1" takes "E1.2" but not
+				// "E10". rs is deferred and is queried again on each pass.
+				CategoryMapping[category.Code + " - " + category.Name] = rs.Where(r => r.Category.Code == category.Code || r.Category.Code.StartsWith(category.Code + "."))
 					.SelectMany(r => r.Resources.Select(rr => rr.ResourceId)).Distinct().ToList();
 			}
 
