@@ -6,8 +6,8 @@ namespace BRADAVEL.App.Data
     public interface IResourcesRepository : IRepository<Resource>
     {
         /// <summary>
-        /// Returns a materialized List holding only the subset selected for mobile, not every
-        /// stored resource.
+        /// Returns a materialized List of every stored resource: the mobile resources are those
+        /// synced to the device.
         /// </summary>
         List<Resource> GetMobileResources();
     }
