@@ -120,8 +120,8 @@ namespace BRADAVEL.App.ViewModels
                 { "qid", _questionnaire.Id },
                 { "qvid", _questionnaire.VersionId }
             };
-            // With a leading slash Prism treats this as absolute navigation, which replaces the
-            // stack instead of pushing onto it.
+            // A relative Uri is relative navigation in Prism even with a leading slash, so
+            // RequirementsPage is pushed onto this stack and its GoBack returns here.
             var backPath = $"/RequirementsPage";
             var url = new Uri(backPath, UriKind.Relative);
             await NavigationService.NavigateAsync(url, parameters);
