@@ -97,6 +97,9 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Remove all questionnaires from device?", screen);
             Assert.Equal("", Card(screen));
             Assert.Equal("", Card(phone.Run("quit")));
+
+            // Removing a questionnaire that is no longer stored finds nothing to remove.
+            Assert.False(Xamarin.Forms.DependencyService.Resolve<BRADAVEL.App.Services.IQuestionnairesService>().RemoveQuestionnaire("gone", "1.1"));
         }
 
         [Fact]

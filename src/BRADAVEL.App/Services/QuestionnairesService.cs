@@ -49,8 +49,8 @@ namespace BRADAVEL.App.Services
         {
             // The realm is taken from the repository result, and the questionnaire is looked up
             // again inside it.
-            var realm = _questionnaireRepository.Get(id, versionId).Realm;
-            var questionnare = realm.All<Questionnaire>().FirstOrDefault(p => (p.Id == id) && (p.VersionId == versionId));
+            var realm = _questionnaireRepository.Get(id, versionId)?.Realm;
+            var questionnare = realm?.All<Questionnaire>().FirstOrDefault(p => (p.Id == id) && (p.VersionId == versionId));
 
             if (questionnare == null)
             {
