@@ -381,12 +381,14 @@ namespace BRADAVEL.App.Services
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. The token only stops the work from starting; it is not
-        /// checked inside.
+        /// Runs on a thread-pool thread. A stored questionnaire belongs to the thread that read it,
+        /// so the pool thread prepares its own copy, read again by id. The token only stops the
+        /// work from starting; it is not checked inside.
         /// </summary>
         public Task PrepareQuestionnaireAsync(Questionnaire questionnaire, CancellationToken cancellationToken = default)
         {
-            return Task.Run(() => PrepareQuestionnaire(questionnaire), cancellationToken);
+            var id = questionnaire.IsManaged ? questionnaire.Id : null;
+            return Task.Run(() => PrepareQuestionnaire(id == null ? questionnaire : DependencyService.Resolve<IQuestionnaireRepository>().Get(id)), cancellationToken);
         }
 
         public Task<CheckUploadResponse> CheckUpload(string id)
