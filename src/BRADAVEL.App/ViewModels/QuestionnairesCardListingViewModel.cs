@@ -662,12 +662,12 @@ namespace BRADAVEL.App.ViewModels
                 // Realm objects belong to the thread that read them, so the background task does
                 // not use targetQuestionnaire. It resolves its own service and repository and
                 // reloads the questionnaire by id.
-                await Task.Run(() =>
+                await Task.Run(async () =>
                 {
                     var qservice = GetNewInstanceOf<IQuestionnairesService>();
                     var qqrepo = GetNewInstanceOf<IQuestionnaireRepository>();
                     var newQuestionnaire = qqrepo.Get(id);
-                    qservice.PrepareQuestionnaireAsync(newQuestionnaire);
+                    await qservice.PrepareQuestionnaireAsync(newQuestionnaire);
                 });
                 
                 IsBusy = false; 
@@ -747,7 +747,7 @@ namespace BRADAVEL.App.ViewModels
             {
                 IsBusy = true; 
                 BusyMessage = _translate.GetTranslation("PreparingQuestionnaireMessage", string.Format(_preparingWait, targetQuestionnaire.AssessmentName + " - " + targetQuestionnaire.LocationName));
-                await Task.Run(() =>
+                await Task.Run(async () =>
                 {
                     var qservice = GetNewInstanceOf<IQuestionnairesService>();
                     var qrepo = GetNewInstanceOf<IQuestionnaireRepository>();
@@ -758,7 +758,7 @@ namespace BRADAVEL.App.ViewModels
                     // their first argument. Here that is the local copy.
                     qservice.TakeAndIgnoreConflicts(questionnaire.Sections, conflictedQuestionnaire.Sections);
                     qservice.MergeRepeatedSections(questionnaire.Sections, conflictedQuestionnaire.Sections);
-                    qservice.PrepareQuestionnaireAsync(questionnaire); 
+                    await qservice.PrepareQuestionnaireAsync(questionnaire); 
                 });
                 IsBusy = false; 
                 BusyMessage = null;
@@ -775,7 +775,7 @@ namespace BRADAVEL.App.ViewModels
             {
                 IsBusy = true; 
                 BusyMessage = _translate.GetTranslation("PreparingQuestionnaireMessage", string.Format(_preparingWait, targetQuestionnaire.AssessmentName + " - " + targetQuestionnaire.LocationName));
-                await Task.Run(() =>
+                await Task.Run(async () =>
                 {
                     var qservice = GetNewInstanceOf<IQuestionnairesService>();
                     var qrepo = GetNewInstanceOf<IQuestionnaireRepository>();
@@ -795,7 +795,7 @@ namespace BRADAVEL.App.ViewModels
                                                       questionnaire.Sections.Add(sourceSection);
                                                   }
                                               });
-                    qservice.PrepareQuestionnaireAsync(questionnaire); 
+                    await qservice.PrepareQuestionnaireAsync(questionnaire); 
                 });
                 IsBusy = false; 
                 BusyMessage = null;
