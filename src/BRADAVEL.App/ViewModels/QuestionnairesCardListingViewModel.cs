@@ -1154,7 +1154,7 @@ namespace BRADAVEL.App.ViewModels
             // Conflict checking runs in the background. Realm writes on the main-thread repository
             // are posted back through BeginInvokeOnMainThread, and hasConflicts is read only after
             // the task has been awaited.
-            await Task.Run(() =>
+            await Task.Run(async () =>
             {
                 if (_questionnairesService.CheckForConflicts(newQuestionnaire))
                 {
@@ -1191,7 +1191,7 @@ namespace BRADAVEL.App.ViewModels
                     
                     _questionnairesService.MergeCommentsAndResources(oQuestionnaire, newQuestionnaire);
                     
-                    _questionnairesService.PrepareQuestionnaireAsync(oQuestionnaire);
+                    await _questionnairesService.PrepareQuestionnaireAsync(oQuestionnaire);
                 }
             });
             RefreshCards();
