@@ -32,6 +32,8 @@ namespace BRADAVEL.App.Tests
             Assert.Equal("15", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("1+Q1+Q12")));
             Assert.Equal("2", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("IF(AND(Q1<Q2,Q2>0),1,0)+IF(AND(Q1<Q2,Q2>0),1,0)")));
             Assert.Equal("2", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("IF(NOT(Q1>Q2),1,0)+IF(NOT(Q1>Q2),1,0)")));
+            Assert.Equal("12", helper.ApplyFormula("max(q1,q2)+max(q1,q2)"));
+            Assert.NotEqual("NaN", helper.ValidateFormula("max(q1,q2)+max(q1,q2)"));
         }
 
         [Fact]

@@ -513,7 +513,7 @@ namespace BRADAVEL.ScoreFormula
                                 }
                             }
                         }
-                        formula = formula.Replace("max(" + originalArgText + ")", randomNumber(random).ToString());
+                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString() + formula.Substring(end + 1);
                     }
                 }
 
@@ -553,7 +553,7 @@ namespace BRADAVEL.ScoreFormula
                                 }
                             }
                         }
-                        formula = formula.Replace("min(" + originalArgText + ")", randomNumber(random).ToString());
+                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString() + formula.Substring(end + 1);
                     }
                 }
 
@@ -591,7 +591,7 @@ namespace BRADAVEL.ScoreFormula
                                 }
                             }
                         }
-                        formula = formula.Replace("sumdays(" + originalArgText + ")", randomNumber(random).ToString());
+                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString() + formula.Substring(end + 1);
                     }
                 }
 
@@ -629,7 +629,7 @@ namespace BRADAVEL.ScoreFormula
                                 }
                             }
                         }
-                        formula = formula.Replace("daysbetween(" + originalArgText + ")", randomNumber(random).ToString());
+                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString() + formula.Substring(end + 1);
                     }
                 }
 
@@ -882,7 +882,7 @@ namespace BRADAVEL.ScoreFormula
                         }
                         // An argument that is neither a number nor a code, such as the min(...)
                         // above, is evaluated inside PerformMax through a recursive ApplyFormula.
-                        formula = formula.Replace("max(" + originalArgText + ")", PerformMax(arguments));
+                        formula = formula.Substring(0, match.Index) + PerformMax(arguments) + formula.Substring(end + 1);
                     }
                 }
 
@@ -922,7 +922,7 @@ namespace BRADAVEL.ScoreFormula
                                 }
                             }
                         }
-                        formula = formula.Replace("min(" + originalArgText + ")", PerformMin(arguments));
+                        formula = formula.Substring(0, match.Index) + PerformMin(arguments) + formula.Substring(end + 1);
                     }
 
                 }
@@ -982,7 +982,7 @@ namespace BRADAVEL.ScoreFormula
                             }
                         }
 
-                        formula = formula.Replace("sumdays(" + originalArgText + ")", PerformSumDays(dateArg, daysToAddArg));
+                        formula = formula.Substring(0, match.Index) + PerformSumDays(dateArg, daysToAddArg) + formula.Substring(end + 1);
                     }
                 }
 
@@ -1039,9 +1039,9 @@ namespace BRADAVEL.ScoreFormula
                         }
 
                         // Arguments are trimmed because TryParseExact without AllowWhiteSpaces
-                        // rejects surrounding spaces. A null result makes Replace delete the call
-                        // text: "daysbetween(q1,q2)+1" becomes "+1" when a date cannot be parsed.
-                        formula = formula.Replace("daysbetween(" + originalArgText + ")", PerformDaysBetween(latest.Trim(), earliest.Trim()));
+                        // rejects surrounding spaces. A null result deletes the call text:
+                        // "daysbetween(q1,q2)+1" becomes "+1" when a date cannot be parsed.
+                        formula = formula.Substring(0, match.Index) + PerformDaysBetween(latest.Trim(), earliest.Trim()) + formula.Substring(end + 1);
                     }
                 }
 
