@@ -34,6 +34,9 @@ namespace BRADAVEL.App.Tests
             Assert.Equal("2", helper.ApplyFormula(global::ScoreFormula.FormulaSanitizer.Sanitize("IF(NOT(Q1>Q2),1,0)+IF(NOT(Q1>Q2),1,0)")));
             Assert.Equal("12", helper.ApplyFormula("max(q1,q2)+max(q1,q2)"));
             Assert.NotEqual("NaN", helper.ValidateFormula("max(q1,q2)+max(q1,q2)"));
+
+            // iferror() falls back on an error as well as on NaN.
+            Assert.Equal("7", helper.ApplyFormula("iferror(sum(q9),7)"));
         }
 
         [Fact]

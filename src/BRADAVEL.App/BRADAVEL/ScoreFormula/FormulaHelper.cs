@@ -668,8 +668,8 @@ namespace BRADAVEL.ScoreFormula
                 int i, j, f;
                 Regex r;
 
-                // The fallback is used only when the inner ApplyFormula returns exactly "NaN". An
-                // exception inside returns "Error: ..." text, which is inserted as is.
+                // The fallback is used when the inner ApplyFormula returns "NaN" or, after an
+                // exception inside, "Error: ..." text.
                 while (formula.LastIndexOf("iferror(") >= 0)
                 {
                     f = formula.LastIndexOf("iferror(");
@@ -681,7 +681,7 @@ namespace BRADAVEL.ScoreFormula
                     string valueExpression =sub.Substring(0, lastComma);
                     string fallback = sub.Substring(lastComma + 1);
                     var res = ApplyFormula(valueExpression);
-                    if(res == "NaN")
+                    if(res == "NaN" || (res?.StartsWith("Error: ") ?? false))
                     {
                         res = fallback;
                     }
