@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using BRADAVEL.ScoreFormula;
 using welsaFen.Security.Cryptography;
 using Xunit;
@@ -26,6 +27,10 @@ namespace BRADAVEL.App.Tests
             // A decimal answer counts as the same number whatever the device's culture.
             Assert.Equal("5.5", helper.ApplyFormula("sum(q1,q3)"));
             Assert.Equal("4", helper.ApplyFormula("max(q1,q3)"));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.Equal("1.5", helper.ApplyFormula("sumval(q3)")); }
+            finally { CultureInfo.CurrentCulture = culture; }
 
             // A repeated call or a code that prefixes another one is rewritten in place only.
             helper = Helper(Answer("q1", "4"), Answer("q2", "6"), Answer("q12", "10"));

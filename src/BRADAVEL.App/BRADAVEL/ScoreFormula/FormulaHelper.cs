@@ -1512,13 +1512,13 @@ namespace BRADAVEL.ScoreFormula
             foreach (var q in question.Where(q => q.Answers.Any()))
             {
                 double dval = 0;
-                if (double.TryParse((q.Answers[0] ?? "").Replace(',', '.'), out dval))
+                if (double.TryParse((q.Answers[0] ?? "").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out dval))
                 {
                     result += dval;
                 }
             }
 
-            return result.ToString();
+            return result.ToString().Replace(',', '.');
         }
 
         /// <summary>
