@@ -42,6 +42,9 @@ namespace BRADAVEL.App.Tests
 
             // iferror() falls back on an error as well as on NaN.
             Assert.Equal("7", helper.ApplyFormula("iferror(sum(q9),7)"));
+
+            Assert.Equal("q1,q2,q3,q4", helper.GetQuestionsFromFormula("sumval(q1)+val(q2)+sumdays(q3,q4)"));
+            Assert.Equal("q5,q6", helper.GetQuestionsFromFormula("daysbetween(q5,q6)"));
         }
 
         [Fact]
