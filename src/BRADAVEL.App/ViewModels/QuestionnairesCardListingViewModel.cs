@@ -903,7 +903,7 @@ namespace BRADAVEL.App.ViewModels
                             (q, s) => {return new { s.Order, s.Members, s.Code }; })
                         .Distinct()
                         .OrderBy(s => s.Order)
-                        .Select(s => GetTranslatedSupplyChainGroupName(_translate, s.Code))
+                        .Select(s => s.Members)
                         .ToList();
                 }
             }
