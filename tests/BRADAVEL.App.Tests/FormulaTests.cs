@@ -29,7 +29,11 @@ namespace BRADAVEL.App.Tests
             Assert.Equal("4", helper.ApplyFormula("max(q1,q3)"));
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-            try { Assert.Equal("1.5", helper.ApplyFormula("sumval(q3)")); }
+            try
+            {
+                Assert.Equal("1.5", helper.ApplyFormula("sumval(q3)"));
+                Assert.NotEqual("NaN", helper.ValidateFormula("sumval(q3)+1"));
+            }
             finally { CultureInfo.CurrentCulture = culture; }
 
             // A repeated call or a code that prefixes another one is rewritten in place only.

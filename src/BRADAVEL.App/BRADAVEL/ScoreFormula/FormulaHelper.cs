@@ -408,7 +408,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 4;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 // Restored only after the val( loop has finished, because from here on numval( and
                 // sumval( must be found by their own loops.
@@ -419,7 +419,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 6;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("sum(") >= 0)
                 {
@@ -427,7 +427,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 4;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("countif(") >= 0)
                 {
@@ -435,11 +435,11 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 8;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("today()") >= 0)
                 {
-                    formula = formula.Replace("today()", randomNumber(random).ToString());
+                    formula = formula.Replace("today()", randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("year(") >= 0)
                 {
@@ -447,7 +447,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 5;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("isanswered(") >= 0)
                 {
@@ -455,7 +455,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 11;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("numopt(") >= 0)
                 {
@@ -463,7 +463,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 7;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
 
                 while (formula.LastIndexOf("numcontains(") >= 0)
@@ -472,7 +472,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 12;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("contains(") >= 0)
                 {
@@ -480,7 +480,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 9;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("equals(") >= 0)
                 {
@@ -488,7 +488,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 7;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
 
                 while (formula.LastIndexOf("numsel(") >= 0)
@@ -497,7 +497,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 7;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("nument(") >= 0)
                 {
@@ -505,7 +505,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 7;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("search(") >= 0)
                 {
@@ -513,7 +513,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 7;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
                 while (formula.LastIndexOf("numval(") >= 0)
                 {
@@ -521,7 +521,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 7;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
 
                 while (formula.LastIndexOf("sumval(") >= 0)
@@ -530,7 +530,7 @@ namespace BRADAVEL.ScoreFormula
                     i = f + 7;
                     j = findMatchingClosingParenthesis(i, formula);
                     sub = formula.Substring(f, (j - f) + 1);
-                    formula = formula.Replace(sub, randomNumber(random).ToString());
+                    formula = formula.Replace(sub, randomNumber(random).ToString(CultureInfo.InvariantCulture));
                 }
 
                 //max(a,max(b,c))
@@ -567,7 +567,7 @@ namespace BRADAVEL.ScoreFormula
                                 }
                             }
                         }
-                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString() + formula.Substring(end + 1);
+                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString(CultureInfo.InvariantCulture) + formula.Substring(end + 1);
                     }
                 }
 
@@ -607,7 +607,7 @@ namespace BRADAVEL.ScoreFormula
                                 }
                             }
                         }
-                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString() + formula.Substring(end + 1);
+                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString(CultureInfo.InvariantCulture) + formula.Substring(end + 1);
                     }
                 }
 
@@ -645,7 +645,7 @@ namespace BRADAVEL.ScoreFormula
                                 }
                             }
                         }
-                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString() + formula.Substring(end + 1);
+                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString(CultureInfo.InvariantCulture) + formula.Substring(end + 1);
                     }
                 }
 
@@ -683,7 +683,7 @@ namespace BRADAVEL.ScoreFormula
                                 }
                             }
                         }
-                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString() + formula.Substring(end + 1);
+                        formula = formula.Substring(0, match.Index) + randomNumber(random).ToString(CultureInfo.InvariantCulture) + formula.Substring(end + 1);
                     }
                 }
 
