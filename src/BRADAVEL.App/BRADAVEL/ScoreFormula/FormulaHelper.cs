@@ -543,7 +543,6 @@ namespace BRADAVEL.ScoreFormula
                         var match = matches[idx];
                         int start = match.Index + match.Length;
                         int end = findMatchingClosingParenthesis(start, formula);
-                        var originalArgText = formula.Substring(start, end - start);
 
                         List<string> arguments = new List<string>();
                         var argText = formula.Substring(start, end - start);
@@ -583,7 +582,6 @@ namespace BRADAVEL.ScoreFormula
                         var match = matches[idx];
                         int start = match.Index + match.Length;
                         int end = findMatchingClosingParenthesis(start, formula);
-                        var originalArgText = formula.Substring(start, end - start);
 
                         List<string> arguments = new List<string>();
                         var argText = formula.Substring(start, end - start);
@@ -621,7 +619,6 @@ namespace BRADAVEL.ScoreFormula
                         var match = matches[idx];
                         int start = match.Index + match.Length;
                         int end = findMatchingClosingParenthesis(start, formula);
-                        var originalArgText = formula.Substring(start, end - start);
 
                         List<string> arguments = new List<string>();
                         var argText = formula.Substring(start, end - start);
@@ -659,7 +656,6 @@ namespace BRADAVEL.ScoreFormula
                         var match = matches[idx];
                         int start = match.Index + match.Length;
                         int end = findMatchingClosingParenthesis(start, formula);
-                        var originalArgText = formula.Substring(start, end - start);
 
                         List<string> arguments = new List<string>();
                         var argText = formula.Substring(start, end - start);
@@ -905,7 +901,6 @@ namespace BRADAVEL.ScoreFormula
                         var match = matches[idx];
                         int start = match.Index + match.Length;
                         int end = findMatchingClosingParenthesis(start, formula);
-                        var originalArgText = formula.Substring(start, end - start);
 
                         List<string> arguments = new List<string>();
                         var argText = formula.Substring(start, end - start);
@@ -952,7 +947,6 @@ namespace BRADAVEL.ScoreFormula
                         var match = matches[idx];
                         int start = match.Index + match.Length;
                         int end = findMatchingClosingParenthesis(start, formula);
-                        var originalArgText = formula.Substring(start, end - start);
 
                         List<string> arguments = new List<string>();
                         var argText = formula.Substring(start, end - start);
@@ -991,7 +985,6 @@ namespace BRADAVEL.ScoreFormula
                         var match = matches[idx];
                         int start = match.Index + match.Length;
                         int end = findMatchingClosingParenthesis(start, formula);
-                        var originalArgText = formula.Substring(start, end - start);
 
                         string dateArg = "", daysToAddArg = "";
                         var argText = formula.Substring(start, end - start);
@@ -1050,7 +1043,6 @@ namespace BRADAVEL.ScoreFormula
                         var match = matches[idx];
                         int start = match.Index + match.Length;
                         int end = findMatchingClosingParenthesis(start, formula);
-                        var originalArgText = formula.Substring(start, end - start);
 
                         string latest = "", earliest = "";
                         var argText = formula.Substring(start, end - start);
