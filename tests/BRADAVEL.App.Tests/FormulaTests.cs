@@ -27,12 +27,15 @@ namespace BRADAVEL.App.Tests
             // A decimal answer counts as the same number whatever the device's culture.
             Assert.Equal("5.5", helper.ApplyFormula("sum(q1,q3)"));
             Assert.Equal("4", helper.ApplyFormula("max(q1,q3)"));
+            Assert.Equal("1.5", helper.ApplyFormula("min(q1,q3)"));
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
             {
                 Assert.Equal("1.5", helper.ApplyFormula("sumval(q3)"));
                 Assert.NotEqual("NaN", helper.ValidateFormula("sumval(q3)+1"));
+                Assert.Equal("1.5", helper.ApplyFormula("max(1,0.5+1)"));
+                Assert.Equal("3.5", helper.ApplyFormula("val(2.5)+1"));
             }
             finally { CultureInfo.CurrentCulture = culture; }
 

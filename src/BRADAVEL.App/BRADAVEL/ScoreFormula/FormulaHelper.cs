@@ -1190,7 +1190,7 @@ namespace BRADAVEL.ScoreFormula
                 else
                 {
                     double num = 0;
-                    if (double.TryParse(arg.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num) || double.TryParse(ApplyFormula(arg), out num))
+                    if (double.TryParse(arg.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num) || double.TryParse(ApplyFormula(arg), NumberStyles.Float, CultureInfo.InvariantCulture, out num))
                     {
                         if (num > max) max = num;
                     }
@@ -1200,7 +1200,7 @@ namespace BRADAVEL.ScoreFormula
         }
         private string PerformMin(List<string> arguments)
         {
-            double min = 0;
+            double? min = null;
 
             foreach (string arg in arguments)
             {
@@ -1211,9 +1211,9 @@ namespace BRADAVEL.ScoreFormula
                         foreach (var item in q.Answers ?? new List<string>())
                         {
                             double num = 0;
-                            if (double.TryParse(arg.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num) || double.TryParse(ApplyFormula(arg), out num))
+                            if (double.TryParse(item?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num))
                             {
-                                if (num < min) min = num;
+                                if (min == null || num < min) min = num;
                             }
                         }
                     }
@@ -1221,14 +1221,14 @@ namespace BRADAVEL.ScoreFormula
                 else
                 {
                     double num = 0;
-                    if (double.TryParse(arg.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num) || double.TryParse(ApplyFormula(arg), out num) && num < min)
+                    if ((double.TryParse(arg.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out num) || double.TryParse(ApplyFormula(arg), NumberStyles.Float, CultureInfo.InvariantCulture, out num)) && (min == null || num < min))
                     {
                         min = num;
                     }
                 }
 
             }
-            return min.ToString().Replace(',', '.');
+            return (min ?? 0).ToString().Replace(',', '.');
         }
         /// <summary>
         /// Produces the yyyyMMddTHHmmss layout that year(), sumdays() and daysbetween() parse. It
@@ -1578,7 +1578,7 @@ namespace BRADAVEL.ScoreFormula
 
             if (Double.TryParse(argument?.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out numValue))
             {
-                return numValue.ToString();
+                return numValue.ToString().Replace(',', '.');
             }
             else
             {
