@@ -231,6 +231,17 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("How many refrigerators", Phone.Last(screen));
             Assert.DoesNotContain("Entry: 4", Phone.Last(screen));
             Assert.DoesNotContain("Entry: 222", Phone.Last(screen));
+
+            // A date-time answer that stops applying is filled in anew, not given back, when it applies again.
+            var realm = Realms.Realm.GetInstance(new Realms.RealmConfiguration(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "evm.realm")));
+            realm.Write(() => realm.All<BRADAVEL.App.Model.Question>().Where(q => q.Code == "q10").ToList().ForEach(q => q.AnswerType = "11"));
+            screen = Phone.Last(phone.Play(Lines(OpenColdStorage, new[]
+            {
+                "tap {Does the store have cold storage?=>[Yes]}", "type {How many refrigerators=>Date} 2020-01-02",
+                "tap {Does the store have cold storage?=>[No]}", "tap {Does the store have cold storage?=>[Yes]}", "quit"
+            })));
+            Assert.Contains("How many refrigerators", screen);
+            Assert.DoesNotContain("Date: 01/02/2020", screen);
         }
 
         [Fact]

@@ -248,13 +248,13 @@ namespace BRADAVEL.App.ViewModels
                 }
                 else
                 {
-                    // A date cleared to default(DateTime) earlier is filled with today's date
-                    // again when it becomes applicable.
+                    // A date or date-time cleared to default(DateTime) earlier is filled with
+                    // today's date (and the current time) again when it becomes applicable.
                     if (q.CellType == BRADAVEL.App.Model.QuestionAnswerType.Date && ((q.Value == null || (q.Value is System.DateTime && (DateTime)q.Value == default(DateTime)))))
                     {
                         q.Value = DateTime.Now;
                     }
-                    else if (q.CellType == BRADAVEL.App.Model.QuestionAnswerType.TimeAndDate && q.Value == null)
+                    else if (q.CellType == BRADAVEL.App.Model.QuestionAnswerType.TimeAndDate && (q.Value == null || (q.Value is System.DateTime && (DateTime)q.Value == default(DateTime))))
                     {
                         q.ValueDatePart = DateTime.Now.Date;
                         q.ValueTimePart = DateTime.Now.TimeOfDay;
