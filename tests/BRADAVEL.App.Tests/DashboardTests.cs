@@ -59,8 +59,12 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Available capacity: 0", screen);
             Assert.Contains("Technical ID", Phone.Last(screen));
 
-            // With no applicable requirement the dashboard only says so.
+            // A supply adequacy question with no stock status table beside it: the dashboard still opens.
             var realm = Realms.Realm.GetInstance(new Realms.RealmConfiguration(Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "evm.realm")));
+            realm.Write(() => realm.All<Question>().Where(q => q.Code == "q9").ToList().ForEach(q => q.SecondaryType = "StockStatusSupplyAdequacy"));
+            Assert.Matches(@"TOTAL\s+\d+\. \[33\]", Phone.Last(phone.Play("tap {Nairobi Level}", "1", "tap {Dashboard]}")));
+
+            // With no applicable requirement the dashboard only says so.
             realm.Write(() => realm.All<Requirement>().ToList().ForEach(r => r.IsApplicable = false));
             screen = phone.Play("tap {Nairobi Level}", "1", "tap {Dashboard]}", "");
             Assert.Contains("No applicable requirements", screen);

@@ -226,7 +226,7 @@ namespace BRADAVEL.App.ViewModels
                 // status question, sorted by Order. If the children in that order are vaccine
                 // type, some other field, then supply adequacy, the indexes are 0 and 2, and the
                 // row ["A", "x", "12.5"] yields A → 12.5.
-                var questions = stockStatusSection.Questions.Where(q => q.ParentId == mainQuestion.Id).OrderBy(q => q.Order).ToList();
+                var questions = stockStatusSection.Questions.Where(q => q.ParentId == mainQuestion?.Id).OrderBy(q => q.Order).ToList();
                 if (mainQuestion != null && !string.IsNullOrWhiteSpace(mainQuestion.Value))
                 {
                     var vaccineIndex = questions.FindIndex(q =>
