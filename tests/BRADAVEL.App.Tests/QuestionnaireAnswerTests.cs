@@ -181,6 +181,25 @@ namespace BRADAVEL.App.Tests
                 "tap {Vaccines stored=>Add Row]}", "tap {[Edit]}", "pick {Vaccine type=>Picker} 2", "tap {[Ok]}", "tap {[Save]}", "tap {[Edit]}", "quit"
             })));
             Assert.Contains("Picker: DTP-HepB-Hib {0   | 1 bOPV | 2 DTP-HepB-Hib | 3 Measles and Rubella}", screen);
+
+            // As a vaccination schedule beside a stock status table: after a row is removed, one added
+            // and that one removed, each stock status row still goes with its vaccine.
+            phone = new Phone();
+            phone.Play(Lines(Create, new[] { "quit" }));
+            var realm = Realms.Realm.GetInstance(new Realms.RealmConfiguration(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "evm.realm")));
+            var set = new Dictionary<string, Action<BRADAVEL.App.Model.Question>>
+            {
+                ["q15"] = q => { q.SecondaryType = "VaccinationSchedule"; q.Value = "[[\"bOPV\"],[\"DTP-HepB-Hib\"],[\"Measles and Rubella\"]]"; },
+                ["q16"] = q => { q.SecondaryType = "StockStatus"; q.Value = "[[\"bOPV\",\"2017\",\"\"],[\"DTP-HepB-Hib\",\"2018\",\"\"],[\"Measles and Rubella\",\"2019\",\"\"]]"; },
+                ["q17"] = q => q.SecondaryType = "StockStatusVaccineType", ["q12"] = q => q.GlobalVariable = "StockStatusE"
+            };
+            realm.Write(() => realm.All<BRADAVEL.App.Model.Question>().ToList().ForEach(q => set.GetValueOrDefault(q.Code)?.Invoke(q)));
+            phone.Play(Lines(OpenColdStorage, new[]
+            {
+                "tap {Vaccines stored=>Remove]=>Remove]}", "y", "tap {Vaccines stored=>Add Row]}", "pick {Vaccine type=>Picker} 2", "tap {[Ok]}",
+                "tap {Vaccines stored=>Remove]=>Remove]=>Remove]}", "y", "tap {[Save]}", "quit"
+            }));
+            Assert.Matches(@"Measles and Rubella\n\d+\. 2019", Phone.Last(phone.Play(Lines(OpenColdStorage, new[] { "quit" }))));
         }
 
         [Fact]

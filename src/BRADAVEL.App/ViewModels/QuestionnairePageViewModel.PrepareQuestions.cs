@@ -420,10 +420,12 @@ namespace BRADAVEL.App.ViewModels
                                 {
                                     // The sender is the question (OnRemoveRow). Its SelectedRow is
                                     // the removed row's position in the key sequence, as in
-                                    // VaccinationScheduleRow_OnRowDeleted.
+                                    // VaccinationScheduleRow_OnRowDeleted. The map is rebuilt
+                                    // without the key, because a removed key's slot would take the
+                                    // next added key and the keys would no longer follow the rows.
                                     Guid key = VaccinationScheduleRows.Keys.ElementAt(((QuestionViewModel) o).SelectedRow);
 
-                                    VaccinationScheduleRows.Remove(key);
+                                    VaccinationScheduleRows = VaccinationScheduleRows.Where(r => r.Key != key).ToDictionary(r => r.Key, r => r.Value);
                                     SupplyChainRows.Remove(key);
                                     StockStatusRows.Remove(key);
                                 };
