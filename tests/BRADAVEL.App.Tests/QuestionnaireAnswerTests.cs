@@ -183,7 +183,7 @@ namespace BRADAVEL.App.Tests
             Assert.Contains("Picker: DTP-HepB-Hib {0   | 1 bOPV | 2 DTP-HepB-Hib | 3 Measles and Rubella}", screen);
 
             // As a vaccination schedule beside a stock status table: after a row is removed, one added
-            // and that one removed, each stock status row still goes with its vaccine.
+            // and that one removed, each stock status row still goes with its vaccine; a cancelled removal keeps it.
             phone = new Phone();
             phone.Play(Lines(Create, new[] { "quit" }));
             var realm = Realms.Realm.GetInstance(new Realms.RealmConfiguration(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "evm.realm")));
@@ -196,7 +196,7 @@ namespace BRADAVEL.App.Tests
             realm.Write(() => realm.All<BRADAVEL.App.Model.Question>().ToList().ForEach(q => set.GetValueOrDefault(q.Code)?.Invoke(q)));
             phone.Play(Lines(OpenColdStorage, new[]
             {
-                "tap {Vaccines stored=>Remove]=>Remove]}", "y", "tap {Vaccines stored=>Add Row]}", "pick {Vaccine type=>Picker} 2", "tap {[Ok]}",
+                "tap {Vaccines stored=>Remove]}", "n", "tap {Vaccines stored=>Remove]=>Remove]}", "y", "tap {Vaccines stored=>Add Row]}", "pick {Vaccine type=>Picker} 2", "tap {[Ok]}",
                 "tap {Vaccines stored=>Remove]=>Remove]=>Remove]}", "y", "tap {[Save]}", "quit"
             }));
             Assert.Matches(@"Measles and Rubella\n\d+\. 2019", Phone.Last(phone.Play(Lines(OpenColdStorage, new[] { "quit" }))));

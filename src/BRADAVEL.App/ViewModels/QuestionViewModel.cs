@@ -1079,11 +1079,10 @@ namespace BRADAVEL.App.ViewModels
                 Value = JsonConvert.SerializeObject(Rows);
                 CalculatedValue = JsonConvert.SerializeObject(CalculatedValueRows);
                 CalculatorParameters = JsonConvert.SerializeObject(CalculatorParameterRows);
+                // SelectedRow and DeleteRow are set and raised only for a row that is removed.
+                SelectedRow = index;
+                DeleteRow?.Invoke(this, EventArgs.Empty);
             }
-
-            // SelectedRow and DeleteRow are set and raised even when the user cancels the removal.
-            SelectedRow = index;
-            DeleteRow?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
