@@ -327,8 +327,10 @@ namespace BRADAVEL.App.ViewModels
         private void VaccinationScheduleRow_OnRowDeleted(object sender, EventArgs e)
         {
             // The sender's SelectedRow is used as a position in the key sequence, so the rows and
-            // the dictionary keys must stay in the same order.
-            VaccinationScheduleRows.Remove(VaccinationScheduleRows.Keys.ElementAt((sender as QuestionViewModel).SelectedRow));
+            // the dictionary keys must stay in the same order: the map is rebuilt without the key,
+            // as a removed key's slot would take the next added key.
+            Guid key = VaccinationScheduleRows.Keys.ElementAt((sender as QuestionViewModel).SelectedRow);
+            VaccinationScheduleRows = VaccinationScheduleRows.Where(r => r.Key != key).ToDictionary(r => r.Key, r => r.Value);
         }
     }
 }
