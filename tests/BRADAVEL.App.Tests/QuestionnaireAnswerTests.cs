@@ -152,6 +152,15 @@ namespace BRADAVEL.App.Tests
             screen = Phone.Last(phone.Play(Lines(OpenColdStorage, new[] { "quit" })));
             Assert.Contains("Entry: 5", screen);
             Assert.Contains("Entry: 277.5", screen);
+
+            // A whole-number autofill is rounded from the formula's result on a comma-decimal device too.
+            var realm = Realms.Realm.GetInstance(new Realms.RealmConfiguration(System.IO.Path.Combine(Xamarin.Essentials.FileSystem.AppDataDirectory, "evm.realm")));
+            realm.Write(() => realm.All<BRADAVEL.App.Model.Question>().Where(q => q.Code == "q11").ToList().ForEach(q => q.AnswerType = "4"));
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try { screen = phone.Play(Lines(OpenColdStorage, new[] { "type {How many refrigerators=>Entry} 3", "quit" })); }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+            Assert.Contains("Entry: 166\n", Phone.Last(screen).Replace("\r", ""));
         }
 
         [Fact]

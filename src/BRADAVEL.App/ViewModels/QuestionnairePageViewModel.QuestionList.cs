@@ -274,7 +274,7 @@ namespace BRADAVEL.App.ViewModels
                     {
                         // Math.Round uses banker's rounding: 12.6 gives "13", 2.5 gives "2", 3.5
                         // gives "4".
-                        value = System.Math.Round(double.Parse(value), 0).ToString();
+                        value = System.Math.Round(double.Parse(value, System.Globalization.CultureInfo.InvariantCulture), 0).ToString();
                     }
 
                     // A question also counts as changed when the autofill result differs from the
