@@ -296,58 +296,22 @@ namespace BRADAVEL.ScoreFormula
                     formula = formula.Replace(comp, "0");
                 }
 
-                // Runs before the val( loop: "val(" also matches the tail of "sumval(" (and of
-                // "numval(", taken above).
-                while (formula.LastIndexOf("sumval(") >= 0)
+                // sumval( is taken before val(, because "val(" also matches the tail of "sumval("
+                // (and of "numval(", taken above).
+                foreach (var name in new[] { "sumval(", "val(", "sumdays(", "daysbetween(" })
                 {
-                    f = formula.LastIndexOf("sumval(");
-                    i = f + 7;
-                    j = findMatchingClosingParenthesis(i, formula);
-                    sub = formula.Substring(i, j - i);
-                    subs.Add(sub);
+                    while (formula.LastIndexOf(name) >= 0)
+                    {
+                        f = formula.LastIndexOf(name);
+                        i = f + name.Length;
+                        j = findMatchingClosingParenthesis(i, formula);
+                        sub = formula.Substring(i, j - i);
+                        subs.Add(sub);
 
-                    comp = formula.Substring(f, (j - f) + 1);
+                        comp = formula.Substring(f, (j - f) + 1);
 
-                    formula = formula.Replace(comp, "0");
-                }
-
-                while (formula.LastIndexOf("val(") >= 0)
-                {
-                    f = formula.LastIndexOf("val(");
-                    i = f + 4;
-                    j = findMatchingClosingParenthesis(i, formula);
-                    sub = formula.Substring(i, j - i);
-                    subs.Add(sub);
-
-                    comp = formula.Substring(f, (j - f) + 1);
-
-                    formula = formula.Replace(comp, "0");
-                }
-
-                while (formula.LastIndexOf("sumdays(") >= 0)
-                {
-                    f = formula.LastIndexOf("sumdays(");
-                    i = f + 8;
-                    j = findMatchingClosingParenthesis(i, formula);
-                    sub = formula.Substring(i, j - i);
-                    subs.Add(sub);
-
-                    comp = formula.Substring(f, (j - f) + 1);
-
-                    formula = formula.Replace(comp, "0");
-                }
-
-                while (formula.LastIndexOf("daysbetween(") >= 0)
-                {
-                    f = formula.LastIndexOf("daysbetween(");
-                    i = f + 12;
-                    j = findMatchingClosingParenthesis(i, formula);
-                    sub = formula.Substring(i, j - i);
-                    subs.Add(sub);
-
-                    comp = formula.Substring(f, (j - f) + 1);
-
-                    formula = formula.Replace(comp, "0");
+                        formula = formula.Replace(comp, "0");
+                    }
                 }
 
                 return string.Join(",", subs);
